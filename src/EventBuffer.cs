@@ -1,0 +1,85 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Non-master clients queue events; the queue is replayed once, at the end of the first frame after
+/// Awake.
+/// </summary>
+public class EventBuffer : MonoBehaviour
+{
+	private struct EventBufferObject
+	{
+		public byte eventCode;
+
+		public object content;
+
+		public int senderID;
+
+		public EventBufferObject(byte eventCode, object content, int senderID)
+		{
+			this.eventCode = eventCode;
+			this.content = content;
+			this.senderID = senderID;
+		}
+	}
+
+	public delegate void EventCallback(byte eventCode, object content, int senderId);
+
+	private List<EventBufferObject> eventBuffer = new List<EventBufferObject>();
+
+	private Coroutine checkCoroutine;
+
+	public static EventCallback OnEventCall;
+
+	private void Awake()
+	{
+		print("Register event buffer");
+		checkCoroutine = StartCoroutine(IE_CheckEventBuffer());
+	}
+
+	private void OnDestroy()
+	{
+		StopCoroutine(checkCoroutine);
+		checkCoroutine = null;
+	}
+
+	/// <summary>
+	/// Events are dropped, not queued, while no OnEventCall handler is registered.
+	/// </summary>
+	private void DistributeEvents(byte eventCode, object content, int senderID)
+	{
+		if (OnEventCall != null)
+		{
+			if (!PhotonNetwork.isMasterClient)
+			{
+				eventBuffer.Add(new EventBufferObject(eventCode, content, senderID));
+			}
+			else
+			{
+				OnEventCall(eventCode, content, senderID);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Replay goes back through DistributeEvents, so on a client that is still not master each
+	/// event is appended again and the growing Count keeps the loop running.
+	/// </summary>
+	private void ExecuteBufferedEvents()
+	{
+		Debug.Log("<color=yellow>Executing buffered events</color>");
+		for (int i = 0; i < eventBuffer.Count; i++)
+		{
+			DistributeEvents(eventBuffer[i].eventCode, eventBuffer[i].content, eventBuffer[i].senderID);
+		}
+	}
+
+	private IEnumerator IE_CheckEventBuffer()
+	{
+		WaitForEndOfFrame wfeof = new WaitForEndOfFrame();
+		yield return wfeof;
+		// The coroutine has no loop, so events buffered after this first frame are never replayed.
+		ExecuteBufferedEvents();
+	}
+}
