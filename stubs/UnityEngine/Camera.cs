@@ -1,0 +1,83 @@
+// Stand-in for the Unity engine (UnityEngine): Camera, a simple camera that takes its position and rotation
+// from its transform and projects in perspective (fieldOfView, vertical) or orthographically
+// (orthographicSize = half the view height). Nothing is rendered.
+using System;
+
+namespace UnityEngine {
+
+    public sealed class Camera : Behaviour {
+
+        public bool orthographic;
+        public float orthographicSize = 5f;
+        public float fieldOfView = 60f;
+        public float nearClipPlane = 0.3f;
+        public float farClipPlane = 1000f;
+        [SerializeField] private int m_PixelWidth;
+        [SerializeField] private int m_PixelHeight;
+
+        /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
+        public static Camera main {
+            get {
+                foreach(Object o in Core.LiveObjects(typeof(Camera))) {
+                    Camera camera = (Camera)o;
+                    if(camera.enabled && camera.CompareTag("MainCamera")) {
+                        return camera;
+                    }
+                }
+                return null;
+            }
+        }
+
+        /// <summary>The screen width unless the host sets another.</summary>
+        public int pixelWidth {
+            get { return m_PixelWidth > 0 ? m_PixelWidth : Screen.width; }
+            set { m_PixelWidth = value; }
+        }
+
+        public int pixelHeight {
+            get { return m_PixelHeight > 0 ? m_PixelHeight : Screen.height; }
+            set { m_PixelHeight = value; }
+        }
+
+        public float aspect {
+            get { return pixelWidth / (float)pixelHeight; }
+        }
+
+        // half the view height at distance z along the camera's forward
+        private float HalfHeight(float z) {
+            return orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * z;
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position) {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfHeight = HalfHeight(local.z);
+            if(halfHeight == 0f) {
+                return new Vector3(0.5f, 0.5f, local.z);
+            }
+            return new Vector3(0.5f + local.x / (halfHeight * aspect) * 0.5f, 0.5f + local.y / halfHeight * 0.5f, local.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position) {
+            float halfHeight = HalfHeight(position.z);
+            Vector3 local = new Vector3((position.x - 0.5f) * 2f * halfHeight * aspect, (position.y - 0.5f) * 2f * halfHeight, position.z);
+            return transform.position + transform.rotation * local;
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position) {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position) {
+            return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
+        }
+
+        public Vector3 ScreenToViewportPoint(Vector3 position) {
+            return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position) {
+            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
+        }
+    }
+}

@@ -1,0 +1,71 @@
+// Stand-in for the Unity engine (UnityEngine): Time, the engine clock advanced by EngineHost.Step (not the
+// wall clock), so that a run is repeatable.
+namespace UnityEngine {
+
+    public static class Time {
+
+        internal static double s_Time;            // scaled game time at the current frame
+        internal static double s_FixedTime;       // time of the last fixed step
+        internal static double s_RealTime;        // sum of unscaled frame times
+        internal static double s_FixedAccumulator;
+        internal static float s_DeltaTime;
+        internal static float s_UnscaledDeltaTime;
+        internal static int s_FrameCount;
+        internal static bool s_InFixedStep;
+        private static float s_FixedDeltaTime = 0.02f;
+
+        public static float time {
+            get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); }
+        }
+
+        /// <summary>The frame's scaled time; fixedDeltaTime inside FixedUpdate.</summary>
+        public static float deltaTime {
+            get { return s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime; }
+        }
+
+        public static float fixedDeltaTime {
+            get { return s_FixedDeltaTime; }
+            set { s_FixedDeltaTime = value < 0.0001f ? 0.0001f : value; }
+        }
+
+        public static float fixedTime {
+            get { return (float)s_FixedTime; }
+        }
+
+        public static float unscaledDeltaTime {
+            get { return s_UnscaledDeltaTime; }
+        }
+
+        public static float unscaledTime {
+            get { return (float)s_RealTime; }
+        }
+
+        public static float realtimeSinceStartup {
+            get { return (float)s_RealTime; }
+        }
+
+        public static int frameCount {
+            get { return s_FrameCount; }
+        }
+
+        public static float timeScale { get; set; } = 1f;
+
+        internal static void BeginFrame(float frameTime) {
+            s_FrameCount++;
+            s_UnscaledDeltaTime = frameTime;
+            s_DeltaTime = frameTime * timeScale;
+            s_Time += s_DeltaTime;
+            s_RealTime += frameTime;
+            s_FixedAccumulator += s_DeltaTime;
+        }
+
+        internal static void Reset() {
+            s_Time = s_FixedTime = s_RealTime = s_FixedAccumulator = 0;
+            s_DeltaTime = s_UnscaledDeltaTime = 0f;
+            s_FrameCount = 0;
+            s_InFixedStep = false;
+            s_FixedDeltaTime = 0.02f;
+            timeScale = 1f;
+        }
+    }
+}
