@@ -45,6 +45,7 @@ public class GameSettings : Singleton<GameSettings> {
     /// before the requests below read saved data.
     /// </summary>
     private void Awake() {
+        DontDestroyOnLoad(gameObject);
         if(DEBUG_LOG) {
             Debug.logger.logEnabled = true;
         } else {
