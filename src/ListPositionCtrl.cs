@@ -139,6 +139,7 @@ public class ListPositionCtrl : MonoBehaviour
 
     // Update is called once per frame
     void Update () {
+        if (Input.touchCount > 0) storeFingerPosition(); else storeMousePosition();
     }
 
     void storeMousePosition()

@@ -330,7 +330,7 @@ public class UiScreenLobby : UiScreen
 
 
 
-        if( type == PhotonController.ChangePlayerStateType.Connection)
+        if( type == PhotonController.ChangePlayerStateType.Connected)
         {
 
             if (value == false)//not connected

@@ -1,0 +1,77 @@
+using UnityEngine;
+
+namespace Tween {
+
+    /// <summary>
+    /// Plays tweens together by group (Tween.group). Without a list it takes the tweens on its
+    /// object and its children. The calls without a group act on group 0.
+    /// </summary>
+    public class Player : MonoBehaviour {
+
+        public Tween[] tweens;
+
+        private Tween[] Tweens {
+            get {
+                if (tweens == null || tweens.Length == 0) {
+                    tweens = GetComponentsInChildren<Tween>(true);
+                }
+                return tweens;
+            }
+        }
+
+        public void Play() {
+            Play(0, true);
+        }
+
+        /// <summary>
+        /// fromStart: play the group from its start; otherwise on from where each tween stands.
+        /// </summary>
+        public void Play(int group, bool fromStart) {
+            foreach (Tween tween in Tweens) {
+                if (tween.group == group) {
+                    if (fromStart) {
+                        tween.Play();
+                    } else {
+                        tween.PlayForward();
+                    }
+                }
+            }
+        }
+
+        public void Stop(int group) {
+            foreach (Tween tween in Tweens) {
+                if (tween.group == group) {
+                    tween.Stop();
+                }
+            }
+        }
+
+        public void ResetToStart() {
+            foreach (Tween tween in Tweens) {
+                if (tween.group == 0) {
+                    tween.ResetToStart();
+                }
+            }
+        }
+
+        public void ResetToEnd() {
+            foreach (Tween tween in Tweens) {
+                if (tween.group == 0) {
+                    tween.ResetToEnd();
+                }
+            }
+        }
+
+        public void StopAllGroups() {
+            foreach (Tween tween in Tweens) {
+                tween.Stop();
+            }
+        }
+
+        public void ResetToStartAllGroups() {
+            foreach (Tween tween in Tweens) {
+                tween.ResetToStart();
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Bottom bar of the menu.
+/// </summary>
+public class UiBottom : MonoBehaviour {
+
+    public void ExecuteButtonShop() {
+        Singleton<AudioManager>.Instance.PlayUiClick();
+        Singleton<UiManager>.Instance.SwitchToScreen(UiManager.Screens.Shop, 0f);
+    }
+}

@@ -1,0 +1,114 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Shows one menu screen at a time and tells the current screen and both headers when the internet
+/// connection changes.
+/// </summary>
+public class UiManager : Singleton<UiManager> {
+
+    public enum Screens {
+        Play,
+        Pub,
+        Shop,
+        Player,
+        PlayerTree,
+        Lobby,
+        Game
+    }
+
+    public delegate void ScreenEventHandler(Screens screen);
+
+    public event ScreenEventHandler ScreenDeactivated = delegate { };
+    public event ScreenEventHandler ScreenActivated = delegate { };
+
+    public UiScreenGame screenGame;
+    public UiScreenLobby screenLobby;
+    public UiScreenPlay screenPlay;
+    public UiScreenPub screenPub;
+    public UiHeaderGame uiHeaderGame;
+    public UiBottom uiBottom;
+
+    /// <summary>
+    /// One screen per Screens value, in the enum's order (the named screens above included).
+    /// </summary>
+    [SerializeField] private UiScreen[] screens = null;
+    [SerializeField] private UiScreen screenOptions = null;
+
+    public Screens currentScreen { get; private set; }
+
+    // The headers start with the wifi icon hidden, that is online.
+    private bool isOnline = true;
+    private Coroutine pendingActivation;
+
+    /// <summary>
+    /// Only the Play screen stays shown; the others are hidden without their deactivation hooks.
+    /// </summary>
+    private void Start() {
+        currentScreen = Screens.Play;
+        for (int i = 0; i < screens.Length; i++) {
+            if (i != (int)currentScreen) {
+                screens[i].gameObject.SetActive(false);
+            }
+        }
+        screenOptions.gameObject.SetActive(false);
+        ActivateScreen(currentScreen);
+    }
+
+    private void Update() {
+        bool online = InternetConnectionStatus.IsInternetConnection();
+        if (online != isOnline) {
+            isOnline = online;
+            GetScreen(currentScreen).NotifyInternetConnectionChanged();
+            Singleton<UiHeader>.Instance.InternetChanged(online);
+            uiHeaderGame.InternetChanged(online);
+        }
+    }
+
+    public UiScreen GetScreen(Screens screen) {
+        return screens[(int)screen];
+    }
+
+    /// <summary>
+    /// The current screen is hidden at once (ScreenDeactivated); currentScreen names the new one
+    /// at once, and the new screen shows after the delay (ScreenActivated). A switch made during
+    /// the delay cancels the pending activation.
+    /// </summary>
+    public void SwitchToScreen(Screens screen, float delay) {
+        if (pendingActivation != null) {
+            StopCoroutine(pendingActivation);
+            pendingActivation = null;
+        }
+
+        UiScreen current = GetScreen(currentScreen);
+        if (current.gameObject.activeSelf) {
+            current.Deactivate();
+            ScreenDeactivated(currentScreen);
+        }
+
+        currentScreen = screen;
+        if (delay > 0f) {
+            pendingActivation = StartCoroutine(IE_ActivateScreen(screen, delay));
+        } else {
+            ActivateScreen(screen);
+        }
+    }
+
+    /// <summary>
+    /// Options open over the current screen, which stays current.
+    /// </summary>
+    public void ShowOptions() {
+        screenOptions.Activate();
+    }
+
+    IEnumerator IE_ActivateScreen(Screens screen, float delay) {
+        yield return new WaitForSeconds(delay);
+        pendingActivation = null;
+        ActivateScreen(screen);
+    }
+
+    private void ActivateScreen(Screens screen) {
+        GetScreen(screen).Activate();
+        ScreenActivated(screen);
+    }
+}

@@ -1,0 +1,328 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Backend;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Menu screens, the hero carousel, the refill popup and tweens (issue 6), run from the start's
+/// Menu scene (Loader, then Menu, against the backend stand-in).
+/// </summary>
+public class UiTests : IDisposable {
+
+    private const float Frame = 1f / 60f;
+
+    private readonly BackendServer backend = new BackendServer();
+    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "ui-tests-" + Guid.NewGuid().ToString("N"));
+    private UiManager ui;
+    private ListPositionCtrl carousel;
+    private GameSettings settings;
+
+    public UiTests() {
+        backend.Start();
+    }
+
+    public void Dispose() {
+        if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
+        EngineHost.Reset();
+        backend.Stop();
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+    }
+
+    /// <summary>A first start on the test's profile folder, run until the Menu shows the Play screen.</summary>
+    private void Menu() {
+        Directory.CreateDirectory(dataPath);
+        Application.persistentDataPath = dataPath;
+        Scenes.Register(backend.Url);
+        SceneManager.LoadScene("Loader");
+        Assert.True(EngineHost.RunUntil(() => !Singleton<UiManager>.IsNull, 600, Frame));
+        EngineHost.Step(Frame);
+        ui = Singleton<UiManager>.Instance;
+        carousel = ListPositionCtrl.Instance;
+        settings = Singleton<GameSettings>.Instance;
+    }
+
+    private static T Get<T>(object target, string field) {
+        return (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+    }
+
+    private List<string> RecordEvents() {
+        List<string> events = new List<string>();
+        ui.ScreenDeactivated += s => events.Add("off " + s);
+        ui.ScreenActivated += s => events.Add("on " + s);
+        return events;
+    }
+
+    private float Unit => carousel.unitPos_L.x;
+
+    private static float X(ListBox box) => box.transform.localPosition.x;
+
+    // (a)
+    [Fact]
+    public void ScreensSwitchWithTheirEvents() {
+        EngineHost.Reset();
+        Menu();
+        List<string> events = RecordEvents();
+        Assert.Equal(UiManager.Screens.Play, ui.currentScreen);
+
+        ui.SwitchToScreen(UiManager.Screens.Pub, 0f);
+
+        Assert.Equal(new[] { "off Play", "on Pub" }, events);
+        Assert.Equal(UiManager.Screens.Pub, ui.currentScreen);
+        Assert.False(ui.screenPlay.gameObject.activeSelf);
+        Assert.True(ui.screenPub.gameObject.activeSelf);
+    }
+
+    // (a)
+    [Fact]
+    public void HeaderButtonsOpenTheirScreensAndNothingOnTheLobby() {
+        EngineHost.Reset();
+        Menu();
+        UiHeader header = Singleton<UiHeader>.Instance;
+
+        header.ExecutePlayerSettings();
+        Assert.Equal(UiManager.Screens.Player, ui.currentScreen);
+        header.ExecutePlayerTree();
+        Assert.Equal(UiManager.Screens.PlayerTree, ui.currentScreen);
+        header.ExecuteCoins();
+        Assert.Equal(UiManager.Screens.Shop, ui.currentScreen);
+        Assert.True(ui.GetScreen(UiManager.Screens.Shop).gameObject.activeSelf);
+        header.ExecuteOptions();
+        Assert.True(Get<UiScreen>(ui, "screenOptions").gameObject.activeSelf);
+        GameObject stats = Get<GameObject>(header, "stats");
+        bool statsShown = !stats.activeSelf;
+        header.ExecuteStats();
+        Assert.Equal(statsShown, stats.activeSelf);
+
+        ui.SwitchToScreen(UiManager.Screens.Play, 0f);
+        ui.screenPlay.ExecutePlay();
+        List<string> events = RecordEvents();
+        header.ExecutePlayerSettings();
+        header.ExecuteMeats();
+        header.ExecuteStats();
+        Assert.Equal(UiManager.Screens.Lobby, ui.currentScreen);
+        Assert.Empty(events);
+        Assert.Equal(statsShown, stats.activeSelf);
+    }
+
+    // (a)
+    [Fact]
+    public void InternetChangeReachesBothHeaders() {
+        EngineHost.Reset();
+        Menu();
+        GameObject wifi = Get<GameObject>(Singleton<UiHeader>.Instance, "wifi");
+        GameObject gameWifi = Get<GameObject>(ui.uiHeaderGame, "wifi");
+
+        Application.internetReachability = NetworkReachability.NotReachable;
+        EngineHost.Step(Frame);
+        Assert.True(wifi.activeSelf);
+        Assert.True(gameWifi.activeSelf);
+
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        EngineHost.Step(Frame);
+        Assert.False(wifi.activeSelf);
+        Assert.False(gameWifi.activeSelf);
+    }
+
+    // (b)
+    [Fact]
+    public void PlayLeadsIntoTheLobbyWithTheSelectedHero() {
+        EngineHost.Reset();
+        Menu();
+        HeroSettings sprinter = settings.heroPreferences.heroSettings[1];
+        sprinter.isBought = true;
+        carousel.ClickRight();
+        Assert.Equal(1, ui.screenPlay.selectedHero);
+
+        ui.screenPlay.ExecutePlay();
+
+        PhotonController.RoomSettings room = Singleton<PhotonController>.Instance.roomSettings;
+        Assert.Equal(1, room.Hero);
+        Assert.Equal(sprinter.modelType, room.CharacterModelType);
+        Assert.Equal(sprinter.specialType, room.CharacterPowerUpType);
+        Assert.Equal(100, room.Bet);
+        Assert.Equal(0, room.Arena);
+        Assert.True(NetworkSettings.OFFLINE_MODE);
+        Assert.True(PhotonNetwork.offlineMode);
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.Equal(UiManager.Screens.Lobby, ui.currentScreen);
+        Assert.True(ui.screenLobby.gameObject.activeSelf);
+        Assert.Same(sprinter.image, Get<Image>(ui.screenLobby, "playerImage").sprite);
+        Assert.Equal(Functions.GetNumberFormat(100), Get<Text>(ui.screenLobby, "playerBet").text);
+    }
+
+    // (c)
+    [Fact]
+    public void DragAndButtonMoveTheCarouselAndSelectTheNextHero() {
+        EngineHost.Reset();
+        Menu();
+        ListBox[] boxes = carousel.listBoxes;
+        float pixelsPerUnit = Camera.main.pixelWidth / (2f * carousel.divideFactor);
+
+        // Press, drag left 0.8 of a box in four frames, release: the fling and the centring finish it.
+        Input.mousePosition = new Vector3(640f, 360f, 0f);
+        Input.SetMouseButton(0, true);
+        EngineHost.Step(Frame);
+        for (int i = 1; i <= 4; i++) {
+            Input.mousePosition = new Vector3(640f - 0.2f * pixelsPerUnit * i, 360f, 0f);
+            EngineHost.Step(Frame);
+        }
+        Input.SetMouseButton(0, false);
+        Assert.True(EngineHost.RunUntil(() => ui.screenPlay.selectedHero == 1, 120, Frame));
+        Assert.Equal(1, carousel.selected);
+        Assert.Equal(0f, X(boxes[2]), 3);
+        Assert.Equal(1, boxes[2].contentID);
+
+        carousel.ClickRight();
+        Assert.Equal(2, ui.screenPlay.selectedHero);
+        EngineHost.RunFrames(carousel.slidingFrames * 2, Frame);
+        Assert.Equal(-Unit, X(boxes[2]), 3);
+        Assert.Equal(2, boxes[0].contentID);
+        Assert.Equal(0f, X(boxes[0]), 3);
+    }
+
+    // (d)
+    [Fact]
+    public void RefillPopupShowsAfterAMatch() {
+        EngineHost.Reset();
+        Menu();
+        ui.screenPlay.ExecutePlay();
+        HeroSettings hero = settings.heroPreferences.heroSettings[0];
+        hero.stamina = 2;
+        hero.staminaRefillTime = DateTime.UtcNow.AddMinutes(5);
+        UiRefillPopup popup = Get<UiRefillPopup>(ui.screenLobby, "staminaDetails");
+        GameObject details = Get<GameObject>(ui.screenLobby, "staminaDetailsGO");
+        details.SetActive(false);
+
+        ui.screenLobby.ExecuteStaminaDetail();
+        Assert.False(details.activeSelf);
+        ui.screenLobby.PrepareAftermatch(true);
+        ui.screenLobby.ExecuteStaminaDetail();
+
+        Assert.True(details.activeSelf);
+        Assert.Equal("2/3", Get<Text>(popup, "staminaText").text);
+        Assert.Matches("^0[45]:[0-5][0-9]$", Get<Text>(popup, "refillTimeText").text);
+        ui.screenLobby.ExecuteOneStamina();
+        Assert.Equal("3/3", Get<Text>(popup, "staminaText").text);
+        Assert.Equal("FULL", Get<Text>(popup, "refillTimeText").text);
+    }
+
+    // (e)
+    [Fact]
+    public void TweensReachTheirEndValue() {
+        EngineHost.Reset();
+        GameObject go = new GameObject("Coin", typeof(Image));
+        Tween.Position move = go.AddComponent<Tween.Position>();
+        move.to = new Vector3(10f, 0f, 0f);
+        Tween.Alpha fade = go.AddComponent<Tween.Alpha>();
+        fade.group = 1;
+        Tween.Player player = go.AddComponent<Tween.Player>();
+
+        player.Play();
+        EngineHost.RunFrames(70, Frame);
+        Assert.Equal(new Vector3(10f, 0f, 0f), go.transform.localPosition);
+        Assert.False(move.isRunning);
+        Assert.Equal(1f, go.GetComponent<Image>().color.a);
+
+        player.Play(1, true);
+        Assert.Equal(0f, go.GetComponent<Image>().color.a);
+        EngineHost.RunFrames(70, Frame);
+        Assert.Equal(1f, go.GetComponent<Image>().color.a);
+        Assert.Equal(new Vector3(10f, 0f, 0f), go.transform.localPosition);
+    }
+
+    // Rule: the current screen goes at once, the new one comes after the delay; a new switch cancels it.
+    [Fact]
+    public void SwitchToScreenDeactivatesFirstAndActivatesAfterTheDelay() {
+        EngineHost.Reset();
+        Menu();
+        List<string> events = RecordEvents();
+
+        ui.SwitchToScreen(UiManager.Screens.Shop, 0.5f);
+        Assert.Equal(new[] { "off Play" }, events);
+        Assert.Equal(UiManager.Screens.Shop, ui.currentScreen);
+        EngineHost.RunFrames(20, Frame);
+        Assert.Equal(new[] { "off Play" }, events);
+        EngineHost.RunFrames(20, Frame);
+        Assert.Equal(new[] { "off Play", "on Shop" }, events);
+
+        ui.SwitchToScreen(UiManager.Screens.Pub, 0.5f);
+        ui.SwitchToScreen(UiManager.Screens.Player, 0f);
+        EngineHost.RunFrames(40, Frame);
+        Assert.Equal(new[] { "off Play", "on Shop", "off Shop", "on Player" }, events);
+        Assert.False(ui.screenPub.gameObject.activeSelf);
+    }
+
+    // Rule: the first online match comes after the first one, played offline.
+    [Fact]
+    public void APlayerWhoHasPlayedPlaysOnline() {
+        EngineHost.Reset();
+        Menu();
+        settings.saveData.stats.matchesPlayed = 1;
+
+        ui.screenPlay.ExecutePlay();
+
+        Assert.False(NetworkSettings.OFFLINE_MODE);
+        Assert.False(PhotonNetwork.offlineMode);
+        Assert.Equal(UiManager.Screens.Lobby, ui.currentScreen);
+    }
+
+    // Rule: the selection wraps at both ends, and a box leaving one end comes back at the other.
+    [Fact]
+    public void CarouselWrapsAtBothEnds() {
+        EngineHost.Reset();
+        Menu();
+        ListBox[] boxes = carousel.listBoxes;
+
+        carousel.ClickLeft();
+        Assert.Equal(2, ui.screenPlay.selectedHero);
+        EngineHost.RunFrames(carousel.slidingFrames * 2, Frame);
+        // The right box left past the right end and came back on the left, three heroes back.
+        Assert.Equal(-Unit, X(boxes[2]), 3);
+        Assert.Equal(1, boxes[2].contentID);
+        Assert.Equal(2, boxes[0].contentID);
+        Assert.Same(settings.heroPreferences.heroSettings[1].image, Get<Image>(boxes[2], "image").sprite);
+
+        carousel.ClickRight();
+        carousel.ClickRight();
+        Assert.Equal(1, ui.screenPlay.selectedHero);
+        EngineHost.RunFrames(carousel.slidingFrames * 2, Frame);
+        Assert.Equal(1, boxes[2].contentID);
+        Assert.Equal(0f, X(boxes[2]), 3);
+    }
+
+    // Rule: Once stops at its end; Loop starts again, and ends its pass once switched to Once.
+    [Fact]
+    public void LoopTweenStartsAgainWhereOnceStops() {
+        EngineHost.Reset();
+        Tween.Position once = new GameObject("Once").AddComponent<Tween.Position>();
+        Tween.Position loop = new GameObject("Loop").AddComponent<Tween.Position>();
+        int onceEnds = 0, loopEnds = 0;
+        once.onEventFinished += () => onceEnds++;
+        loop.onEventFinished += () => loopEnds++;
+        foreach (Tween.Position tp in new[] { once, loop }) {
+            tp.to = new Vector3(0f, 4f, 0f);
+            tp.duration = 0.5f;
+        }
+        loop.style = Tween.Tween.Style.Loop;
+        once.PlayForward();
+        loop.PlayForward();
+
+        EngineHost.RunFrames(45, Frame);
+        Assert.False(once.isRunning);
+        Assert.Equal(4f, once.transform.localPosition.y, 4);
+        Assert.True(loop.isRunning);
+        Assert.Equal(2f, loop.transform.localPosition.y, 3);
+        Assert.Equal(1, onceEnds);
+        Assert.Equal(1, loopEnds);
+
+        loop.style = Tween.Tween.Style.Once;
+        EngineHost.RunFrames(30, Frame);
+        Assert.False(loop.isRunning);
+        Assert.Equal(4f, loop.transform.localPosition.y, 4);
+        Assert.Equal(2, loopEnds);
+    }
+}
