@@ -397,7 +397,7 @@ public class GameMaster : Singleton<GameMaster> {
             if (winnerPhotonId == GetLocalPlayerPhotonId()) {
 
                 Singleton<AudioManager>.Instance.PlayUiOneShotSound ( AudioManager.SoundType.Win, 0, 0 );
-                Singleton<UiManager>.Instance.screenGame.ShowText ( MatchStatus.win );
+                Singleton<UiManager>.Instance.screenGame.ShowText ( MatchStatus.victory );
                 _isLocalPlayerWinner = true;
             } else {
 

@@ -144,7 +144,7 @@ public class PlayerNetwork : MonoBehaviour, IPunObservable
                             player.velocity = receivedVelocity;
                         
 
-                            PhysicsController.Instance.ClientRewind(player, receivedGameFrame);
+                            PhysicsController.Instance.ClientRewind(player, receivedGameFrame, false);
 
                         }
                         else
