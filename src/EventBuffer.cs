@@ -35,11 +35,13 @@ public class EventBuffer : MonoBehaviour
 	private void Awake()
 	{
 		print("Register event buffer");
+		PhotonNetwork.OnEventCall += DistributeEvents;
 		checkCoroutine = StartCoroutine(IE_CheckEventBuffer());
 	}
 
 	private void OnDestroy()
 	{
+		PhotonNetwork.OnEventCall -= DistributeEvents;
 		StopCoroutine(checkCoroutine);
 		checkCoroutine = null;
 	}
@@ -63,16 +65,17 @@ public class EventBuffer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Replay goes back through DistributeEvents, so on a client that is still not master each
-	/// event is appended again and the growing Count keeps the loop running.
+	/// Replay hands each buffered event straight to OnEventCall, then empties the buffer, so each
+	/// event is delivered once.
 	/// </summary>
 	private void ExecuteBufferedEvents()
 	{
 		Debug.Log("<color=yellow>Executing buffered events</color>");
 		for (int i = 0; i < eventBuffer.Count; i++)
 		{
-			DistributeEvents(eventBuffer[i].eventCode, eventBuffer[i].content, eventBuffer[i].senderID);
+			OnEventCall?.Invoke(eventBuffer[i].eventCode, eventBuffer[i].content, eventBuffer[i].senderID);
 		}
+		eventBuffer.Clear();
 	}
 
 	private IEnumerator IE_CheckEventBuffer()
