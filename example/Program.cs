@@ -15,8 +15,8 @@ public static class Program {
     private const int MaxFrames = 60 * 180;
 
     public static int Main() {
-        Application.persistentDataPath = Path.Combine(AppContext.BaseDirectory, "persistent");
-        BackendServer backend = new BackendServer();
+        Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "persistent")).FullName;
+        BackendServer backend = new BackendServer(null, Path.Combine(Application.persistentDataPath, "backend-players.json"));
         backend.Start(0);
         Scenes.Register(backend.Url);
 
@@ -28,7 +28,8 @@ public static class Program {
         bool inMenu = Run(ref frames, () => !Singleton<UiManager>.IsNull && Singleton<UiManager>.Instance.currentScreen == UiManager.Screens.Play);
         bool afterscreen = false;
         if(inMenu) {
-            Console.WriteLine("== Menu reached; pressing Play with the simple AI steering");
+            Console.WriteLine("== Menu reached with the profile: " + Profile());
+            Console.WriteLine("== Pressing Play with the simple AI steering");
             Singleton<UiManager>.Instance.screenPlay.ExecutePlay();
             Singleton<UiController>.Instance.ExecuteSimpleAi();
             bool played = Run(ref frames, () => Singleton<UiManager>.Instance.currentScreen == UiManager.Screens.Game);
@@ -45,11 +46,15 @@ public static class Program {
         EngineHost.Quit();
         backend.Stop();
 
-        SaveData save = Singleton<GameSettings>.Instance.saveData;
         Console.WriteLine("== Winner: " + winner);
-        Console.WriteLine("== Profile: coins " + save.player.coins + ", meats " + save.player.meats + ", matches played " + save.stats.matchesPlayed
-            + ", won " + save.stats.matchesWon + ", lost " + save.stats.matchesLost);
+        Console.WriteLine("== Profile: " + Profile());
         return 0;
+    }
+
+    private static string Profile() {
+        SaveData save = Singleton<GameSettings>.Instance.saveData;
+        return "coins " + save.player.coins + ", meats " + save.player.meats + ", matches played " + save.stats.matchesPlayed
+            + ", won " + save.stats.matchesWon + ", lost " + save.stats.matchesLost;
     }
 
     /// <summary>

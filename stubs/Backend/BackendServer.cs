@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 
@@ -37,6 +38,8 @@ namespace Backend {
 
         private readonly object gate = new object();
         private readonly Dictionary<int, Player> players = new Dictionary<int, Player>();
+        private static readonly JsonSerializerOptions playersFormat = new JsonSerializerOptions { IncludeFields = true };
+        private readonly string playersPath;
         private JsonObject settings;
         private HttpListener listener;
         private Thread thread;
@@ -45,8 +48,13 @@ namespace Backend {
         public string Url => "http://127.0.0.1:" + Port + "/";
         public int RequestCount { get; private set; }
 
-        public BackendServer(string settingsPath = null) {
+        /// <summary>With a playersPath the players are kept in that file, as a server's database keeps them.</summary>
+        public BackendServer(string settingsPath = null, string playersPath = null) {
             LoadSettings(settingsPath ?? DefaultSettingsPath);
+            this.playersPath = playersPath;
+            if(File.Exists(playersPath)) {
+                players = JsonSerializer.Deserialize<Dictionary<int, Player>>(File.ReadAllText(playersPath), playersFormat);
+            }
         }
 
         /// <summary>port 0 picks a free port; the chosen one is kept in Port / Url.</summary>
@@ -129,6 +137,9 @@ namespace Backend {
                 lock(gate) {
                     RequestCount++;
                     body = Answer(context.Request, ref status);
+                    if(playersPath != null) {
+                        File.WriteAllText(playersPath, JsonSerializer.Serialize(players, playersFormat));
+                    }
                 }
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
                 try {
