@@ -29,9 +29,5 @@ namespace ExitGames.Client.Photon
     /// <summary>The answer of the server to an operation.</summary>
     public class OperationResponse
     {
-        public byte OperationCode;
-        public short ReturnCode;
-        public string DebugMessage;
-        public Dictionary<byte, object> Parameters = new Dictionary<byte, object>();
     }
 }

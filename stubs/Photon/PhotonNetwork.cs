@@ -19,7 +19,7 @@ public static class PhotonNetwork
     /// <summary>Round trip to the in-process server when no lag is simulated, in milliseconds.</summary>
     private const int LoopbackRoundTripTime = 1;
 
-    private enum Stage { Disconnected, Connecting, OnMaster, Joining, InRoom, Leaving, Disconnecting }
+    private enum Stage { Disconnected, Connecting, OnMaster, Joining, InRoom, Disconnecting }
 
     public delegate void EventCallback(byte eventCode, object content, int senderId);
 
@@ -71,7 +71,7 @@ public static class PhotonNetwork
 
     public static bool connected {
         get {
-            return isOfflineMode || stage == Stage.OnMaster || stage == Stage.Joining || stage == Stage.InRoom || stage == Stage.Leaving;
+            return isOfflineMode || stage == Stage.OnMaster || stage == Stage.Joining || stage == Stage.InRoom;
         }
     }
 
@@ -90,10 +90,6 @@ public static class PhotonNetwork
     /// <summary>The players in the room, this one included, by ID (this one alone outside a room).</summary>
     public static PhotonPlayer[] playerList {
         get { return actors.OrderBy(p => p.ID).ToArray(); }
-    }
-
-    public static PhotonPlayer[] otherPlayers {
-        get { return playerList.Where(p => !p.IsLocal).ToArray(); }
     }
 
     public static bool isMasterClient {
@@ -260,27 +256,6 @@ public static class PhotonNetwork
         return true;
     }
 
-    public static bool LeaveRoom()
-    {
-        if (isOfflineMode) {
-            currentRoom = null;
-            SendMonoMessage("OnLeftRoom");
-            return true;
-        }
-        if (stage != Stage.InRoom) {
-            Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one. State: " + stage);
-            return false;
-        }
-        stage = Stage.Leaving;
-        Answer(Stage.Leaving, () => {
-            LeftRoomCleanup();
-            stage = Stage.Connecting;
-            SendMonoMessage("OnLeftRoom");
-            Answer(Stage.Connecting, ArriveOnMaster);
-        });
-        return true;
-    }
-
     public static void Disconnect()
     {
         if (isOfflineMode) {
@@ -435,7 +410,6 @@ public static class PhotonNetwork
                 if (isOfflineMode) ExecuteRpc(view, methodName, parameters, info);
                 else Answer(Stage.InRoom, () => ExecuteRpc(view, methodName, parameters, info));
                 break;
-            // Others and OthersBuffered: the other players have no client on this machine.
         }
     }
 
@@ -658,7 +632,7 @@ public class NetworkSimulationSet
 /// <summary>PUN's PhotonServerSettings asset.</summary>
 public class ServerSettings
 {
-    public enum HostingOption { NotSet, PhotonCloud, SelfHosted, OfflineMode, BestRegion }
+    public enum HostingOption { PhotonCloud, SelfHosted, OfflineMode }
 
     public HostingOption HostType = HostingOption.PhotonCloud;
     public string ServerAddress = "127.0.0.1";

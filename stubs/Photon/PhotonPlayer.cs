@@ -58,9 +58,4 @@ public class PhotonPlayer
         }
         return changed;
     }
-
-    public override string ToString()
-    {
-        return string.Format("#{0:00} '{1}'{2}", ID, NickName, IsMasterClient ? "(master)" : "");
-    }
 }

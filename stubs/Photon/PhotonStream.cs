@@ -29,10 +29,6 @@ public class PhotonStream
         get { return !write; }
     }
 
-    public int Count {
-        get { return write ? writeData.Count : readData.Length; }
-    }
-
     public void SendNext(object obj)
     {
         if (!write) {

@@ -1,7 +1,6 @@
 // Stand-in for Photon PUN classic (PhotonView, RPCs): plain in-process types; nothing leaves the
 // machine, so RPCs run on the components of this machine only.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>Marks a method that PhotonView.RPC may call by name.</summary>
@@ -13,10 +12,8 @@ public class PunRPC : Attribute
 public enum PhotonTargets
 {
     All,
-    Others,
     MasterClient,
     AllBuffered,
-    OthersBuffered,
     AllViaServer,
     AllBufferedViaServer
 }
@@ -28,27 +25,11 @@ public enum OwnershipOption
     Request
 }
 
-/// <summary>Who sent an RPC or serialized data, when (server time, seconds) and through which view.</summary>
+/// <summary>PUN's details of an RPC or serialized data (who sent it, when); the scripts read none of them.</summary>
 public struct PhotonMessageInfo
 {
-    private readonly int timeInt;
-    public readonly PhotonPlayer sender;
-    public readonly PhotonView photonView;
-
     public PhotonMessageInfo(PhotonPlayer player, int timestamp, PhotonView view)
     {
-        sender = player;
-        timeInt = timestamp;
-        photonView = view;
-    }
-
-    public double timestamp {
-        get { return (uint) timeInt / 1000.0; }
-    }
-
-    public override string ToString()
-    {
-        return string.Format("[PhotonMessageInfo: Sender='{1}' Senttime={0}]", timestamp, sender);
     }
 }
 
@@ -57,7 +38,6 @@ public class PhotonView : MonoBehaviour
 {
     public int ownerId;
     public OwnershipOption ownershipTransfer = OwnershipOption.Fixed;
-    public List<Component> ObservedComponents = new List<Component>();
 
     [SerializeField]
     private int viewIdField;
@@ -79,10 +59,6 @@ public class PhotonView : MonoBehaviour
         get { return ownerId != 0 && owner != null; }
     }
 
-    public bool isMine {
-        get { return ownerId == PhotonNetwork.player.ID || (!isOwnerActive && PhotonNetwork.isMasterClient); }
-    }
-
     public static PhotonView Get(Component component)
     {
         return component.GetComponent<PhotonView>();
@@ -102,10 +78,5 @@ public class PhotonView : MonoBehaviour
     public void RequestOwnership()
     {
         PhotonNetwork.RequestOwnership(this, ownerId);
-    }
-
-    public override string ToString()
-    {
-        return string.Format("View ({0}) {1}", viewID, this != null ? gameObject.name : "GO==null");
     }
 }

@@ -43,14 +43,6 @@ public interface IPunCallbacks
 
 public enum DisconnectCause
 {
-    ExceptionOnConnect = 1023,
-    Exception = 1026,
-    DisconnectByClientTimeout = 1040,
-    DisconnectByServerTimeout = 1041,
-    DisconnectByServerUserLimit = 1042,
-    DisconnectByServerLogic = 1043,
-    MaxCcuReached = 32757,
-    InvalidAuthentication = 32767
 }
 
 /// <summary>

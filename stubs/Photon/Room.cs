@@ -7,13 +7,7 @@ public class RoomInfo
 {
     public string Name { get; protected set; }
     public int MaxPlayers { get; protected set; }
-    public bool IsOpen { get; protected set; }
-    public bool IsVisible { get; protected set; }
     public Hashtable CustomProperties { get; protected set; }
-
-    public virtual int PlayerCount {
-        get { return 0; }
-    }
 }
 
 /// <summary>The room this client is in (PhotonNetwork.room).</summary>
@@ -27,33 +21,20 @@ public class Room : RoomInfo
         options = options ?? new RoomOptions();
         Name = roomName;
         MaxPlayers = options.MaxPlayers;
-        IsOpen = options.IsOpen;
-        IsVisible = options.IsVisible;
         CustomProperties = options.CustomRoomProperties == null ? new Hashtable() : new Hashtable(options.CustomRoomProperties);
         PropertiesListedInLobby = options.CustomRoomPropertiesForLobby ?? new string[0];
         ExpectedUsers = expectedUsers;
-    }
-
-    public override int PlayerCount {
-        get { return PhotonNetwork.playerList.Length; }
     }
 
     public void ClearExpectedUsers()
     {
         ExpectedUsers = new string[0];
     }
-
-    public override string ToString()
-    {
-        return string.Format("Room: '{0}' {1},{2} {3}/{4} players.", Name, IsVisible ? "visible" : "hidden", IsOpen ? "open" : "closed", PlayerCount, MaxPlayers);
-    }
 }
 
 public class RoomOptions
 {
     public byte MaxPlayers;
-    public bool IsOpen = true;
-    public bool IsVisible = true;
     public int EmptyRoomTtl;
     public Hashtable CustomRoomProperties;
     public string[] CustomRoomPropertiesForLobby = new string[0];
@@ -61,9 +42,6 @@ public class RoomOptions
 
 public class TypedLobby
 {
-    public string Name = string.Empty;
-
-    public static readonly TypedLobby Default = new TypedLobby();
 }
 
 public enum ReceiverGroup

@@ -13,8 +13,6 @@ namespace UnityEngine {
         public float inTangent;
         public float outTangent;
 
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
         public Keyframe(float time, float value, float inTangent, float outTangent) {
             this.time = time;
             this.value = value;
@@ -41,42 +39,6 @@ namespace UnityEngine {
                 sorted.Sort((a, b) => a.time.CompareTo(b.time));
                 m_Keys = sorted.ToArray();
             }
-        }
-
-        public int length {
-            get { return m_Keys.Length; }
-        }
-
-        public Keyframe this[int index] {
-            get { return m_Keys[index]; }
-        }
-
-        public int AddKey(float time, float value) {
-            int index = AddKey(new Keyframe(time, value));
-            if(index < 0) {
-                return index;
-            }
-            // smooth tangent through the neighbours, as Unity computes for a key added this way
-            Keyframe key = m_Keys[index];
-            Keyframe prev = m_Keys[Math.Max(index - 1, 0)];
-            Keyframe next = m_Keys[Math.Min(index + 1, m_Keys.Length - 1)];
-            float slope = next.time != prev.time ? (next.value - prev.value) / (next.time - prev.time) : 0f;
-            key.inTangent = slope;
-            key.outTangent = slope;
-            m_Keys[index] = key;
-            return index;
-        }
-
-        public int AddKey(Keyframe key) {
-            foreach(Keyframe k in m_Keys) {
-                if(k.time == key.time) {
-                    return -1;
-                }
-            }
-            List<Keyframe> list = new List<Keyframe>(m_Keys);
-            list.Add(key);
-            keys = list.ToArray();
-            return Array.FindIndex(m_Keys, k => k.time == key.time);
         }
 
         public float Evaluate(float time) {
@@ -108,14 +70,6 @@ namespace UnityEngine {
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
             float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) {
-            return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
         }
     }
 }

@@ -1,28 +1,13 @@
-// Stand-in for the Unity engine (UnityEngine): Application, SystemInfo, Screen, QualitySettings and the iOS
-// notification registration. Platform calls that would leave the process (OpenURL, notifications) are only
-// recorded.
+// Stand-in for the Unity engine (UnityEngine): Application, Screen, QualitySettings and the iOS
+// notification registration. Platform calls that would leave the process are only recorded (OpenURL) or
+// ignored (notifications).
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace UnityEngine {
 
-    public enum RuntimePlatform {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
-    }
-
     public enum NetworkReachability {
         NotReachable,
-        ReachableViaCarrierDataNetwork,
         ReachableViaLocalAreaNetwork
     }
 
@@ -41,24 +26,6 @@ namespace UnityEngine {
         public static bool isEditor {
             get { return false; }
         }
-
-        public static bool isPlaying {
-            get { return true; }
-        }
-
-        public static RuntimePlatform platform {
-            get {
-                if(RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) {
-                    return RuntimePlatform.WindowsPlayer;
-                }
-                return RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-            }
-        }
-
-        /// <summary>The game's version (settable by the host: the stand-in has no player settings).</summary>
-        public static string version { get; set; } = "1.0";
-
-        public static int targetFrameRate { get; set; } = -1;
 
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
@@ -79,25 +46,6 @@ namespace UnityEngine {
         internal static void Reset() {
             internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             lastOpenedURL = null;
-            targetFrameRate = -1;
-        }
-    }
-
-    public static class SystemInfo {
-
-        public static string deviceUniqueIdentifier {
-            get {
-                byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
-                return Convert.ToHexString(hash).ToLowerInvariant();
-            }
-        }
-
-        public static string deviceModel {
-            get { return "PC"; }
-        }
-
-        public static string operatingSystem {
-            get { return RuntimeInformation.OSDescription; }
         }
     }
 
@@ -111,17 +59,6 @@ namespace UnityEngine {
 
         public static int height {
             get { return s_Height; }
-        }
-
-        /// <summary>The host sets the screen size this way (default 1280x720).</summary>
-        public static void SetResolution(int width, int height, bool fullscreen) {
-            s_Width = width;
-            s_Height = height;
-        }
-
-        internal static void Reset() {
-            s_Width = 1280;
-            s_Height = 720;
         }
     }
 
@@ -157,7 +94,6 @@ namespace UnityEngine.iOS {
 
     [Flags]
     public enum NotificationType {
-        None = 0,
         Badge = 1,
         Sound = 2,
         Alert = 4
@@ -165,15 +101,6 @@ namespace UnityEngine.iOS {
 
     public static class NotificationServices {
 
-        /// <summary>Stand-in: the types last registered (nothing is shown).</summary>
-        public static NotificationType enabledNotificationTypes { get; private set; }
-
-        public static void RegisterForNotifications(NotificationType notificationTypes) {
-            enabledNotificationTypes = notificationTypes;
-        }
-
-        internal static void Reset() {
-            enabledNotificationTypes = NotificationType.None;
-        }
+        public static void RegisterForNotifications(NotificationType notificationTypes) { }
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine {
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
 
         [NonSerialized] private bool m_Playing;
         [NonSerialized] private double m_StartTime;
@@ -50,10 +49,6 @@ namespace UnityEngine {
         }
 
         public void Stop() {
-            m_Playing = false;
-        }
-
-        public void Pause() {
             m_Playing = false;
         }
 

@@ -10,10 +10,6 @@ namespace UnityEngine {
         public bool orthographic;
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        [SerializeField] private int m_PixelWidth;
-        [SerializeField] private int m_PixelHeight;
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
         public static Camera main {
@@ -28,15 +24,12 @@ namespace UnityEngine {
             }
         }
 
-        /// <summary>The screen width unless the host sets another.</summary>
         public int pixelWidth {
-            get { return m_PixelWidth > 0 ? m_PixelWidth : Screen.width; }
-            set { m_PixelWidth = value; }
+            get { return Screen.width; }
         }
 
         public int pixelHeight {
-            get { return m_PixelHeight > 0 ? m_PixelHeight : Screen.height; }
-            set { m_PixelHeight = value; }
+            get { return Screen.height; }
         }
 
         public float aspect {
@@ -63,21 +56,8 @@ namespace UnityEngine {
             return transform.position + transform.rotation * local;
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position) {
-            Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
-
         public Vector3 ScreenToWorldPoint(Vector3 position) {
             return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position) {
-            return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        }
-
-        public Vector3 ViewportToScreenPoint(Vector3 position) {
-            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
         }
     }
 }

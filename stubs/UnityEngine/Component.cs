@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Component, Behaviour and MonoBehaviour, with the script
-// lifecycle state (Awake/OnEnable/OnDisable), coroutines and Invoke.
+// lifecycle state (Awake/OnEnable/OnDisable) and coroutines.
 using System;
 using System.Collections;
 
@@ -28,11 +28,6 @@ namespace UnityEngine {
             }
         }
 
-        public string tag {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
         public bool CompareTag(string tag) {
             return m_GameObject.CompareTag(tag);
         }
@@ -41,16 +36,8 @@ namespace UnityEngine {
             return m_GameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type) {
-            return m_GameObject.GetComponent(type);
-        }
-
         public T[] GetComponents<T>() {
             return m_GameObject.GetComponents<T>();
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive = false) {
-            return m_GameObject.GetComponentInChildren<T>(includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
@@ -77,10 +64,6 @@ namespace UnityEngine {
 
         internal void SetEnabledSilently(bool value) {
             m_Enabled = value;
-        }
-
-        public bool isActiveAndEnabled {
-            get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; }
         }
     }
 
@@ -151,18 +134,6 @@ namespace UnityEngine {
             if(routine != null) {
                 routine.m_Done = true;
             }
-        }
-
-        public void StopCoroutine(IEnumerator routine) {
-            Core.StopCoroutine(this, routine);
-        }
-
-        public void StopAllCoroutines() {
-            Core.StopCoroutines(this);
-        }
-
-        public void Invoke(string methodName, float time) {
-            Core.ScheduleInvoke(this, methodName, time);
         }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine {
     public sealed class Coroutine : YieldInstruction {
 
         internal MonoBehaviour m_Owner;
-        internal IEnumerator m_Routine;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal object m_Waiting;      // what the coroutine waits on (null: the next frame)
         internal double m_ResumeTime;   // for WaitForSeconds
@@ -61,19 +60,6 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction {
-
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate) {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting {
-            get { return m_Predicate(); }
-        }
-    }
-
     /// <summary>
     /// A background operation (scene load/unload, web request); a coroutine yielding it waits until isDone.
     /// </summary>
@@ -87,10 +73,6 @@ namespace UnityEngine {
 
         public bool isDone {
             get { return Done; }
-        }
-
-        public float progress {
-            get { return Done ? 1f : 0f; }
         }
     }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine {
 
     public enum LogType {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -15,7 +14,6 @@ namespace UnityEngine {
     public interface ILogger {
         bool logEnabled { get; set; }
         void Log(LogType logType, object message);
-        void Log(object message);
         void LogException(Exception exception);
     }
 
@@ -33,10 +31,6 @@ namespace UnityEngine {
             lock(s_Lock) {
                 Console.Out.WriteLine(text);
             }
-        }
-
-        public void Log(object message) {
-            Log(LogType.Log, message);
         }
 
         public void LogException(Exception exception) {
@@ -60,19 +54,7 @@ namespace UnityEngine {
             s_Logger.Log(LogType.Log, message);
         }
 
-        public static void Log(object message, Object context) {
-            s_Logger.Log(LogType.Log, message);
-        }
-
-        public static void LogFormat(string format, params object[] args) {
-            s_Logger.Log(LogType.Log, string.Format(format, args));
-        }
-
         public static void LogWarning(object message) {
-            s_Logger.Log(LogType.Warning, message);
-        }
-
-        public static void LogWarning(object message, Object context) {
             s_Logger.Log(LogType.Warning, message);
         }
 
@@ -80,15 +62,7 @@ namespace UnityEngine {
             s_Logger.Log(LogType.Error, message);
         }
 
-        public static void LogError(object message, Object context) {
-            s_Logger.Log(LogType.Error, message);
-        }
-
         public static void LogException(Exception exception) {
-            s_Logger.LogException(exception);
-        }
-
-        public static void LogException(Exception exception, Object context) {
             s_Logger.LogException(exception);
         }
 

@@ -20,7 +20,7 @@ namespace UnityEngine {
 
         /// <summary>One frame: pending scene loads; Awake/OnEnable still pending; Start; FixedUpdate steps of
         /// Time.fixedDeltaTime from the accumulated frame time (WaitForFixedUpdate resumes after each);
-        /// Update; Invoke and coroutines; LateUpdate; end-of-frame coroutines; pending Destroy.</summary>
+        /// Update; coroutines; LateUpdate; end-of-frame coroutines; pending Destroy.</summary>
         public static void Step(float deltaTime) {
             if(s_InFrame) {
                 throw new InvalidOperationException("EngineHost.Step was called from inside a frame.");
@@ -33,7 +33,6 @@ namespace UnityEngine {
                 Core.RunStart();
                 Core.RunFixedSteps();
                 Core.RunMessage("Update");
-                Core.RunInvokes();
                 Core.RunCoroutines();
                 Core.RunMessage("LateUpdate");
                 Core.RunEndOfFrame();
@@ -66,11 +65,6 @@ namespace UnityEngine {
             return condition();
         }
 
-        /// <summary>OnApplicationPause(paused) to every live MonoBehaviour.</summary>
-        public static void Pause(bool paused) {
-            Core.Broadcast("OnApplicationPause", paused);
-        }
-
         /// <summary>OnApplicationQuit to every live MonoBehaviour; PlayerPrefs changes are saved, as Unity does on quit.</summary>
         public static void Quit() {
             HasQuit = true;
@@ -79,7 +73,7 @@ namespace UnityEngine {
         }
 
         /// <summary>For tests: destroys every object (OnDisable/OnDestroy run), forgets registered scenes, tags
-        /// and prefabs; Time, Input, Screen, quality level, reachability, Debug.logger.logEnabled back to their
+        /// and prefabs; Time, Input, quality level, reachability, Debug.logger.logEnabled back to their
         /// defaults; the PlayerPrefs cache is dropped (unsaved changes are lost).</summary>
         public static void Reset() {
             if(s_InFrame) {
@@ -91,9 +85,7 @@ namespace UnityEngine {
             Input.Reset();
             PlayerPrefs.DropCache();
             Application.Reset();
-            Screen.Reset();
             QualitySettings.Reset();
-            iOS.NotificationServices.Reset();
             Debug.unityLogger.logEnabled = true;
             HasQuit = false;
         }
@@ -195,9 +187,7 @@ namespace UnityEngine {
 
         private sealed class Timed {
             public Object target;
-            public string method;
             public double time;
-            public int frame;
         }
 
         private static readonly string[] s_BuiltinTags = { "Untagged", "Respawn", "Finish", "EditorOnly", "MainCamera", "Player", "GameController" };
@@ -210,7 +200,6 @@ namespace UnityEngine {
         private static readonly List<GameObject> s_Assets = new List<GameObject>();
         private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         private static readonly List<Timed> s_Destroys = new List<Timed>();
-        private static readonly List<Timed> s_Invokes = new List<Timed>();
         private static readonly Dictionary<Type, Dictionary<(string, int), MethodInfo>> s_Methods = new Dictionary<Type, Dictionary<(string, int), MethodInfo>>();
 
         // ---------------------------------------------------------------- registry
@@ -342,10 +331,6 @@ namespace UnityEngine {
             return found;
         }
 
-        internal static bool HasMethod(MonoBehaviour target, string name) {
-            return FindMethod(target.GetType(), name, 0) != null;
-        }
-
         /// <summary>Calls the named message if the script has it; an exception is logged (as Unity does), not thrown.</summary>
         internal static object SendMessage(MonoBehaviour target, string name, params object[] args) {
             MethodInfo method = FindMethod(target.GetType(), name, args.Length);
@@ -417,19 +402,11 @@ namespace UnityEngine {
         // ---------------------------------------------------------------- coroutines
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine) {
-            Coroutine c = new Coroutine { m_Owner = owner, m_Routine = routine };
+            Coroutine c = new Coroutine { m_Owner = owner };
             c.m_Stack.Push(routine);
             s_Coroutines.Add(c);
             Advance(c);
             return c;
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine) {
-            foreach(Coroutine c in s_Coroutines) {
-                if(c.m_Owner == owner && c.m_Routine == routine) {
-                    c.m_Done = true;
-                }
-            }
         }
 
         internal static void StopCoroutines(MonoBehaviour owner) {
@@ -531,28 +508,6 @@ namespace UnityEngine {
             }
         }
 
-        // ---------------------------------------------------------------- Invoke
-
-        internal static void ScheduleInvoke(MonoBehaviour target, string method, float delay) {
-            s_Invokes.Add(new Timed { target = target, method = method, time = Time.s_Time + delay, frame = Time.frameCount });
-        }
-
-        internal static void RunInvokes() {
-            foreach(Timed invoke in s_Invokes.ToArray()) {
-                if(invoke.target.m_Destroyed) {
-                    s_Invokes.Remove(invoke);
-                } else if(invoke.frame < Time.frameCount && Time.s_Time >= invoke.time - 1e-5) {
-                    s_Invokes.Remove(invoke);
-                    MonoBehaviour mb = (MonoBehaviour)invoke.target;
-                    if(HasMethod(mb, invoke.method)) {
-                        SendMessage(mb, invoke.method);
-                    } else {
-                        Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + invoke.method + " couldn't be called.");
-                    }
-                }
-            }
-        }
-
         // ---------------------------------------------------------------- destruction
 
         internal static void ScheduleDestroy(Object target, float delay) {
@@ -648,7 +603,7 @@ namespace UnityEngine {
 
         // ---------------------------------------------------------------- Instantiate
 
-        internal static Object Instantiate(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation) {
+        internal static Object Instantiate(Object original, Transform parent) {
             if(original == null) {
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
@@ -670,9 +625,6 @@ namespace UnityEngine {
             if(parent != null) {
                 copy.m_Scene = parent.gameObject.Root.m_Scene;
                 copy.transform.SetParent(parent, false);
-            } else if(placed) {
-                copy.transform.position = position;
-                copy.transform.rotation = rotation;
             }
             RefreshTree(copy);
             return remap[original];
@@ -689,8 +641,6 @@ namespace UnityEngine {
                 RectTransform rect = (RectTransform)transform;
                 rect.m_SizeDelta = sourceRect.m_SizeDelta;
                 rect.m_Pivot = sourceRect.m_Pivot;
-                rect.m_AnchorMin = sourceRect.m_AnchorMin;
-                rect.m_AnchorMax = sourceRect.m_AnchorMax;
             }
             GameObject go = new GameObject(source.name, transform);
             go.m_ActiveSelf = source.m_ActiveSelf;
@@ -751,7 +701,6 @@ namespace UnityEngine {
             s_Assets.Clear();
             s_Coroutines.Clear();
             s_Destroys.Clear();
-            s_Invokes.Clear();
             tags.Clear();
             tags.UnionWith(s_BuiltinTags);
         }

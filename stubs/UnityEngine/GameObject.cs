@@ -15,8 +15,6 @@ namespace UnityEngine {
         internal SceneData m_Scene;
         internal string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) {
             this.name = name;
             Core.RegisterGameObject(this);
@@ -53,16 +51,8 @@ namespace UnityEngine {
             }
         }
 
-        public GameObject gameObject {
-            get { return this; }
-        }
-
         public Transform transform {
             get { return m_Transform; }
-        }
-
-        public Scene scene {
-            get { return new Scene(Root.m_Scene); }
         }
 
         internal GameObject Root {
@@ -150,11 +140,6 @@ namespace UnityEngine {
             return result.ToArray();
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) {
-            T[] all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default(T);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
             List<T> result = new List<T>();
             CollectInChildren(this, includeInactive, result);
@@ -198,10 +183,8 @@ namespace UnityEngine {
                 return null;
             }
             foreach(RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-                foreach(Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 }) {
-                    if(required != null && GetComponent(required) == null) {
-                        AddComponent(required);
-                    }
+                if(require.m_Type0 != null && GetComponent(require.m_Type0) == null) {
+                    AddComponent(require.m_Type0);
                 }
             }
             Component component = (Component)Activator.CreateInstance(type, true);

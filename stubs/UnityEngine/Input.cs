@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): Input. There is no device: the host sets keys, mouse buttons,
-// the mouse position and touches; a state holds until changed, and the Down/Up variants are true during the
-// first frame after the change.
+// Stand-in for the Unity engine (UnityEngine): Input. There is no device: the host sets keys, mouse buttons
+// and the mouse position (there are no touches); a state holds until changed, and the Down/Up variants are
+// true during the first frame after the change.
 using System;
 using System.Collections.Generic;
 
@@ -46,10 +46,6 @@ namespace UnityEngine {
             get { return s_Touches.Length; }
         }
 
-        public static Touch[] touches {
-            get { return (Touch[])s_Touches.Clone(); }
-        }
-
         public static Touch GetTouch(int index) {
             if(index < 0 || index >= s_Touches.Length) {
                 throw new ArgumentException("Index out of bounds.");
@@ -79,16 +75,10 @@ namespace UnityEngine {
             SetKey((KeyCode)(MouseBase + button), held);
         }
 
-        /// <summary>Host: the touches of the coming frames (none when called without arguments).</summary>
-        public static void SetTouches(params Touch[] touches) {
-            s_Touches = touches == null ? new Touch[0] : (Touch[])touches.Clone();
-        }
-
         internal static void Reset() {
             s_Held.Clear();
             s_DownFrame.Clear();
             s_UpFrame.Clear();
-            s_Touches = new Touch[0];
             mousePosition = Vector3.zero;
         }
     }
@@ -96,43 +86,17 @@ namespace UnityEngine {
     public enum TouchPhase {
         Began,
         Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Ended
     }
 
     public struct Touch {
 
-        public int fingerId { get; set; }
         public TouchPhase phase { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public int tapCount { get; set; }
     }
 
     public enum KeyCode {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-        KeypadEnter = 271,
-        UpArrow = 273,
-        DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303,
-        LeftShift = 304,
-        RightControl = 305,
-        LeftControl = 306,
-        RightAlt = 307,
-        LeftAlt = 308,
-        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
+        A = 97, D = 100, P = 112, Q, R, T = 116,
+        Mouse0 = 323
     }
 }

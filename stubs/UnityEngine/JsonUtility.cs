@@ -1,33 +1,15 @@
-// Stand-in for the Unity engine (UnityEngine): JsonUtility, with Unity's rules (the serialized fields of
-// Serialization.cs: public and [SerializeField] fields, arrays, lists, nested [Serializable] classes/structs;
-// enums as numbers; no top-level arrays or primitives), written with System.Text.Json.
+// Stand-in for the Unity engine (UnityEngine): JsonUtility (reading only), with Unity's rules (the serialized
+// fields of Serialization.cs: public and [SerializeField] fields, arrays, lists, nested [Serializable]
+// classes/structs; enums as numbers; no top-level arrays or primitives), read with System.Text.Json.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine {
 
     public static class JsonUtility {
-
-        public static string ToJson(object obj) {
-            return ToJson(obj, false);
-        }
-
-        public static string ToJson(object obj, bool prettyPrint) {
-            if(obj == null) {
-                return "";
-            }
-            using(MemoryStream stream = new MemoryStream()) {
-                using(Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint })) {
-                    WriteObject(writer, obj, 0);
-                }
-                return Encoding.UTF8.GetString(stream.ToArray());
-            }
-        }
 
         public static T FromJson<T>(string json) {
             return (T)FromJson(json, typeof(T));
@@ -53,61 +35,6 @@ namespace UnityEngine {
                 object result = Serialization.CreateInstance(type);
                 ReadFields(document.RootElement, result);
                 return result;
-            }
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) {
-            using(JsonDocument document = JsonDocument.Parse(json)) {
-                ReadFields(document.RootElement, objectToOverwrite);
-            }
-        }
-
-        // ---------------------------------------------------------------- writing
-
-        private static void WriteObject(Utf8JsonWriter writer, object obj, int depth) {
-            writer.WriteStartObject();
-            foreach(FieldInfo f in Serialization.SerializedFields(obj.GetType())) {
-                writer.WritePropertyName(f.Name);
-                WriteValue(writer, f.GetValue(obj), f.FieldType, depth + 1);
-            }
-            writer.WriteEndObject();
-        }
-
-        private static void WriteValue(Utf8JsonWriter writer, object value, Type type, int depth) {
-            if(type == typeof(string)) {
-                writer.WriteStringValue((string)value ?? "");
-            } else if(type == typeof(bool)) {
-                writer.WriteBooleanValue((bool)value);
-            } else if(type.IsEnum) {
-                writer.WriteNumberValue(Convert.ToInt64(value));
-            } else if(type == typeof(float)) {
-                writer.WriteNumberValue((float)value);
-            } else if(type == typeof(double)) {
-                writer.WriteNumberValue((double)value);
-            } else if(type == typeof(char)) {
-                writer.WriteNumberValue((char)value);
-            } else if(type == typeof(ulong)) {
-                writer.WriteNumberValue((ulong)value);
-            } else if(type.IsPrimitive) {
-                writer.WriteNumberValue(Convert.ToInt64(value));
-            } else if(typeof(Object).IsAssignableFrom(type)) {
-                writer.WriteStartObject();
-                writer.WriteNumber("instanceID", value is Object && (Object)value != null ? ((Object)value).GetInstanceID() : 0);
-                writer.WriteEndObject();
-            } else if(type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))) {
-                Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-                writer.WriteStartArray();
-                if(value != null) {
-                    foreach(object item in (IEnumerable)value) {
-                        WriteValue(writer, item, element, depth + 1);
-                    }
-                }
-                writer.WriteEndArray();
-            } else if(depth > 10) {
-                writer.WriteStartObject();
-                writer.WriteEndObject();
-            } else {
-                WriteObject(writer, value ?? Serialization.CreateInstance(type), depth);
             }
         }
 

@@ -2,7 +2,6 @@
 // HttpClient in the background; the frame loop never blocks), WWWForm and Ping (a real ICMP ping in the
 // background).
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.NetworkInformation;
@@ -39,7 +38,6 @@ namespace UnityEngine {
         private int m_Time = -1;
 
         public Ping(string address) {
-            ip = address;
             Background.Started();
             Task.Run(() => {
                 int result = -1;
@@ -59,8 +57,6 @@ namespace UnityEngine {
             });
         }
 
-        public string ip { get; private set; }
-
         public bool isDone {
             get { return m_Done; }
         }
@@ -69,8 +65,6 @@ namespace UnityEngine {
         public int time {
             get { return m_Done ? m_Time : -1; }
         }
-
-        public void DestroyPing() { }
     }
 }
 
@@ -79,10 +73,6 @@ namespace UnityEngine.Networking {
     public class DownloadHandler {
 
         internal byte[] m_Data;
-
-        public byte[] data {
-            get { return m_Data; }
-        }
 
         public string text {
             get { return m_Data == null ? "" : Encoding.UTF8.GetString(m_Data); }
@@ -106,7 +96,6 @@ namespace UnityEngine.Networking {
             Timeout = Timeout.InfiniteTimeSpan
         };
 
-        private readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         private byte[] m_Body;
         private string m_ContentType;
         private CancellationTokenSource m_Cancel;
@@ -145,23 +134,6 @@ namespace UnityEngine.Networking {
             return request;
         }
 
-        /// <summary>Sends postData as it is (UTF-8), with Content-Type application/x-www-form-urlencoded unless
-        /// SetRequestHeader sets another.</summary>
-        public static UnityWebRequest Post(string uri, string postData) {
-            UnityWebRequest request = new UnityWebRequest(uri, "POST");
-            request.m_Body = Encoding.UTF8.GetBytes(postData ?? "");
-            request.m_ContentType = "application/x-www-form-urlencoded";
-            return request;
-        }
-
-        public void SetRequestHeader(string name, string value) {
-            if(string.Equals(name, "Content-Type", StringComparison.OrdinalIgnoreCase)) {
-                m_ContentType = value;
-            } else {
-                m_Headers[name] = value;
-            }
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest() {
             UnityWebRequestAsyncOperation operation = new UnityWebRequestAsyncOperation { webRequest = this };
             if(m_Cancel != null) {
@@ -169,9 +141,6 @@ namespace UnityEngine.Networking {
             }
             m_Cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
             HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url);
-            foreach(KeyValuePair<string, string> header in m_Headers) {
-                message.Headers.TryAddWithoutValidation(header.Key, header.Value);
-            }
             if(m_Body != null) {
                 message.Content = new ByteArrayContent(m_Body);
                 if(m_ContentType != null) {

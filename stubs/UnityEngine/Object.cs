@@ -27,10 +27,6 @@ namespace UnityEngine {
             set { m_Name = value; }
         }
 
-        public int GetInstanceID() {
-            return m_InstanceId;
-        }
-
         // ---------------------------------------------------------------- fake null
 
         private static bool IsNull(Object o) {
@@ -47,10 +43,6 @@ namespace UnityEngine {
 
         public static bool operator !=(Object a, Object b) {
             return !(a == b);
-        }
-
-        public static implicit operator bool(Object o) {
-            return !IsNull(o);
         }
 
         public override bool Equals(object other) {
@@ -71,16 +63,8 @@ namespace UnityEngine {
 
         // ---------------------------------------------------------------- instantiate
 
-        public static T Instantiate<T>(T original) where T : Object {
-            return (T)Core.Instantiate(original, null, false, Vector3.zero, Quaternion.identity);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object {
-            return (T)Core.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
-            return (T)Core.Instantiate(original, null, true, position, rotation);
+            return (T)Core.Instantiate(original, parent);
         }
 
         // ---------------------------------------------------------------- destroy
@@ -94,13 +78,6 @@ namespace UnityEngine {
                 return;
             }
             Core.ScheduleDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj) {
-            if(IsNull(obj)) {
-                return;
-            }
-            Core.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target) {

@@ -14,10 +14,7 @@ namespace UnityEngine.SceneManagement {
 
     internal sealed class SceneData {
 
-        private static int nextHandle;
-
         public readonly string name;
-        public readonly int handle = ++nextHandle;
         public bool loaded;
 
         public SceneData(string name) {
@@ -40,31 +37,6 @@ namespace UnityEngine.SceneManagement {
         public bool isLoaded {
             get { return m_Data != null && m_Data.loaded; }
         }
-
-        public int handle {
-            get { return m_Data == null ? 0 : m_Data.handle; }
-        }
-
-        public bool IsValid() {
-            return m_Data != null;
-        }
-
-        public GameObject[] GetRootGameObjects() {
-            List<GameObject> roots = new List<GameObject>();
-            if(m_Data != null) {
-                foreach(GameObject go in Core.objects) {
-                    if(!go.m_Destroyed && go.transform.m_Parent == null && go.m_Scene == m_Data) {
-                        roots.Add(go);
-                    }
-                }
-            }
-            return roots.ToArray();
-        }
-
-        public static bool operator ==(Scene a, Scene b) { return a.m_Data == b.m_Data; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Data != b.m_Data; }
-        public override bool Equals(object other) { return other is Scene && ((Scene)other).m_Data == m_Data; }
-        public override int GetHashCode() { return handle; }
     }
 
     public static class SceneManager {
@@ -90,10 +62,6 @@ namespace UnityEngine.SceneManagement {
             s_Builders[name] = build;
         }
 
-        public static int sceneCount {
-            get { return s_Scenes.Count; }
-        }
-
         public static Scene GetActiveScene() {
             return new Scene(ActiveSceneData());
         }
@@ -115,28 +83,12 @@ namespace UnityEngine.SceneManagement {
             return new Scene(null);
         }
 
-        public static Scene GetSceneAt(int index) {
-            return new Scene(s_Scenes[index]);
-        }
-
         public static void LoadScene(string sceneName) {
             LoadScene(sceneName, LoadSceneMode.Single);
         }
 
         public static void LoadScene(string sceneName, LoadSceneMode mode) {
             Request(sceneName, mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
-            return Request(sceneName, mode);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
         }
 
         /// <summary>Destroys the scene's objects at once (OnDisable/OnDestroy run) and returns a done operation.</summary>

@@ -6,10 +6,8 @@ namespace UnityEngine {
 
         internal static double s_Time;            // scaled game time at the current frame
         internal static double s_FixedTime;       // time of the last fixed step
-        internal static double s_RealTime;        // sum of unscaled frame times
         internal static double s_FixedAccumulator;
         internal static float s_DeltaTime;
-        internal static float s_UnscaledDeltaTime;
         internal static int s_FrameCount;
         internal static bool s_InFixedStep;
         private static float s_FixedDeltaTime = 0.02f;
@@ -28,22 +26,6 @@ namespace UnityEngine {
             set { s_FixedDeltaTime = value < 0.0001f ? 0.0001f : value; }
         }
 
-        public static float fixedTime {
-            get { return (float)s_FixedTime; }
-        }
-
-        public static float unscaledDeltaTime {
-            get { return s_UnscaledDeltaTime; }
-        }
-
-        public static float unscaledTime {
-            get { return (float)s_RealTime; }
-        }
-
-        public static float realtimeSinceStartup {
-            get { return (float)s_RealTime; }
-        }
-
         public static int frameCount {
             get { return s_FrameCount; }
         }
@@ -52,16 +34,14 @@ namespace UnityEngine {
 
         internal static void BeginFrame(float frameTime) {
             s_FrameCount++;
-            s_UnscaledDeltaTime = frameTime;
             s_DeltaTime = frameTime * timeScale;
             s_Time += s_DeltaTime;
-            s_RealTime += frameTime;
             s_FixedAccumulator += s_DeltaTime;
         }
 
         internal static void Reset() {
-            s_Time = s_FixedTime = s_RealTime = s_FixedAccumulator = 0;
-            s_DeltaTime = s_UnscaledDeltaTime = 0f;
+            s_Time = s_FixedTime = s_FixedAccumulator = 0;
+            s_DeltaTime = 0f;
             s_FrameCount = 0;
             s_InFixedStep = false;
             s_FixedDeltaTime = 0.02f;

@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): Transform (hierarchy, local and world position / rotation /
 // scale) and RectTransform (the UI variant with a size).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
 
-    public class Transform : Component, IEnumerable {
+    public class Transform : Component {
 
         internal Transform m_Parent;
         internal readonly List<Transform> m_Children = new List<Transform>();
@@ -19,11 +18,6 @@ namespace UnityEngine {
 
         public Transform parent {
             get { return m_Parent; }
-            set { SetParent(value, true); }
-        }
-
-        public Transform root {
-            get { return gameObject.Root.transform; }
         }
 
         public void SetParent(Transform newParent) {
@@ -108,23 +102,6 @@ namespace UnityEngine {
             return current;
         }
 
-        public int GetSiblingIndex() {
-            return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index) {
-            if(m_Parent == null) {
-                return;
-            }
-            List<Transform> siblings = m_Parent.m_Children;
-            siblings.Remove(this);
-            siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
-        }
-
-        public IEnumerator GetEnumerator() {
-            return m_Children.ToArray().GetEnumerator();
-        }
-
         // ---------------------------------------------------------------- local and world values
 
         public Vector3 localPosition {
@@ -142,11 +119,6 @@ namespace UnityEngine {
             set { m_LocalScale = value; }
         }
 
-        public Vector3 localEulerAngles {
-            get { return m_LocalRotation.eulerAngles; }
-            set { m_LocalRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 position {
             get { return m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition); }
             set { m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value); }
@@ -159,7 +131,6 @@ namespace UnityEngine {
 
         public Vector3 eulerAngles {
             get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
         }
 
         public Vector3 lossyScale {
@@ -176,14 +147,6 @@ namespace UnityEngine {
             get { return rotation * Vector3.forward; }
         }
 
-        public Vector3 right {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up {
-            get { return rotation * Vector3.up; }
-        }
-
         public Vector3 TransformPoint(Vector3 point) {
             Vector3 p = m_LocalRotation * Vector3.Scale(m_LocalScale, point) + m_LocalPosition;
             return m_Parent == null ? p : m_Parent.TransformPoint(p);
@@ -195,31 +158,8 @@ namespace UnityEngine {
             return new Vector3(Div(p.x, m_LocalScale.x), Div(p.y, m_LocalScale.y), Div(p.z, m_LocalScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 direction) {
-            return rotation * direction;
-        }
-
         public void Rotate(Vector3 eulers) {
             m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers);
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) {
-            Rotate(new Vector3(xAngle, yAngle, zAngle));
-        }
-
-        public void Translate(Vector3 translation) {
-            position += rotation * translation;
-        }
-
-        public void LookAt(Vector3 worldPosition) {
-            Vector3 direction = worldPosition - position;
-            if(direction.sqrMagnitude > 0f) {
-                rotation = Quaternion.LookRotation(direction, Vector3.up);
-            }
-        }
-
-        public void LookAt(Transform target) {
-            LookAt(target.position);
         }
 
         private static float Div(float a, float b) {
@@ -235,8 +175,6 @@ namespace UnityEngine {
 
         internal Vector2 m_SizeDelta = new Vector2(100f, 100f);
         internal Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
-        internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchoredPosition {
             get { return new Vector2(localPosition.x, localPosition.y); }
@@ -248,44 +186,12 @@ namespace UnityEngine {
             set { m_SizeDelta = value; }
         }
 
-        public Vector2 pivot {
-            get { return m_Pivot; }
-            set { m_Pivot = value; }
-        }
-
-        public Vector2 anchorMin {
-            get { return m_AnchorMin; }
-            set { m_AnchorMin = value; }
-        }
-
-        public Vector2 anchorMax {
-            get { return m_AnchorMax; }
-            set { m_AnchorMax = value; }
-        }
-
         public Rect rect {
             get { return new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y); }
         }
 
-        public Vector2 offsetMin {
-            get { return anchoredPosition - new Vector2(m_SizeDelta.x * m_Pivot.x, m_SizeDelta.y * m_Pivot.y); }
-            set {
-                Vector2 max = offsetMax;
-                SetOffsets(value, max);
-            }
-        }
-
         public Vector2 offsetMax {
             get { return anchoredPosition + new Vector2(m_SizeDelta.x * (1f - m_Pivot.x), m_SizeDelta.y * (1f - m_Pivot.y)); }
-            set {
-                Vector2 min = offsetMin;
-                SetOffsets(min, value);
-            }
-        }
-
-        private void SetOffsets(Vector2 min, Vector2 max) {
-            m_SizeDelta = max - min;
-            anchoredPosition = new Vector2(min.x + m_SizeDelta.x * m_Pivot.x, min.y + m_SizeDelta.y * m_Pivot.y);
         }
     }
 }

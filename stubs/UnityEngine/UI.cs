@@ -1,52 +1,15 @@
 // Stand-in for the Unity engine (UnityEngine.UI, UnityEngine.EventSystems, UnityEngine.Events and the UI
-// parts of UnityEngine): Text, Image, Button, Selectable, CanvasGroup, Sprite and UnityEvent. Nothing is
+// parts of UnityEngine): Text, Image, Button, Selectable, CanvasGroup, Sprite and UnityAction. Nothing is
 // drawn; the components hold the state the scripts set and read.
-using System;
-using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events {
 
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
-    [Serializable]
-    public class UnityEvent {
-
-        [NonSerialized] private readonly List<UnityAction> m_Calls = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-
-        public void Invoke() {
-            foreach(UnityAction call in m_Calls.ToArray()) {
-                call();
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0> {
-
-        [NonSerialized] private readonly List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-
-        public void Invoke(T0 arg0) {
-            foreach(UnityAction<T0> call in m_Calls.ToArray()) {
-                call(arg0);
-            }
-        }
-    }
 }
 
 namespace UnityEngine.EventSystems {
 
-    /// <summary>Base of the UI components.</summary>
     public abstract class UIBehaviour : MonoBehaviour { }
 }
 
@@ -63,8 +26,6 @@ namespace UnityEngine {
     public sealed class CanvasGroup : Behaviour {
 
         public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }
 
@@ -88,30 +49,16 @@ namespace UnityEngine.UI {
     public class Text : Graphic {
 
         [SerializeField] private string m_Text = "";
-        [SerializeField] private int m_FontSize = 14;
 
         public virtual string text {
             get { return m_Text; }
             set { m_Text = value ?? ""; }
         }
-
-        public int fontSize {
-            get { return m_FontSize; }
-            set { m_FontSize = value; }
-        }
     }
 
     public class Image : Graphic {
 
-        public enum Type {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
-        }
-
         [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private Type m_Type;
         [SerializeField] private float m_FillAmount = 1f;
 
         public Sprite sprite {
@@ -119,17 +66,11 @@ namespace UnityEngine.UI {
             set { m_Sprite = value; }
         }
 
-        public Type type {
-            get { return m_Type; }
-            set { m_Type = value; }
-        }
-
         public float fillAmount {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
         }
 
-        /// <summary>Sizes the rect to the sprite's size.</summary>
         public void SetNativeSize() {
             if(m_Sprite != null && rectTransform != null) {
                 rectTransform.sizeDelta = m_Sprite.rect.size;
@@ -148,15 +89,5 @@ namespace UnityEngine.UI {
     }
 
     public class Button : Selectable {
-
-        [Serializable]
-        public class ButtonClickedEvent : Events.UnityEvent { }
-
-        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick {
-            get { return m_OnClick; }
-            set { m_OnClick = value; }
-        }
     }
 }
