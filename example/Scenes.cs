@@ -120,6 +120,7 @@ public static class Scenes {
         Child<Text>(stats, "AvgPing");
         Child<Text>(stats, "HPing");
         debug.uiNetworkStatsPrefab = EngineHost.MakePrefab(stats);
+        debug.gameObject.AddComponent<PhotonLagSimulationGui>();
         Blank.Fill(debug);
 
         GameObject carousel = new GameObject("Carousel", typeof(RectTransform));

@@ -19,11 +19,8 @@ public class MatchPhysicsTests {
     /// GameMaster that only gates the step (it is never started, so no lobby or UI runs).
     /// </summary>
     private void CreateWorld() {
-        EngineHost.Reset();
+        World.Reset();
         PhotonNetwork.offlineMode = true;
-        GameMaster.players.Clear();
-        GameStateManager.isSimulation = false;
-        GameStateManager.IsGameEnded = false;
 
         GameObject master = new GameObject("GameMaster");
         master.SetActive(false);
@@ -259,33 +256,9 @@ public class MatchPhysicsTests {
 /// The offline match (issue 7) through GameMaster, from the start's scenes (Loader, Menu, an
 /// arena) against the backend stand-in: the AI opponent, the end, the afterscreen and the rematch.
 /// </summary>
-public class MatchFlowTests : System.IDisposable {
+public class MatchFlowTests : World {
 
     private const float Frame = 1f / 60f;
-
-    private readonly Backend.BackendServer backend = new Backend.BackendServer();
-    private readonly string dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "match-tests-" + System.Guid.NewGuid().ToString("N"));
-
-    public MatchFlowTests() {
-        backend.Start();
-    }
-
-    public void Dispose() {
-        EngineHost.Reset();
-        ResetStatics();
-        backend.Stop();
-        if(System.IO.Directory.Exists(dataPath)) System.IO.Directory.Delete(dataPath, true);
-    }
-
-    private static void ResetStatics() {
-        PhotonNetwork.Disconnect();
-        PhotonNetwork.offlineMode = false;
-        EngineHost.RunFrames(1);
-        GameMaster.players.Clear();
-        GameStateManager.IsRunning = false;
-        GameStateManager.IsGameEnded = false;
-        GameStateManager.isSimulation = false;
-    }
 
     private static UiManager Ui => Singleton<UiManager>.Instance;
     private static GameMaster Master => Singleton<GameMaster>.Instance;
@@ -302,18 +275,7 @@ public class MatchFlowTests : System.IDisposable {
     /// A first start (so Play goes offline) up to the menu, then Play: run until the match runs.
     /// </summary>
     private void StartMatch() {
-        EngineHost.Reset();
-        ResetStatics();
-        System.IO.Directory.CreateDirectory(dataPath);
-        Application.persistentDataPath = dataPath;
-        Scenes.Register(backend.Url);
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Loader");
-        System.DateTime end = System.DateTime.UtcNow.AddSeconds(15);
-        while(Singleton<UiManager>.IsNull || Ui.currentScreen != UiManager.Screens.Play) {
-            Assert.True(System.DateTime.UtcNow < end, "menu not reached");
-            EngineHost.Step(Frame);
-            System.Threading.Thread.Sleep(1);
-        }
+        ToMenu();
         Ui.screenPlay.ExecutePlay();
         Assert.True(PhotonNetwork.offlineMode);
         Assert.True(EngineHost.RunUntil(() => GameStateManager.IsRunning, 60 * 30, Frame));
@@ -424,5 +386,68 @@ public class MatchFlowTests : System.IDisposable {
         EngineHost.RunFrames(2, Frame);
         Assert.Equal(UiManager.Screens.Play, Ui.currentScreen);
         Assert.False(PhotonNetwork.connected);
+    }
+
+    [Fact]
+    public void AnEmojiAndTheDebugButtonsActAsTheirCodeSays() {
+        StartMatch();
+        UiController debug = Singleton<UiController>.Instance;
+        UiScreenGame game = Ui.screenGame;
+        float full = Local.Health;
+        Singleton<GameSettings>.Instance.DEBUG = true;
+        int points = 0;
+        Local.CharacterPowerUp.onPointsChangedEvent += (id, p) => points = id == Local.Id ? p : -1;
+        debug.ExecuteButtonSpecial();
+        Assert.Equal(1, points);
+        debug.ExecuteSimpleAi();
+        Assert.True(Master.simpleInputAI.isRunning && debug.simpleAiImage.color == Color.green);
+        debug.ExecuteSimpleAi();
+        Assert.True(!Master.simpleInputAI.isRunning && debug.simpleAiImage.color == Color.grey);
+
+        // The emoji shows at once, its sound follows 0.8 s later; a second within 4 s is dropped.
+        var played = Field<AudioSource>(Singleton<AudioManager>.Instance, "gameSource").played;
+        game.ExecuteSendEmoji(2);
+        game.ExecuteSendEmoji(0);
+        Assert.Same(Field<Sprite[]>(game, "emojis")[2], Field<UnityEngine.UI.Image>(game, "spriteEmojiLocal").sprite);
+        EngineHost.RunFrames(30, Frame);
+        Assert.NotEqual("Emoji3", played[played.Count - 1].name);
+        EngineHost.RunFrames(30, Frame);
+        Assert.Equal("Emoji3", played[played.Count - 1].name);
+
+        debug.ExecuteButtonPause();
+        Assert.True(EngineHost.RunUntil(() => !GameStateManager.IsRunning, 20, Frame));
+        Vector2 at = Local.p;
+        EngineHost.RunFrames(30, Frame);
+        Assert.Equal(at, Local.p);
+        debug.ExecuteButtonPause();
+        Assert.True(EngineHost.RunUntil(() => Local.p != at, 20, Frame));
+
+        // Reset: back whole on the start at once, running again 2 s later.
+        Local.AddDamage(30f, Player.DamageType.None);
+        debug.ExecuteButtonReset();
+        Assert.True(!GameStateManager.IsRunning && Local.Health == full);
+        Assert.Equal(Master.arena.playerPlaceholders[Local.Id].position, Local.physicsTransform.position);
+        Assert.True(EngineHost.RunUntil(() => GameStateManager.IsRunning, 150, Frame));
+
+        // Kill 1 loses; once stopped, the match shows its network stats (DEBUG).
+        Ai.Profiles.CurrentPlayer.IsRematchAllowed = true;
+        debug.ExecuteKill1();
+        Assert.True(EngineHost.RunUntil(() => !GameStateManager.IsRunning, 120, Frame));
+        Assert.True(Local.Health == 0f && game.centerImage.sprite == EndSprite(1));
+        GameObject stats = Field<GameObject>(debug, "uiNetworkStats");
+        Assert.True(stats.activeSelf);
+        Assert.StartsWith("AVG. ping: ", stats.transform.Find("AvgPing").GetComponent<UnityEngine.UI.Text>().text);
+        bool shown = Singleton<PhotonLagSimulationGui>.Instance.Visible;
+        debug.ExecuteLagSimButton();
+        Assert.NotEqual(shown, Singleton<PhotonLagSimulationGui>.Instance.Visible);
+
+        // Kill 2 wins the rematch, which hid the stats.
+        Assert.True(RunUntilAfterscreen());
+        Ui.screenLobby.ExecuteRematch();
+        Assert.True(EngineHost.RunUntil(() => GameStateManager.IsRunning, 60 * 30, Frame));
+        Assert.False(stats.activeSelf);
+        debug.ExecuteKill2();
+        Assert.True(EngineHost.RunUntil(() => GameStateManager.IsGameEnded, 5, Frame));
+        Assert.True(Opponent.Health == 0f && game.centerImage.sprite == EndSprite(0));
     }
 }
