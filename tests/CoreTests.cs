@@ -28,8 +28,7 @@ public class GameStateManagerTests {
 
     [Fact]
     public void RunningStateChangesAreAnnouncedBeforeTheyTakeEffect() {
-        EngineHost.Reset();
-        GameStateManager.IsRunning = false;
+        World.Reset();
         List<string> seen = new List<string>();
         GameState.RunningStateChanged handler = running => seen.Add(running + "/" + GameStateManager.IsRunning);
         GameStateManager.RunningStateChanged += handler;
@@ -45,10 +44,8 @@ public class GameStateManagerTests {
 
     [Fact]
     public void GameEndIsAnnouncedOnceWithTheWinnerAndTheConnectionState() {
-        EngineHost.Reset();
+        World.Reset();
         GameStateManager manager = new GameObject("State").AddComponent<GameStateManager>();
-        GameStateManager.IsGameEnded = false;
-        GameStateManager.IsConnected = false;
         List<string> seen = new List<string>();
         System.EventHandler<GameState.StateEventArgs> stateHandler = (s, e) => seen.Add(e.Type + ":" + e.Disconnected);
         System.EventHandler<GameState.GameEndEventArgs> endHandler = (s, e) => seen.Add("winner " + e.WinnerPhotonId + ":" + e.IsLocalPlayerWinner);

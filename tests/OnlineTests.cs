@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Threading;
-using Backend;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,62 +13,16 @@ using Xunit;
 /// Loader, a profile that has played once, and an opponent that the stand-in's server announces.
 /// The opponent has no client of its own: its state changes are played through its properties.
 /// </summary>
-public class OnlineTests : IDisposable {
+public class OnlineTests : World {
 
     private const string ServerName = "CBSERVER_HOST01";
-
-    private readonly BackendServer backend = new BackendServer();
-    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "online-tests-" + Guid.NewGuid().ToString("N"));
-
-    public OnlineTests() {
-        backend.Start();
-    }
-
-    public void Dispose() {
-        EngineHost.Reset();
-        ResetPhoton();
-        EventBuffer.OnEventCall = null;
-        backend.Stop();
-        if(Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-    }
-
-    /// <summary>
-    /// Photon back to disconnected and online (the disconnect's answer reaches an empty world),
-    /// messages to every MonoBehaviour again, and the settings the tests change back as they were.
-    /// </summary>
-    private static void ResetPhoton() {
-        PhotonNetwork.Disconnect();
-        PhotonNetwork.offlineMode = false;
-        EngineHost.RunFrames(1);
-        PhotonNetwork.SendMonoMessageTargets = null;
-        PhotonNetwork.networkingPeer.IsSimulationEnabled = false;
-        PhotonNetwork.autoJoinLobby = false;
-        PhotonNetwork.PhotonServerSettings.HostType = ServerSettings.HostingOption.PhotonCloud;
-        PhotonNetwork.PhotonServerSettings.ServerAddress = "127.0.0.1";
-        NetworkSettings.AUTO_SERVER_SETTINGS = false;
-        NetworkSettings.CUSTOM_SERVER = false;
-        NetworkSettings.CLOUD_SERVER_EMUL = false;
-        NetworkSettings.BEST_REGION_SERVER_ADDRESS = string.Empty;
-        PhotonController.gameStartedTime = 0;
-        PhotonController.missingPackets = 0;
-        GameMaster.players.Clear();
-        GameStateManager.IsRunning = false;
-        GameStateManager.IsGameEnded = false;
-        GameStateManager.isSimulation = false;
-    }
 
     /// <summary>
     /// The game started up to the menu (Loader, then Menu) with a profile that has played a match,
     /// so Play goes online; a recorder on the GameMaster object sees PUN's messages.
     /// </summary>
     private Recorder StartMenu() {
-        EngineHost.Reset();
-        ResetPhoton();
-        Directory.CreateDirectory(dataPath);
-        Application.persistentDataPath = dataPath;
-        Scenes.Register(backend.Url);
-        SceneManager.LoadScene("Loader");
-        Assert.True(RealTimeUntil(() => !Singleton<UiManager>.IsNull && Singleton<UiManager>.Instance.currentScreen == UiManager.Screens.Play));
+        ToMenu();
         Singleton<GameSettings>.Instance.saveData.stats.matchesPlayed = 1;
         NetworkSettings.BEST_REGION_SERVER_ADDRESS = "127.0.0.3";
         PhotonNetwork.PhotonServerSettings.HostType = ServerSettings.HostingOption.SelfHosted;
@@ -123,17 +75,6 @@ public class OnlineTests : IDisposable {
 
     private static T Lobby<T>(string field) {
         return (T)typeof(UiScreenLobby).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Singleton<UiManager>.Instance.screenLobby);
-    }
-
-    /// <summary>Frames until the condition holds; the Loader's requests answer in real time.</summary>
-    private static bool RealTimeUntil(Func<bool> condition, int seconds = 15) {
-        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-        while(!condition()) {
-            if(DateTime.UtcNow > end) return false;
-            EngineHost.Step(1 / 60f);
-            Thread.Sleep(1);
-        }
-        return true;
     }
 
     /// <summary>Records PUN's messages to the GameMaster object, by name.</summary>
@@ -248,8 +189,6 @@ public class OnlineTests : IDisposable {
     // (d)
     [Fact]
     public void InputsAndStateCrossTheStream_MasterRewindsTheSender_ClientReplaysTheCorrection_MissingBatchCounted() {
-        EngineHost.Reset();
-        ResetPhoton();
         PhotonNetwork.offlineMode = true;
         PhotonNetwork.CreateRoom("Match");
         PhysicsController physics = MatchWorld(out GameObject prefab, out Transform container);
@@ -384,8 +323,6 @@ public class OnlineTests : IDisposable {
     // (f)
     [Fact]
     public void EventBuffer_OnClientThatIsNotMaster_ReplaysBufferedEventsOnce() {
-        EngineHost.Reset();
-        ResetPhoton();
         PhotonNetwork.ConnectUsingSettings("1.0");
         Assert.True(EngineHost.RunUntil(() => PhotonNetwork.connected, 10));
         PhotonNetwork.CreateRoom(null);

@@ -3,101 +3,25 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
-using Backend;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The start of the game (issue 5): the Loader scene against the backend stand-in on 127.0.0.1.
+/// The start of the game (issue 5): the start's Loader scene against the backend stand-in on 127.0.0.1.
 /// </summary>
-public class StartTests : IDisposable {
+public class StartTests : World {
 
-    private readonly BackendServer backend = new BackendServer();
-    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
     private GameObject updatePanel, noInternetPanel, maintenancePanel;
-    private bool pingServers;
 
-    public StartTests() {
-        backend.Start();
-    }
-
-    public void Dispose() {
-        EngineHost.Reset();
-        backend.Stop();
-        if(Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-    }
-
-    /// <summary>A fresh engine on the test's profile folder, then the Loader scene.</summary>
+    /// <summary>A (re)start, one frame in: the Loader's objects awake and started.</summary>
     private void Launch() {
-        EngineHost.Reset();
-        Directory.CreateDirectory(dataPath);
-        Application.persistentDataPath = dataPath;
-        EngineHost.DefineTags("GameSettings");
-        SceneManager.RegisterScene("Loader", BuildLoader);
-        SceneManager.RegisterScene("Menu", () => new GameObject("Menu"));
-        SceneManager.LoadScene("Loader");
+        Load();
         EngineHost.Step(1 / 60f);
+        UiLoading loading = UnityEngine.Object.FindObjectOfType<UiLoading>();
+        (updatePanel, noInternetPanel, maintenancePanel) =
+            (Get<GameObject>(loading, "updateAvailable"), Get<GameObject>(loading, "noInternet"), Get<GameObject>(loading, "maintenance"));
     }
-
-    private void BuildLoader() {
-        GameObject root = new GameObject("GameSettings");
-        root.tag = "GameSettings"; // GameSettings keeps this object across scenes
-        HeroPreferences heroes = root.AddComponent<HeroPreferences>();
-        heroes.heroSettings = new List<HeroSettings> { new HeroSettings {
-            name = "Hero", upgradesHealth = new List<HeroUpgrades>(), upgradesStamina = new List<HeroUpgrades>(),
-            upgradesAttack = new List<HeroUpgrades>(), upgradesDamage = new List<HeroUpgrades>() } };
-        root.AddComponent<BlazonManager>().blazons = new List<Sprite> { new Sprite() };
-        root.AddComponent<RankPreferences>();
-        EngineHost.SetField(root.AddComponent<DatabaseHandler>(), "serverUrl", backend.Url);
-        EngineHost.SetField(root.AddComponent<QualityManager>(), "fpsTester", root.AddComponent<FpsTester>());
-        GameSettings settings = root.AddComponent<GameSettings>();
-        settings.heroPreferences = heroes;
-        settings.appVersion = 1;
-
-        NetworkSettings network = new GameObject("NetworkSettings").AddComponent<NetworkSettings>();
-        EngineHost.SetField(network, "_autoServerSettings", pingServers);
-        EngineHost.SetField(network, "_customServer", pingServers);
-        EngineHost.SetField(network, "_maxPlayers", (byte)2);
-
-        GameObject canvas = new GameObject("Canvas");
-        updatePanel = Panel(canvas, "UpdateAvailable");
-        noInternetPanel = Panel(canvas, "NoInternet");
-        maintenancePanel = Panel(canvas, "Maintenance");
-        UiLoading loading = canvas.AddComponent<UiLoading>();
-        EngineHost.SetField(loading, "updateAvailable", updatePanel);
-        EngineHost.SetField(loading, "noInternet", noInternetPanel);
-        EngineHost.SetField(loading, "maintenance", maintenancePanel);
-        EngineHost.SetField(loading, "loadingCircle", Panel(canvas, "LoadingCircle").transform);
-    }
-
-    private static GameObject Panel(GameObject parent, string name) {
-        GameObject panel = new GameObject(name);
-        panel.transform.SetParent(parent.transform);
-        return panel;
-    }
-
-    /// <summary>Frames until the condition holds; requests and pings answer in real time.</summary>
-    private static bool Until(Func<bool> condition, float deltaTime = 1 / 60f, int seconds = 15) {
-        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-        while(!condition()) {
-            if(DateTime.UtcNow > end) return false;
-            EngineHost.Step(deltaTime);
-            Thread.Sleep(1);
-        }
-        return true;
-    }
-
-    private static void Frames(int count, float deltaTime = 1 / 60f) {
-        for(int i = 0; i < count; i++) {
-            EngineHost.Step(deltaTime);
-            Thread.Sleep(1);
-        }
-    }
-
-    private static bool InMenu() => SceneManager.GetActiveScene().name == "Menu";
-    private static SaveData Save => Singleton<GameSettings>.Instance.saveData;
 
     [Fact]
     public void SettingsAllowIt_MenuIsReached() {
@@ -148,12 +72,14 @@ public class StartTests : IDisposable {
 
     [Fact]
     public void AutomaticSelfHosted_PingsBothServers_LowestAverageChosen() {
-        pingServers = true;
+        Load();
+        // The Loader's NetworkSettings set to automatic and self-hosted: after its Awake, before any Start.
+        SceneManager.sceneLoaded += (scene, mode) => NetworkSettings.AUTO_SERVER_SETTINGS = NetworkSettings.CUSTOM_SERVER = true;
         TextWriter console = Console.Out;
         StringWriter log = new StringWriter();
         Console.SetOut(log);
         try {
-            Launch();
+            EngineHost.Step(1 / 60f);
             Assert.True(NetworkSettings.CanPingServer);
             Assert.True(Until(InMenu));
         } finally {

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using Backend;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,42 +8,21 @@ using Xunit;
 /// Menu screens, the hero carousel, the refill popup and tweens (issue 6), run from the start's
 /// Menu scene (Loader, then Menu, against the backend stand-in).
 /// </summary>
-public class UiTests : IDisposable {
+public class UiTests : World {
 
     private const float Frame = 1f / 60f;
 
-    private readonly BackendServer backend = new BackendServer();
-    private readonly string dataPath = Path.Combine(Path.GetTempPath(), "ui-tests-" + Guid.NewGuid().ToString("N"));
     private UiManager ui;
     private ListPositionCtrl carousel;
     private GameSettings settings;
 
-    public UiTests() {
-        backend.Start();
-    }
-
-    public void Dispose() {
-        if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
-        EngineHost.Reset();
-        backend.Stop();
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-    }
-
     /// <summary>A first start on the test's profile folder, run until the Menu shows the Play screen.</summary>
     private void Menu() {
-        Directory.CreateDirectory(dataPath);
-        Application.persistentDataPath = dataPath;
-        Scenes.Register(backend.Url);
-        SceneManager.LoadScene("Loader");
-        Assert.True(EngineHost.RunUntil(() => !Singleton<UiManager>.IsNull, 600, Frame));
+        ToMenu();
         EngineHost.Step(Frame);
         ui = Singleton<UiManager>.Instance;
         carousel = ListPositionCtrl.Instance;
         settings = Singleton<GameSettings>.Instance;
-    }
-
-    private static T Get<T>(object target, string field) {
-        return (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
     }
 
     private List<string> RecordEvents() {
@@ -63,7 +39,6 @@ public class UiTests : IDisposable {
     // (a)
     [Fact]
     public void ScreensSwitchWithTheirEvents() {
-        EngineHost.Reset();
         Menu();
         List<string> events = RecordEvents();
         Assert.Equal(UiManager.Screens.Play, ui.currentScreen);
@@ -79,7 +54,6 @@ public class UiTests : IDisposable {
     // (a)
     [Fact]
     public void HeaderButtonsOpenTheirScreensAndNothingOnTheLobby() {
-        EngineHost.Reset();
         Menu();
         UiHeader header = Singleton<UiHeader>.Instance;
 
@@ -111,7 +85,6 @@ public class UiTests : IDisposable {
     // (a)
     [Fact]
     public void InternetChangeReachesBothHeaders() {
-        EngineHost.Reset();
         Menu();
         GameObject wifi = Get<GameObject>(Singleton<UiHeader>.Instance, "wifi");
         GameObject gameWifi = Get<GameObject>(ui.uiHeaderGame, "wifi");
@@ -130,7 +103,6 @@ public class UiTests : IDisposable {
     // (b)
     [Fact]
     public void PlayLeadsIntoTheLobbyWithTheSelectedHero() {
-        EngineHost.Reset();
         Menu();
         HeroSettings sprinter = settings.heroPreferences.heroSettings[1];
         sprinter.isBought = true;
@@ -157,7 +129,6 @@ public class UiTests : IDisposable {
     // (c)
     [Fact]
     public void DragAndButtonMoveTheCarouselAndSelectTheNextHero() {
-        EngineHost.Reset();
         Menu();
         ListBox[] boxes = carousel.listBoxes;
         float pixelsPerUnit = Camera.main.pixelWidth / (2f * carousel.divideFactor);
@@ -187,7 +158,6 @@ public class UiTests : IDisposable {
     // (d)
     [Fact]
     public void RefillPopupShowsAfterAMatch() {
-        EngineHost.Reset();
         Menu();
         ui.screenPlay.ExecutePlay();
         HeroSettings hero = settings.heroPreferences.heroSettings[0];
@@ -213,7 +183,6 @@ public class UiTests : IDisposable {
     // (e)
     [Fact]
     public void TweensReachTheirEndValue() {
-        EngineHost.Reset();
         GameObject go = new GameObject("Coin", typeof(Image));
         Tween.Position move = go.AddComponent<Tween.Position>();
         move.to = new Vector3(10f, 0f, 0f);
@@ -237,7 +206,6 @@ public class UiTests : IDisposable {
     // Rule: the current screen goes at once, the new one comes after the delay; a new switch cancels it.
     [Fact]
     public void SwitchToScreenDeactivatesFirstAndActivatesAfterTheDelay() {
-        EngineHost.Reset();
         Menu();
         List<string> events = RecordEvents();
 
@@ -259,7 +227,6 @@ public class UiTests : IDisposable {
     // Rule: the first online match comes after the first one, played offline.
     [Fact]
     public void APlayerWhoHasPlayedPlaysOnline() {
-        EngineHost.Reset();
         Menu();
         settings.saveData.stats.matchesPlayed = 1;
 
@@ -273,7 +240,6 @@ public class UiTests : IDisposable {
     // Rule: the selection wraps at both ends, and a box leaving one end comes back at the other.
     [Fact]
     public void CarouselWrapsAtBothEnds() {
-        EngineHost.Reset();
         Menu();
         ListBox[] boxes = carousel.listBoxes;
 
@@ -297,7 +263,6 @@ public class UiTests : IDisposable {
     // Rule: Once stops at its end; Loop starts again, and ends its pass once switched to Once.
     [Fact]
     public void LoopTweenStartsAgainWhereOnceStops() {
-        EngineHost.Reset();
         Tween.Position once = new GameObject("Once").AddComponent<Tween.Position>();
         Tween.Position loop = new GameObject("Loop").AddComponent<Tween.Position>();
         int onceEnds = 0, loopEnds = 0;
