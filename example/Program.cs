@@ -46,7 +46,7 @@ public static class Program {
         EngineHost.Quit();
         backend.Stop();
 
-        Console.WriteLine("== Winner: " + winner);
+        Console.WriteLine("== Winner: " + winner + (afterscreen ? ", who takes the pot of " + 2 * Singleton<PhotonController>.Instance.roomSettings.Bet + " coins" : ""));
         Console.WriteLine("== Profile: " + Profile());
         return 0;
     }

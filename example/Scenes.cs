@@ -162,6 +162,10 @@ public static class Scenes {
         floor.AddComponent<LineColliderGroup>().isFloor = true;
         Line(root, "WallSouth", corners[0] + new Vector2(0f, 0.5f), corners[1] + new Vector2(0f, 0.5f));
         Line(root, "WallNorth", corners[2] - new Vector2(0f, 0.5f), corners[3] - new Vector2(0f, 0.5f));
+        // A gate in the north half, which Traps.Manager opens and closes.
+        GameObject traps = new GameObject("Traps");
+        traps.transform.SetParent(root.transform);
+        Line(traps, "Gate", new Vector2(-1.5f, 3f), new Vector2(1.5f, 3f));
     }
 
     private static LineCollider Line(GameObject parent, string name, Vector2 from, Vector2 to) {

@@ -345,6 +345,18 @@ public class MatchFlowTests : World {
     }
 
     [Fact]
+    public void TheArenaGateSwitchesEachPeriodOfPlayAndResetPutsItBack() {
+        StartMatch();
+        LineCollider gate = Master.arena.transform.Find("Traps/Gate").GetComponent<LineCollider>();
+        Assert.True(gate.enabled);
+        foreach(Player player in GameMaster.players) player.speed = 0f;
+        Assert.True(EngineHost.RunUntil(() => !gate.enabled, 60 * 5, Frame));
+        Assert.InRange(GameStateManager.Time, 2.99f, 3.02f);
+        Master.ResetGame();
+        Assert.True(gate.enabled);
+    }
+
+    [Fact]
     public void TheAiTurnsTowardItsOpponentAndRunsIntoIt() {
         StartMatch();
         Player ai = Opponent, target = Local;
