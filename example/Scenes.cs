@@ -11,7 +11,7 @@ using UnityEngine.UI;
 /// </summary>
 public static class Scenes {
 
-    public static readonly string[] ArenaNames = { "Arena1", "Arena2", "Arena3" };
+    private static readonly string[] ArenaNames = { "Arena1", "Arena2", "Arena3" };
 
     /// <summary>
     /// The project's settings and every scene, with DatabaseHandler pointed at backendUrl.

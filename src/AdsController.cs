@@ -10,16 +10,7 @@ public class AdsController {
         oneStamina
     }
 
-    private static AdsController instance;
-
-    public static AdsController Instance {
-        get {
-            if(instance == null) {
-                instance = new AdsController();
-            }
-            return instance;
-        }
-    }
+    public static readonly AdsController Instance = new AdsController();
 
     public void ShowRewardedAd(VideoReward reward) {
         Ads.RewardedVideo.Show(result => {

@@ -5,16 +5,7 @@ using UnityEngine;
 /// </summary>
 public class Analytics {
 
-    private static Analytics instance;
-
-    public static Analytics Instance {
-        get {
-            if(instance == null) {
-                instance = new Analytics();
-            }
-            return instance;
-        }
-    }
+    public static readonly Analytics Instance = new Analytics();
 
     public void LogStartMatch(string hero, bool isRematch, int bet) {
         Log("StartMatch", "hero=" + hero + " rematch=" + isRematch + " bet=" + bet);

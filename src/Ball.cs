@@ -22,7 +22,7 @@ public class Ball : MonoBehaviour {
     /// <summary>
     /// Fraction of the speed a movable ball loses per second.
     /// </summary>
-    public float drag = 0.5f;
+    [SerializeField] private float drag = 0.5f;
 
     [SerializeField]
     private Vector2 driveVelocity;

@@ -14,8 +14,8 @@ public class CharacterPowerUps {
     }
 
     public const int MaxPoints = 3;
-    public const float Duration = 5f;
-    public const float DurationPerUpgrade = 1f;
+    private const float Duration = 5f;
+    private const float DurationPerUpgrade = 1f;
 
     public event Action<int, int> onPointsChangedEvent = delegate { };
 

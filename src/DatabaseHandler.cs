@@ -55,14 +55,12 @@ public class DatabaseHandler : Singleton<DatabaseHandler> {
     public IEnumerator IE_ReadSettings() {
         UnityWebRequest request = UnityWebRequest.Get(serverUrl + "settings");
         yield return request.SendWebRequest();
-        if(request.isNetworkError || request.isHttpError) {
-            Debug.Log("DatabaseHandler - settings not read: " + request.error);
-            request.Dispose();
+        string answer = Answer(request, "settings not read");
+        if(answer == null) {
             OnVersionError();
             yield break;
         }
-        settings = JsonUtility.FromJson<Settings>(request.downloadHandler.text);
-        request.Dispose();
+        settings = JsonUtility.FromJson<Settings>(answer);
 
         OnServerMaintenance(settings.maintenance);
         OnServerDone(settings.servers != null && settings.servers.Length > 0);
@@ -86,13 +84,11 @@ public class DatabaseHandler : Singleton<DatabaseHandler> {
         UnityWebRequest request = UnityWebRequest.Post(serverUrl + "player", PlayerForm(gameSettings));
         yield return request.SendWebRequest();
         playerRequest = null;
-        if(request.isNetworkError || request.isHttpError) {
-            Debug.Log("DatabaseHandler - starting data not read: " + request.error);
-            request.Dispose();
+        string answer = Answer(request, "starting data not read");
+        if(answer == null) {
             yield break;
         }
-        PlayerData player = JsonUtility.FromJson<PlayerData>(request.downloadHandler.text);
-        request.Dispose();
+        PlayerData player = JsonUtility.FromJson<PlayerData>(answer);
 
         gameSettings.saveData.playerId = player.id;
         gameSettings.saveData.playerSecret = player.secret;
@@ -110,13 +106,11 @@ public class DatabaseHandler : Singleton<DatabaseHandler> {
 
         UnityWebRequest request = UnityWebRequest.Post(serverUrl + "rewards", PlayerForm(gameSettings));
         yield return request.SendWebRequest();
-        if(request.isNetworkError || request.isHttpError) {
-            Debug.Log("DatabaseHandler - rewards not read: " + request.error);
-            request.Dispose();
+        string answer = Answer(request, "rewards not read");
+        if(answer == null) {
             yield break;
         }
-        RewardsData rewards = JsonUtility.FromJson<RewardsData>(request.downloadHandler.text);
-        request.Dispose();
+        RewardsData rewards = JsonUtility.FromJson<RewardsData>(answer);
 
         if(rewards.coins != 0 || rewards.meats != 0) {
             gameSettings.saveData.player.coins += rewards.coins;
@@ -133,13 +127,25 @@ public class DatabaseHandler : Singleton<DatabaseHandler> {
         form.AddField("rank", rank);
         UnityWebRequest request = UnityWebRequest.Post(serverUrl + "leaderboard", form);
         yield return request.SendWebRequest();
-        if(request.isNetworkError || request.isHttpError) {
-            Debug.Log("DatabaseHandler - leaderboard not updated: " + request.error);
-        } else {
-            LeaderboardData leaderboard = JsonUtility.FromJson<LeaderboardData>(request.downloadHandler.text);
+        string answer = Answer(request, "leaderboard not updated");
+        if(answer != null) {
+            LeaderboardData leaderboard = JsonUtility.FromJson<LeaderboardData>(answer);
             Debug.Log("DatabaseHandler - leaderboard position " + leaderboard.position + "/" + leaderboard.count);
         }
+    }
+
+    /// <summary>
+    /// The text of a finished request, or null (logged with failure) when it failed. Disposes the request.
+    /// </summary>
+    private static string Answer(UnityWebRequest request, string failure) {
+        string answer = null;
+        if(request.isNetworkError || request.isHttpError) {
+            Debug.Log("DatabaseHandler - " + failure + ": " + request.error);
+        } else {
+            answer = request.downloadHandler.text;
+        }
         request.Dispose();
+        return answer;
     }
 
     private WWWForm PlayerForm(GameSettings gameSettings) {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// The heroes of the game and their progress; GameSettings saves and loads the progress through

@@ -1,21 +1,19 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// An area of the arena plane: the polygon its line colliders bound (listed, or else its children).
-/// Bodies are told when they enter, stay in and leave it. Leaving the floor makes a player fall;
-/// staying in a zone with damagePerSecond hurts it.
+/// An area of the arena plane: the polygon its child line colliders bound. Bodies are told when
+/// they enter, stay in and leave it. Leaving the floor makes a player fall; staying in a zone
+/// with damagePerSecond hurts it.
 /// </summary>
 public class LineColliderGroup : MonoBehaviour {
 
-    public List<LineCollider> lineColliders = new List<LineCollider>();
     public bool isFloor;
     public float damagePerSecond;
 
+    private LineCollider[] lineColliders;
+
     private void Awake() {
-        if(lineColliders.Count == 0) {
-            lineColliders.AddRange(GetComponentsInChildren<LineCollider>(true));
-        }
+        lineColliders = GetComponentsInChildren<LineCollider>(true);
         if(!Singleton<PhysicsController>.IsNull) {
             Singleton<PhysicsController>.Instance.Register(this);
         }
@@ -33,7 +31,7 @@ public class LineColliderGroup : MonoBehaviour {
     /// </summary>
     public bool IsInside(Vector2 point) {
         bool inside = false;
-        for(int i = 0; i < lineColliders.Count; i++) {
+        for(int i = 0; i < lineColliders.Length; i++) {
             Vector2 a = lineColliders[i].@from.position.ToVector2();
             Vector2 b = lineColliders[i].to.position.ToVector2();
             if((a.y > point.y) != (b.y > point.y)) {

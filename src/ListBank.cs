@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// What the carousel lists: the heroes.
 /// </summary>

@@ -38,12 +38,12 @@ public class Player : Ball {
     /// <summary>
     /// Degrees per second while turning.
     /// </summary>
-    public float turnSpeed = 180f;
+    [SerializeField] private float turnSpeed = 180f;
 
-    public float speedBoostFactor = 1.5f;
-    public float fallSpeed = 6f;
-    public float fallTiltSpeed = 180f;
-    public float lerpSpeed = 15f;
+    [SerializeField] private float speedBoostFactor = 1.5f;
+    [SerializeField] private float fallSpeed = 6f;
+    [SerializeField] private float fallTiltSpeed = 180f;
+    [SerializeField] private float lerpSpeed = 15f;
 
     [HideInInspector]
     public bool updatePositionImmediate = true;
@@ -79,16 +79,11 @@ public class Player : Ball {
     public float Health { get; private set; }
 
     public Transform playersContainer {
-        get { return container; }
-        set {
-            container = value;
-            physicsTransform.SetParent(value, true);
-        }
+        get { return physicsTransform.parent; }
+        set { physicsTransform.SetParent(value, true); }
     }
 
-    private Transform container;
     private PlayerNetworkInputs networkInputs;
-    private HeroPreferences.ModelType modelType;
     private float healthMax;
     private float damage;
     private float currentSpeed;
@@ -171,7 +166,6 @@ public class Player : Ball {
         PhotonId = photonId;
         Id = index;
         IsLocal = isMineIndex == 0;
-        this.modelType = modelType;
         this.healthMax = healthMax;
         this.damage = damage;
         name = "Player" + photonId;

@@ -19,10 +19,7 @@ public class SimpleInputAI : MonoBehaviour {
         for(int i = 0; i < GameMaster.players.Count; i++) {
             Player player = GameMaster.players[i];
             if(player.PhotonId == localPhotonId) {
-                Player target = Ai.SimplePlayer.Nearest(player, GameMaster.players);
-                if(target != null) {
-                    player.currentMoveDirection = Ai.SimplePlayer.Steer(player, target);
-                }
+                Ai.SimplePlayer.SteerToNearest(player, GameMaster.players);
                 break;
             }
         }

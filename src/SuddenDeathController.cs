@@ -8,9 +8,9 @@ public class SuddenDeathController {
     public float timeLimit = 60f;
 
     /// <summary>
-    /// After t seconds of sudden death each player loses drainGrowth * t health per second.
+    /// After t seconds of sudden death each player loses DrainGrowth * t health per second.
     /// </summary>
-    public float drainGrowth = 5f;
+    private const float DrainGrowth = 5f;
 
     private float _time;
     private bool _isAnnounced;
@@ -33,7 +33,7 @@ public class SuddenDeathController {
             }
         }
 
-        float damage = drainGrowth * (_time - timeLimit) * delta;
+        float damage = DrainGrowth * (_time - timeLimit) * delta;
         for(int i = 0; i < GameMaster.players.Count; i++) {
             GameMaster.players[i].AddDamage(damage, Player.DamageType.None);
         }

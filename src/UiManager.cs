@@ -101,7 +101,7 @@ public class UiManager : Singleton<UiManager> {
         screenOptions.Activate();
     }
 
-    IEnumerator IE_ActivateScreen(Screens screen, float delay) {
+    private IEnumerator IE_ActivateScreen(Screens screen, float delay) {
         yield return new WaitForSeconds(delay);
         pendingActivation = null;
         ActivateScreen(screen);

@@ -16,7 +16,7 @@ public class UiRefillPopup : MonoBehaviour {
 
     /// <summary>
     /// The screen the popup opens from says whose hero it shows: the room's hero in the Lobby,
-    /// the Pub's or the Play screen's selection otherwise.
+    /// the Play screen's selection otherwise.
     /// </summary>
     public void Init(UiManager.Screens screen) {
         openedFrom = screen;
@@ -46,13 +46,9 @@ public class UiRefillPopup : MonoBehaviour {
     }
 
     private int SelectedHero() {
-        switch (openedFrom) {
-            case UiManager.Screens.Lobby:
-                return Singleton<PhotonController>.Instance.roomSettings.Hero;
-            case UiManager.Screens.Pub:
-                return Singleton<UiManager>.Instance.screenPub.selectedHero;
-            default:
-                return Singleton<UiManager>.Instance.screenPlay.selectedHero;
+        if (openedFrom == UiManager.Screens.Lobby) {
+            return Singleton<PhotonController>.Instance.roomSettings.Hero;
         }
+        return Singleton<UiManager>.Instance.screenPlay.selectedHero;
     }
 }

@@ -8,10 +8,7 @@ public class UiScreenPub : UiScreen {
 
     [SerializeField] private Text heroName = null;
 
-    public int selectedHero { get; private set; }
-
     public void SelectHero(int hero) {
-        selectedHero = hero;
         heroName.text = Singleton<HeroPreferences>.Instance.heroSettings[hero].name;
     }
 }

@@ -12,7 +12,7 @@ namespace Ai {
         /// <summary>
         /// Within this many degrees of the heading the target counts as straight ahead.
         /// </summary>
-        public const float AheadAngle = 5f;
+        private const float AheadAngle = 5f;
 
         private Player _self;
         private Player[] _opponents;
@@ -26,17 +26,23 @@ namespace Ai {
             if(_self == null || !GameStateManager.IsRunning) {
                 return;
             }
+            SteerToNearest(_self, _opponents);
+        }
 
-            Player target = Nearest(_self, _opponents);
+        /// <summary>
+        /// Turns self toward the nearest of players (self excluded); with none it keeps its direction.
+        /// </summary>
+        public static void SteerToNearest(Player self, IList<Player> players) {
+            Player target = Nearest(self, players);
             if(target != null) {
-                _self.currentMoveDirection = Steer(_self, target);
+                self.currentMoveDirection = Steer(self, target);
             }
         }
 
         /// <summary>
         /// The closest of players to self on the arena plane, self excluded; null if none.
         /// </summary>
-        public static Player Nearest(Player self, IList<Player> players) {
+        private static Player Nearest(Player self, IList<Player> players) {
             Player nearest = null;
             float nearestDistance = float.MaxValue;
             for(int i = 0; i < players.Count; i++) {
@@ -58,7 +64,7 @@ namespace Ai {
         /// The turn that brings self's heading toward target, seen from above: Left (counter-
         /// clockwise) when the target is on the left, Right when on the right, None when ahead.
         /// </summary>
-        public static Player.MoveDirection Steer(Player self, Player target) {
+        private static Player.MoveDirection Steer(Player self, Player target) {
             Vector3 forward = self.physicsTransform.forward;
             Vector3 to = target.physicsTransform.position - self.physicsTransform.position;
             float cross = forward.x * to.z - forward.z * to.x;

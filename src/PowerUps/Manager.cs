@@ -38,11 +38,7 @@ namespace PowerUps {
             _startPositions.Clear();
             _startRotations.Clear();
             _startActive.Clear();
-            if(arena == null) {
-                return;
-            }
-
-            Transform root = arena.transform.Find("PowerUps");
+            Transform root = arena != null ? arena.transform.Find("PowerUps") : null;
             if(root == null) {
                 return;
             }

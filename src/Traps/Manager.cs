@@ -51,11 +51,7 @@ namespace Traps {
             _arena = arena;
             _traps.Clear();
             _startEnabled.Clear();
-            if(arena == null) {
-                return;
-            }
-
-            Transform root = arena.transform.Find("Traps");
+            Transform root = arena != null ? arena.transform.Find("Traps") : null;
             if(root == null) {
                 return;
             }

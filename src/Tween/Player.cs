@@ -1,14 +1,15 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Tween {
 
     /// <summary>
-    /// Plays tweens together by group (Tween.group). Without a list it takes the tweens on its
-    /// object and its children. The calls without a group act on group 0.
+    /// Plays the tweens on its object and its children together by group (Tween.group). The calls
+    /// without a group act on group 0.
     /// </summary>
     public class Player : MonoBehaviour {
 
-        public Tween[] tweens;
+        private Tween[] tweens;
 
         private Tween[] Tweens {
             get {
@@ -27,38 +28,30 @@ namespace Tween {
         /// fromStart: play the group from its start; otherwise on from where each tween stands.
         /// </summary>
         public void Play(int group, bool fromStart) {
-            foreach (Tween tween in Tweens) {
-                if (tween.group == group) {
-                    if (fromStart) {
-                        tween.Play();
-                    } else {
-                        tween.PlayForward();
-                    }
+            foreach (Tween tween in Group(group)) {
+                if (fromStart) {
+                    tween.Play();
+                } else {
+                    tween.PlayForward();
                 }
             }
         }
 
         public void Stop(int group) {
-            foreach (Tween tween in Tweens) {
-                if (tween.group == group) {
-                    tween.Stop();
-                }
+            foreach (Tween tween in Group(group)) {
+                tween.Stop();
             }
         }
 
         public void ResetToStart() {
-            foreach (Tween tween in Tweens) {
-                if (tween.group == 0) {
-                    tween.ResetToStart();
-                }
+            foreach (Tween tween in Group(0)) {
+                tween.ResetToStart();
             }
         }
 
         public void ResetToEnd() {
-            foreach (Tween tween in Tweens) {
-                if (tween.group == 0) {
-                    tween.ResetToEnd();
-                }
+            foreach (Tween tween in Group(0)) {
+                tween.ResetToEnd();
             }
         }
 
@@ -71,6 +64,14 @@ namespace Tween {
         public void ResetToStartAllGroups() {
             foreach (Tween tween in Tweens) {
                 tween.ResetToStart();
+            }
+        }
+
+        private IEnumerable<Tween> Group(int group) {
+            foreach (Tween tween in Tweens) {
+                if (tween.group == group) {
+                    yield return tween;
+                }
             }
         }
     }

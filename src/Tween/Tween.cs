@@ -42,8 +42,7 @@ namespace Tween {
         /// </summary>
         public void PlayForward() {
             if (progress >= 1f) {
-                progress = 0f;
-                Apply(Evaluate(progress));
+                SetProgress(0f);
             }
             delayLeft = delay;
             isRunning = true;
@@ -57,13 +56,11 @@ namespace Tween {
         }
 
         public void ResetToStart() {
-            progress = 0f;
-            Apply(Evaluate(progress));
+            SetProgress(0f);
         }
 
         public void ResetToEnd() {
-            progress = 1f;
-            Apply(Evaluate(progress));
+            SetProgress(1f);
         }
 
         protected void Update() {
@@ -75,23 +72,23 @@ namespace Tween {
                 return;
             }
 
-            progress += duration > 0f ? Time.deltaTime / duration : 1f;
-            if (progress >= 1f) {
-                if (style == Style.Loop) {
-                    progress = Mathf.Repeat(progress, 1f);
-                } else {
-                    progress = 1f;
-                    isRunning = false;
-                }
-                Apply(Evaluate(progress));
-                onEventFinished();
+            float next = progress + (duration > 0f ? Time.deltaTime / duration : 1f);
+            if (next < 1f) {
+                SetProgress(next);
                 return;
             }
-            Apply(Evaluate(progress));
+            if (style == Style.Loop) {
+                SetProgress(Mathf.Repeat(next, 1f));
+            } else {
+                isRunning = false;
+                SetProgress(1f);
+            }
+            onEventFinished();
         }
 
-        private float Evaluate(float t) {
-            return curve != null ? curve.Evaluate(t) : t;
+        private void SetProgress(float value) {
+            progress = value;
+            Apply(curve != null ? curve.Evaluate(value) : value);
         }
 
         /// <summary>
