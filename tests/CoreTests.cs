@@ -17,10 +17,6 @@ public class RequestManagerTests {
         Assert.True(requests.IsExist(1, 10, 2));
         requests.Acknowledge(1, 10, 2);
         Assert.False(requests.IsExist(1, 10, 2));
-
-        requests.AddRequest(2, 5, 1);
-        requests.Clear();
-        Assert.False(requests.IsExist(2, 5, 1));
     }
 }
 

@@ -10,62 +10,6 @@ public class MatchPhysicsTests {
 
     private const float Tolerance = 1e-4f;
 
-    private PhysicsController physics;
-    private GameObject playerPrefab;
-    private Transform playersContainer;
-
-    /// <summary>
-    /// The fixed-step world: PhysicsController with the history and trap managers, and a
-    /// GameMaster that only gates the step (it is never started, so no lobby or UI runs).
-    /// </summary>
-    private void CreateWorld() {
-        World.Reset();
-        PhotonNetwork.offlineMode = true;
-
-        GameObject master = new GameObject("GameMaster");
-        master.SetActive(false);
-        GameMaster gm = master.AddComponent<GameMaster>();
-        gm.simpleInputAI = master.AddComponent<SimpleInputAI>();
-        gm.SuddenDeathController = new SuddenDeathController();
-        Singleton<GameMaster>.instance = gm;
-        // GameMaster's running-state handler reads this one.
-        Singleton<PhotonController>.instance = master.AddComponent<PhotonController>();
-
-        GameObject core = new GameObject("Physics", typeof(PhysicsController), typeof(HistoryTableManager), typeof(Traps.Manager));
-        physics = core.GetComponent<PhysicsController>();
-        physics.gm = gm;
-        playersContainer = new GameObject("Players").transform;
-
-        playerPrefab = new GameObject("Player");
-        playerPrefab.SetActive(false);
-        playerPrefab.AddComponent<Player>();
-        GameObject input = new GameObject("Input");
-        input.transform.SetParent(playerPrefab.transform, false);
-        input.AddComponent<PlayerNetworkInputs>();
-        EngineHost.MakePrefab(playerPrefab);
-
-        EngineHost.Step(Time.fixedDeltaTime);
-        GameStateManager.frame = 0;
-        GameStateManager.IsRunning = true;
-    }
-
-    private Player Spawn(Vector3 at, float yaw, float speed = 5f, float mass = 1f, float damage = 10f) {
-        GameObject go = Object.Instantiate(playerPrefab, playersContainer);
-        go.SetActive(true);
-        Player player = go.GetComponent<Player>();
-        player.playersContainer = playersContainer;
-        player.speed = speed;
-        player.m = mass;
-        int index = physics.players.Count - 1;
-        player.Init(index + 1, index, 0, CharacterPowerUps.Type.DoubleDamage, HeroPreferences.ModelType.Knight, index, 100, 0, damage);
-        Transform placeholder = new GameObject("Start" + index).transform;
-        placeholder.position = at;
-        placeholder.rotation = Quaternion.Euler(0f, yaw, 0f);
-        player.ResetTransform(placeholder);
-        player.StartGame();
-        return player;
-    }
-
     private static LineCollider Line(Transform parent, Vector3 from, Vector3 to, bool isWall) {
         GameObject go = new GameObject("Line");
         go.SetActive(false);
@@ -80,29 +24,13 @@ public class MatchPhysicsTests {
         return line;
     }
 
-    /// <summary>
-    /// One fixed step per call; direction(frame) steers the player for the frame about to run.
-    /// </summary>
-    private static void Run(int frames, Player player = null, System.Func<int, Player.MoveDirection> direction = null) {
-        for(int i = 0; i < frames; i++) {
-            int next = GameStateManager.frame + 1;
-            if(direction != null) {
-                player.currentMoveDirection = direction(next);
-            }
-            EngineHost.Step(Time.fixedDeltaTime);
-            Assert.Equal(next, GameStateManager.frame);
-        }
-    }
-
-    private static float Distance(Player a, Player b) {
-        return Vector3.Distance(a.physicsTransform.position, b.physicsTransform.position);
-    }
+    private static float Distance(Player a, Player b) => Vector3.Distance(a.physicsTransform.position, b.physicsTransform.position);
 
     [Fact]
     public void HeadOnPlayersBounceElasticallyApartAndHurtEachOther() {
-        CreateWorld();
-        Player a = Spawn(new Vector3(-1.13f, 0f, 0f), 90f, mass: 1f, damage: 10f);
-        Player b = Spawn(new Vector3(1.13f, 0f, 0f), -90f, mass: 2f, damage: 7f);
+        Pitch pitch = new Pitch();
+        Player a = pitch.Spawn(new Vector3(-1.13f, 0f, 0f));
+        Player b = pitch.Spawn(new Vector3(1.13f, 0f, 0f), -90f, mass: 2f, damage: 7f);
         List<float> healthOfB = new List<float>();
         b.HealthChangedEvent += (id, fraction) => healthOfB.Add(fraction);
         // A's special (double damage) fills up before the hit.
@@ -110,33 +38,30 @@ public class MatchPhysicsTests {
             a.CharacterPowerUp.SendEvent_AddPoint(true);
         }
 
-        Run(6);
+        Pitch.Run(6);
         Assert.True(Distance(a, b) > a.r + b.r);
-        Run(1);
+        Pitch.Run(1);
 
         // Equal speeds 5 and -5 with masses 1 and 2: momentum -5 and energy 37.5 are kept.
         Assert.Equal(-25f / 3f, a.v.x, 3);
         Assert.Equal(5f / 3f, b.v.x, 3);
-        Assert.Equal(a.m * 5f - b.m * 5f, a.m * a.v.x + b.m * b.v.x, 3);
         Assert.Equal(a.r + b.r, Distance(a, b), 3);
-        Assert.Equal(100f - 7f, a.Health);
-        Assert.Equal(100f - 2f * 10f, b.Health);
-        Assert.Equal(new[] { 0.8f }, healthOfB);
+        Assert.Equal((100f - 7f, 100f - 2f * 10f), (a.Health, b.Health));
 
         // Each now heads the way it bounced, so they part and the contact hurts no more.
-        Run(5);
+        Pitch.Run(5);
         Assert.True(a.physicsTransform.forward.x < -0.99f && b.physicsTransform.forward.x > 0.99f);
         Assert.True(Distance(a, b) > a.r + b.r + 0.4f);
-        Assert.Equal(80f, b.Health);
+        Assert.Equal(new[] { 0.8f }, healthOfB);
     }
 
     [Fact]
     public void OverlappingPlayersArePushedApartByInverseMass() {
-        CreateWorld();
-        Player light = Spawn(new Vector3(-0.3f, 0f, 0f), 0f, speed: 0f, mass: 1f);
-        Player heavy = Spawn(new Vector3(0.3f, 0f, 0f), 0f, speed: 0f, mass: 3f);
+        Pitch pitch = new Pitch();
+        Player light = pitch.Spawn(new Vector3(-0.3f, 0f, 0f), 0f, speed: 0f);
+        Player heavy = pitch.Spawn(new Vector3(0.3f, 0f, 0f), 0f, speed: 0f, mass: 3f);
 
-        Run(1);
+        Pitch.Run(1);
 
         // Overlap 0.4: the light one moves 0.3, the heavy one 0.1.
         Assert.Equal(-0.6f, light.p.x, 4);
@@ -146,9 +71,9 @@ public class MatchPhysicsTests {
 
     [Fact]
     public void PlayerBouncesOffAWallLikeAMirror() {
-        CreateWorld();
+        Pitch pitch = new Pitch();
         Line(null, new Vector3(-5f, 0f, 2f), new Vector3(5f, 0f, 2f), true);
-        Player player = Spawn(Vector3.zero, 45f);
+        Player player = pitch.Spawn(Vector3.zero, 45f);
 
         Assert.True(EngineHost.RunUntil(() => player.v.y < 0f, 60, Time.fixedDeltaTime));
 
@@ -158,13 +83,13 @@ public class MatchPhysicsTests {
         Assert.True(player.p.y <= 2f - player.r + Tolerance);
         Assert.Equal(135f, player.physicsTransform.eulerAngles.y, 2);
         float z = player.p.y;
-        Run(3);
+        Pitch.Run(3);
         Assert.True(player.p.y < z);
     }
 
     [Fact]
     public void LeavingTheFloorMakesThePlayerFallAndLose() {
-        CreateWorld();
+        Pitch pitch = new Pitch();
         GameObject floor = new GameObject("Floor");
         floor.SetActive(false);
         Vector3[] corners = { new Vector3(-3f, 0f, -3f), new Vector3(3f, 0f, -3f), new Vector3(3f, 0f, 3f), new Vector3(-3f, 0f, 3f) };
@@ -173,11 +98,11 @@ public class MatchPhysicsTests {
         }
         floor.AddComponent<LineColliderGroup>().isFloor = true;
         floor.SetActive(true);
-        Player player = Spawn(Vector3.zero, 90f);
+        Player player = pitch.Spawn(Vector3.zero);
         float lastHealth = 1f;
         player.HealthChangedEvent += (id, fraction) => lastHealth = fraction;
 
-        Run(30);
+        Pitch.Run(30);
         Assert.Equal(100f, player.Health);
         Assert.True(EngineHost.RunUntil(() => player.Health == 0f, 5, Time.fixedDeltaTime));
         Assert.Equal(0f, lastHealth);
@@ -185,15 +110,14 @@ public class MatchPhysicsTests {
 
         // A falling player sinks and no longer steers.
         float yaw = player.physicsTransform.eulerAngles.y;
-        Run(10, player, frame => Player.MoveDirection.Left);
+        Pitch.Run(10, player, frame => Player.MoveDirection.Left);
         Assert.True(player.physicsTransform.position.y < -1f);
         Assert.Equal(yaw, player.physicsTransform.eulerAngles.y);
     }
 
     [Fact]
     public void DamageDrainsHealthToZeroButReplaysDoNotHurt() {
-        CreateWorld();
-        Player player = Spawn(Vector3.zero, 0f);
+        Player player = new Pitch().Spawn(Vector3.zero);
         List<float> reported = new List<float>();
         player.HealthChangedEvent += (id, fraction) => reported.Add(fraction);
 
@@ -210,17 +134,17 @@ public class MatchPhysicsTests {
 
     [Fact]
     public void RewindsReplayTheSameStateAsTheStraightRun() {
-        CreateWorld();
-        Player player = Spawn(Vector3.zero, 90f);
-        Spawn(new Vector3(0f, 0f, 20f), 0f, speed: 0f);
+        Pitch pitch = new Pitch();
+        Player player = pitch.Spawn(Vector3.zero);
+        pitch.Spawn(new Vector3(0f, 0f, 20f), 0f, speed: 0f);
         System.Func<int, Player.MoveDirection> steering = frame =>
             frame > 10 && frame <= 18 ? Player.MoveDirection.Left :
             frame > 18 && frame <= 24 ? Player.MoveDirection.Right : Player.MoveDirection.None;
 
-        Run(18, player, steering);
+        Pitch.Run(18, player, steering);
         // Left turns counter-clockwise seen from above: 8 steps of 180 deg/s * 0.02 s.
         Assert.Equal(90f - 8 * 3.6f, player.physicsTransform.eulerAngles.y, 3);
-        Run(22, player, steering);
+        Pitch.Run(22, player, steering);
         Vector3 position = player.physicsTransform.position;
         Vector2 velocity = player.v;
         float yaw = player.physicsTransform.eulerAngles.y;
@@ -233,14 +157,14 @@ public class MatchPhysicsTests {
             directions.Add((byte)steering(frame));
         }
         player.physicsTransform.position = new Vector3(9f, 0f, 9f);
-        physics.MasterRewind(player.Id, frames.ToArray(), directions.ToArray());
+        pitch.physics.MasterRewind(player.Id, frames.ToArray(), directions.ToArray());
         AssertState(player, position, velocity, yaw);
 
         // The client replays its own recorded directions from frame 20.
         player.physicsTransform.rotation = Quaternion.identity;
         GameStateManager.isSimulation = true;
         player.LoadDataFromHistory(20);
-        physics.ClientRewind(player, 20, true);
+        pitch.physics.ClientRewind(player, 20, true);
         AssertState(player, position, velocity, yaw);
         Assert.False(GameStateManager.isSimulation);
     }
@@ -265,11 +189,7 @@ public class MatchFlowTests : World {
     private static Player Local => GameMaster.players[GameMaster.GetLocalPlayerIndex()];
     private static Player Opponent => GameMaster.players[1 - GameMaster.GetLocalPlayerIndex()];
 
-    private static T Field<T>(object target, string name) {
-        return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-    }
-
-    private static Sprite EndSprite(int index) => Field<Sprite[]>(Ui.screenGame, "endSprites")[index];
+    private static Sprite EndSprite(int index) => Get<Sprite[]>(Ui.screenGame, "endSprites")[index];
 
     /// <summary>
     /// A first start (so Play goes offline) up to the menu, then Play: run until the match runs.
@@ -289,43 +209,25 @@ public class MatchFlowTests : World {
     [Fact]
     public void OfflineMatchIsPlayedToAWinnerAndPaidOnTheAfterscreen() {
         StartMatch();
-        SaveData save = Singleton<GameSettings>.Instance.saveData;
         int bet = Singleton<PhotonController>.Instance.roomSettings.Bet;
-        int coins = save.player.coins;
         Ai.Profile ai = Ai.Profiles.CurrentPlayer;
-        Assert.Equal(ai.NickName, Field<UnityEngine.UI.Text>(Ui.screenLobby, "opponentName").text);
-        Assert.Same(ai, Ai.Profiles.SimplePlayer);
-        Assert.Equal(2, GameMaster.players.Count);
-        Assert.Equal(2, Opponent.PhotonId);
-        Assert.Equal((float)ai.HealthMax, Opponent.Health);
+        // The stake went into the pot and the hero's stamina was used in the lobby.
+        Assert.Equal((6000 - bet, 1), (Save.player.coins, Save.stats.matchesPlayed));
+        Assert.Equal(ai.NickName, Get<UnityEngine.UI.Text>(Ui.screenLobby, "opponentName").text);
+        Assert.Equal((2, 2, (float)ai.HealthMax), (GameMaster.players.Count, Opponent.PhotonId, Opponent.Health));
         Assert.NotNull(Opponent.GetComponent<Ai.SimplePlayer>());
-        ai.IsRematchAllowed = true;
+        ai.IsRematchAllowed = true;             // else the afterscreen counts the match as won
 
         // The debug panel's button hands the local player to the simple AI too.
         Singleton<UiController>.Instance.ExecuteSimpleAi();
-        Assert.True(Master.simpleInputAI.isRunning);
-        int winner = 0;
-        float loserHealth = -1f;
-        System.EventHandler<GameState.GameEndEventArgs> onEnd = (s, e) => {
-            winner = e.WinnerPhotonId;
-            loserHealth = (winner == 1 ? Opponent : Local).Health;
-        };
-        GameStateManager.GameEnd += onEnd;
-        try {
-            Assert.True(RunUntilAfterscreen());
-        } finally {
-            GameStateManager.GameEnd -= onEnd;
-        }
-
-        bool won = winner == 1;
-        Assert.True(winner == 1 || winner == 2);
-        Assert.Equal(0f, loserHealth);
+        Assert.True(EngineHost.RunUntil(() => GameStateManager.IsGameEnded, 60 * 120, Frame));
+        Assert.Equal(0f, Mathf.Min(Local.Health, Opponent.Health));
+        bool won = Opponent.Health == 0f;
         Assert.Equal(EndSprite(won ? 0 : 1), Ui.screenGame.centerImage.sprite);
+        Assert.True(RunUntilAfterscreen());
         // The pot (both stakes) goes to the winner once the afterscreen has counted it out.
         EngineHost.RunFrames(60 * 3, Frame);
-        Assert.Equal(coins + (won ? 2 * bet : 0), save.player.coins);
-        Assert.Equal(won ? 1 : 0, save.stats.matchesWon);
-        Assert.Equal(won ? 0 : 1, save.stats.matchesLost);
+        Assert.Equal((6000 + (won ? bet : -bet), won ? 1 : 0, won ? 0 : 1), (Save.player.coins, Save.stats.matchesWon, Save.stats.matchesLost));
     }
 
     [Fact]
@@ -373,26 +275,55 @@ public class MatchFlowTests : World {
     }
 
     [Fact]
-    public void RematchWhenTheAiAllowsItElseCancelBackToPlay() {
+    public void TheLocalPlayerSteersByTheKeysAndTheOnScreenButtons() {
         StartMatch();
+        System.Func<Player.MoveDirection> step = () => { EngineHost.Step(Time.fixedDeltaTime); return Local.currentMoveDirection; };
+        Input.SetKey(KeyCode.D, true);
+        Assert.Equal(Player.MoveDirection.Right, step());
+        Input.SetKey(KeyCode.D, false);
+        Input.SetKey(KeyCode.A, true);
+        Assert.Equal(Player.MoveDirection.Left, step());
+        Input.SetKey(KeyCode.A, false);
+        Assert.Equal(Player.MoveDirection.None, step());
+        Ui.screenGame.ExecuteButtonRightDown();
+        Assert.Equal(Player.MoveDirection.Right, step());
+        Ui.screenGame.ExecuteButtonRightUp();
+        Ui.screenGame.ExecuteButtonLeftDown();
+        Assert.Equal(Player.MoveDirection.Left, step());
+    }
+
+    [Fact]
+    public void KillsEndTheMatchForTheRightWinner_RematchWhenTheAiAllowsItElseCancelBackToPlay() {
+        StartMatch();
+        Singleton<GameSettings>.Instance.DEBUG = true;
+        UiController debug = Singleton<UiController>.Instance;
         Ai.Profile ai = Ai.Profiles.CurrentPlayer;
         ai.IsRematchAllowed = true;
-        Singleton<UiController>.Instance.ExecuteKill2();
+        Save.player.exp = 2;
+        debug.ExecuteKill2();
         Assert.True(RunUntilAfterscreen());
-        Assert.False(Field<GameObject>(Ui.screenLobby, "bubble").activeSelf);
-        Assert.True(Field<UnityEngine.UI.Button>(Ui.screenLobby, "rematchButton").interactable);
+        Assert.Equal(EndSprite(0), Ui.screenGame.centerImage.sprite);
+        // A win sends the new rank (exp 3: rank 2) to the leaderboard.
+        Assert.True(Until(() => backend.GetPlayer(Save.playerId).rank == 2));
+        // Once stopped, the match shows its network stats (DEBUG).
+        GameObject stats = Get<GameObject>(debug, "uiNetworkStats");
+        Assert.True(stats.activeSelf);
+        Assert.StartsWith("AVG. ping: ", stats.transform.Find("AvgPing").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.False(Get<GameObject>(Ui.screenLobby, "bubble").activeSelf);
+        Assert.True(Get<UnityEngine.UI.Button>(Ui.screenLobby, "rematchButton").interactable);
 
         Ui.screenLobby.ExecuteRematch();
         Assert.True(EngineHost.RunUntil(() => GameStateManager.IsRunning, 60 * 30, Frame));
-        Assert.True(Master.isRematchGame);
+        Assert.True(Master.isRematchGame && !stats.activeSelf);
         Assert.Same(ai, Ai.Profiles.CurrentPlayer);
         Assert.Equal((float)ai.HealthMax, Opponent.Health);
 
         ai.IsRematchAllowed = false;
-        Singleton<UiController>.Instance.ExecuteKill1();
+        debug.ExecuteKill1();
         Assert.True(RunUntilAfterscreen());
-        Assert.True(Field<GameObject>(Ui.screenLobby, "bubble").activeSelf);
-        Assert.Equal("Sorry Can't Play Now", Field<UnityEngine.UI.Text>(Ui.screenLobby, "bubbleText").text);
+        Assert.Equal(EndSprite(1), Ui.screenGame.centerImage.sprite);
+        Assert.True(Get<GameObject>(Ui.screenLobby, "bubble").activeSelf);
+        Assert.Equal("Sorry Can't Play Now", Get<UnityEngine.UI.Text>(Ui.screenLobby, "bubbleText").text);
 
         Ui.screenLobby.ExecuteCancelRematch();
         EngineHost.RunFrames(2, Frame);
@@ -406,7 +337,6 @@ public class MatchFlowTests : World {
         UiController debug = Singleton<UiController>.Instance;
         UiScreenGame game = Ui.screenGame;
         float full = Local.Health;
-        Singleton<GameSettings>.Instance.DEBUG = true;
         int points = 0;
         Local.CharacterPowerUp.onPointsChangedEvent += (id, p) => points = id == Local.Id ? p : -1;
         debug.ExecuteButtonSpecial();
@@ -415,12 +345,15 @@ public class MatchFlowTests : World {
         Assert.True(Master.simpleInputAI.isRunning && debug.simpleAiImage.color == Color.green);
         debug.ExecuteSimpleAi();
         Assert.True(!Master.simpleInputAI.isRunning && debug.simpleAiImage.color == Color.grey);
+        bool shown = Singleton<PhotonLagSimulationGui>.Instance.Visible;
+        debug.ExecuteLagSimButton();
+        Assert.NotEqual(shown, Singleton<PhotonLagSimulationGui>.Instance.Visible);
 
         // The emoji shows at once, its sound follows 0.8 s later; a second within 4 s is dropped.
-        var played = Field<AudioSource>(Singleton<AudioManager>.Instance, "gameSource").played;
+        var played = Get<AudioSource>(Singleton<AudioManager>.Instance, "gameSource").played;
         game.ExecuteSendEmoji(2);
         game.ExecuteSendEmoji(0);
-        Assert.Same(Field<Sprite[]>(game, "emojis")[2], Field<UnityEngine.UI.Image>(game, "spriteEmojiLocal").sprite);
+        Assert.Same(Get<Sprite[]>(game, "emojis")[2], Get<UnityEngine.UI.Image>(game, "spriteEmojiLocal").sprite);
         EngineHost.RunFrames(30, Frame);
         Assert.NotEqual("Emoji3", played[played.Count - 1].name);
         EngineHost.RunFrames(30, Frame);
@@ -440,26 +373,5 @@ public class MatchFlowTests : World {
         Assert.True(!GameStateManager.IsRunning && Local.Health == full);
         Assert.Equal(Master.arena.playerPlaceholders[Local.Id].position, Local.physicsTransform.position);
         Assert.True(EngineHost.RunUntil(() => GameStateManager.IsRunning, 150, Frame));
-
-        // Kill 1 loses; once stopped, the match shows its network stats (DEBUG).
-        Ai.Profiles.CurrentPlayer.IsRematchAllowed = true;
-        debug.ExecuteKill1();
-        Assert.True(EngineHost.RunUntil(() => !GameStateManager.IsRunning, 120, Frame));
-        Assert.True(Local.Health == 0f && game.centerImage.sprite == EndSprite(1));
-        GameObject stats = Field<GameObject>(debug, "uiNetworkStats");
-        Assert.True(stats.activeSelf);
-        Assert.StartsWith("AVG. ping: ", stats.transform.Find("AvgPing").GetComponent<UnityEngine.UI.Text>().text);
-        bool shown = Singleton<PhotonLagSimulationGui>.Instance.Visible;
-        debug.ExecuteLagSimButton();
-        Assert.NotEqual(shown, Singleton<PhotonLagSimulationGui>.Instance.Visible);
-
-        // Kill 2 wins the rematch, which hid the stats.
-        Assert.True(RunUntilAfterscreen());
-        Ui.screenLobby.ExecuteRematch();
-        Assert.True(EngineHost.RunUntil(() => GameStateManager.IsRunning, 60 * 30, Frame));
-        Assert.False(stats.activeSelf);
-        debug.ExecuteKill2();
-        Assert.True(EngineHost.RunUntil(() => GameStateManager.IsGameEnded, 5, Frame));
-        Assert.True(Opponent.Health == 0f && game.centerImage.sprite == EndSprite(0));
     }
 }

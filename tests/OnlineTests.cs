@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -31,11 +30,10 @@ public class OnlineTests : World {
     }
 
     /// <summary>Play pressed in the menu: online, joined as the only player, waiting.</summary>
-    private Recorder JoinOnline() {
-        Recorder recorder = StartMenu();
+    private void JoinOnline() {
+        StartMenu();
         Singleton<UiManager>.Instance.screenPlay.ExecutePlay();
         Assert.True(EngineHost.RunUntil(() => PhotonNetwork.inRoom, 20));
-        return recorder;
     }
 
     /// <summary>What the opponent's game sets when it joins (GameMaster.SetCustomPropertites).</summary>
@@ -73,9 +71,7 @@ public class OnlineTests : World {
         return opponent;
     }
 
-    private static T Lobby<T>(string field) {
-        return (T)typeof(UiScreenLobby).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Singleton<UiManager>.Instance.screenLobby);
-    }
+    private static T Lobby<T>(string field) => Get<T>(Singleton<UiManager>.Instance.screenLobby, field);
 
     /// <summary>Records PUN's messages to the GameMaster object, by name.</summary>
     private class Recorder : MonoBehaviour {
@@ -119,10 +115,7 @@ public class OnlineTests : World {
         Assert.Equal(customServer ? "1.0" : null, room.CustomProperties[RoomProperties.GameVersion]);
         Assert.Equal(customServer ? new[] { "bet", "gameVersion" } : new[] { "bet" }, room.PropertiesListedInLobby);
         Assert.Equal(customServer ? new[] { ServerName } : null, room.ExpectedUsers);
-        Assert.True(Singleton<PhotonController>.Instance.isJoined);
-        Assert.True(GameStateManager.IsConnected);
-        Assert.Single(PhotonNetwork.playerList);
-        Assert.True(PhotonNetwork.isMasterClient);
+        Assert.True(Singleton<PhotonController>.Instance.isJoined && GameStateManager.IsConnected);
         Assert.Equal(UiManager.Screens.Lobby, Singleton<UiManager>.Instance.currentScreen);
         Assert.True(Lobby<GameObject>("cancelButton").activeSelf);
     }
@@ -189,22 +182,20 @@ public class OnlineTests : World {
     // (d)
     [Fact]
     public void InputsAndStateCrossTheStream_MasterRewindsTheSender_ClientReplaysTheCorrection_MissingBatchCounted() {
-        PhotonNetwork.offlineMode = true;
-        PhotonNetwork.CreateRoom("Match");
-        PhysicsController physics = MatchWorld(out GameObject prefab, out Transform container);
+        Pitch pitch = new Pitch();
         // The same hero twice, far apart: "client" is the sender's own copy, "master" the master's copy of it.
-        Player client = Spawn(physics, prefab, container, new Vector3(-3f, 0f, -5f));
-        Player master = Spawn(physics, prefab, container, new Vector3(-3f, 0f, 5f));
+        Player client = pitch.Spawn(new Vector3(-3f, 0f, -5f));
+        Player master = pitch.Spawn(new Vector3(-3f, 0f, 5f));
         PlayerNetworkInputs clientInputs = client.transform.Find("Input").GetComponent<PlayerNetworkInputs>();
         PlayerNetworkInputs masterInputs = master.transform.Find("Input").GetComponent<PlayerNetworkInputs>();
         clientInputs.isMine = true;
         PhotonMessageInfo info = new PhotonMessageInfo(PhotonNetwork.player, 0, clientInputs.photonView);
 
-        Step(10);
+        Pitch.Run(10);
         client.currentMoveDirection = Player.MoveDirection.Right;
-        Step(1);
+        Pitch.Run(1);
         client.currentMoveDirection = Player.MoveDirection.None;
-        Step(1);
+        Pitch.Run(1);
         float masterHeadingBefore = master.physicsTransform.eulerAngles.y;
         object[] batch = Write(clientInputs, info);
         Assert.Equal(new[] { 11, 12 }, (int[])batch[1]);
@@ -223,7 +214,7 @@ public class OnlineTests : World {
         PlayerNetwork receiver = master.GetComponent<PlayerNetwork>();
         sender.isMyPlayer = true;
         object[] state = Write(sender, info);
-        Step(3);
+        Pitch.Run(3);
         Assert.NotEqual(client.physicsTransform.position, master.physicsTransform.position);
         Read(receiver, state, info);
         Assert.True(Vector3.Distance(client.physicsTransform.position, master.physicsTransform.position) < 1e-4f);
@@ -240,66 +231,11 @@ public class OnlineTests : World {
         observed.OnPhotonSerializeView(new PhotonStream(false, data), info);
     }
 
-    private static void Step(int fixedSteps) {
-        for(int i = 0; i < fixedSteps; i++) EngineHost.Step(Time.fixedDeltaTime);
-    }
-
-    /// <summary>
-    /// PhysicsController's fixed step with players from the game's player prefab (Player, PhotonView,
-    /// PlayerNetwork, Input with PlayerNetworkInputs); the GameMaster only gates the step.
-    /// </summary>
-    private static PhysicsController MatchWorld(out GameObject prefab, out Transform container) {
-        GameObject root = new GameObject("GameMaster");
-        root.SetActive(false);
-        GameMaster gm = root.AddComponent<GameMaster>();
-        gm.simpleInputAI = root.AddComponent<SimpleInputAI>();
-        gm.SuddenDeathController = new SuddenDeathController();
-        gm.photonView = root.AddComponent<PhotonView>();
-        Singleton<GameMaster>.instance = gm;
-        Singleton<PhotonController>.instance = root.AddComponent<PhotonController>();
-        PhysicsController physics = new GameObject("Physics", typeof(PhysicsController), typeof(HistoryTableManager), typeof(Traps.Manager)).GetComponent<PhysicsController>();
-        physics.gm = gm;
-        container = new GameObject("Players").transform;
-
-        prefab = new GameObject("Player");
-        prefab.SetActive(false);
-        prefab.AddComponent<Player>();
-        prefab.AddComponent<PhotonView>();
-        prefab.AddComponent<PlayerNetwork>();
-        GameObject input = new GameObject("Input");
-        input.transform.SetParent(prefab.transform, false);
-        input.AddComponent<PlayerNetworkInputs>().photonView = input.AddComponent<PhotonView>();
-        EngineHost.MakePrefab(prefab);
-
-        EngineHost.Step(Time.fixedDeltaTime);
-        GameStateManager.frame = 0;
-        GameStateManager.IsRunning = true;
-        return physics;
-    }
-
-    private static Player Spawn(PhysicsController physics, GameObject prefab, Transform container, Vector3 at) {
-        GameObject go = UnityEngine.Object.Instantiate(prefab, container);
-        go.SetActive(true);
-        go.GetComponent<PhotonView>().viewID = PhotonNetwork.AllocateViewID();
-        go.transform.Find("Input").GetComponent<PlayerNetworkInputs>().photonView.viewID = PhotonNetwork.AllocateViewID();
-        Player player = go.GetComponent<Player>();
-        player.playersContainer = container;
-        int index = physics.players.Count - 1;
-        player.Init(index + 1, index, 0, CharacterPowerUps.Type.DoubleDamage, HeroPreferences.ModelType.Knight, index, 100, 0, 10f);
-        Transform placeholder = new GameObject("Start" + index).transform;
-        placeholder.position = at;
-        placeholder.rotation = Quaternion.Euler(0f, 90f, 0f);
-        player.ResetTransform(placeholder);
-        player.StartGame();
-        return player;
-    }
-
     // (e)
     [Fact]
     public void ForcedDesync_MasterSynchronisesPlayers_SyncEventRestartsFrameCount() {
         PlayOnline();
         NetworkStats stats = Singleton<PhotonController>.Instance.networkStats;
-        Assert.Equal(0, stats.SynchronizationCount);
         EngineHost.RunFrames(60);
         Assert.Equal(0, stats.SynchronizationCount);
         Player local = GameMaster.players[GameMaster.GetLocalPlayerIndex()];

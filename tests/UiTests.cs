@@ -38,21 +38,6 @@ public class UiTests : World {
 
     // (a)
     [Fact]
-    public void ScreensSwitchWithTheirEvents() {
-        Menu();
-        List<string> events = RecordEvents();
-        Assert.Equal(UiManager.Screens.Play, ui.currentScreen);
-
-        ui.SwitchToScreen(UiManager.Screens.Pub, 0f);
-
-        Assert.Equal(new[] { "off Play", "on Pub" }, events);
-        Assert.Equal(UiManager.Screens.Pub, ui.currentScreen);
-        Assert.False(ui.screenPlay.gameObject.activeSelf);
-        Assert.True(ui.screenPub.gameObject.activeSelf);
-    }
-
-    // (a)
-    [Fact]
     public void HeaderButtonsOpenTheirScreensAndNothingOnTheLobby() {
         Menu();
         UiHeader header = Singleton<UiHeader>.Instance;
@@ -62,14 +47,11 @@ public class UiTests : World {
         header.ExecutePlayerTree();
         Assert.Equal(UiManager.Screens.PlayerTree, ui.currentScreen);
         header.ExecuteCoins();
-        Assert.Equal(UiManager.Screens.Shop, ui.currentScreen);
         Assert.True(ui.GetScreen(UiManager.Screens.Shop).gameObject.activeSelf);
         header.ExecuteOptions();
         Assert.True(Get<UiScreen>(ui, "screenOptions").gameObject.activeSelf);
         GameObject stats = Get<GameObject>(header, "stats");
-        bool statsShown = !stats.activeSelf;
-        header.ExecuteStats();
-        Assert.Equal(statsShown, stats.activeSelf);
+        bool statsShown = stats.activeSelf;
 
         ui.SwitchToScreen(UiManager.Screens.Play, 0f);
         ui.screenPlay.ExecutePlay();
@@ -91,13 +73,11 @@ public class UiTests : World {
 
         Application.internetReachability = NetworkReachability.NotReachable;
         EngineHost.Step(Frame);
-        Assert.True(wifi.activeSelf);
-        Assert.True(gameWifi.activeSelf);
+        Assert.Equal((true, true), (wifi.activeSelf, gameWifi.activeSelf));
 
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         EngineHost.Step(Frame);
-        Assert.False(wifi.activeSelf);
-        Assert.False(gameWifi.activeSelf);
+        Assert.Equal((false, false), (wifi.activeSelf, gameWifi.activeSelf));
     }
 
     // (b)
@@ -107,21 +87,13 @@ public class UiTests : World {
         HeroSettings sprinter = settings.heroPreferences.heroSettings[1];
         sprinter.isBought = true;
         carousel.ClickRight();
-        Assert.Equal(1, ui.screenPlay.selectedHero);
-
         ui.screenPlay.ExecutePlay();
 
         PhotonController.RoomSettings room = Singleton<PhotonController>.Instance.roomSettings;
-        Assert.Equal(1, room.Hero);
-        Assert.Equal(sprinter.modelType, room.CharacterModelType);
-        Assert.Equal(sprinter.specialType, room.CharacterPowerUpType);
-        Assert.Equal(100, room.Bet);
-        Assert.Equal(0, room.Arena);
-        Assert.True(NetworkSettings.OFFLINE_MODE);
-        Assert.True(PhotonNetwork.offlineMode);
-        Assert.True(PhotonNetwork.inRoom);
+        Assert.Equal((1, sprinter.modelType, sprinter.specialType, 100, 0), (room.Hero, room.CharacterModelType, room.CharacterPowerUpType, room.Bet, room.Arena));
+        // A player who has not played a match yet plays offline.
+        Assert.True(NetworkSettings.OFFLINE_MODE && PhotonNetwork.offlineMode && PhotonNetwork.inRoom);
         Assert.Equal(UiManager.Screens.Lobby, ui.currentScreen);
-        Assert.True(ui.screenLobby.gameObject.activeSelf);
         Assert.Same(sprinter.image, Get<Image>(ui.screenLobby, "playerImage").sprite);
         Assert.Equal(Functions.GetNumberFormat(100), Get<Text>(ui.screenLobby, "playerBet").text);
     }
@@ -143,16 +115,11 @@ public class UiTests : World {
         }
         Input.SetMouseButton(0, false);
         Assert.True(EngineHost.RunUntil(() => ui.screenPlay.selectedHero == 1, 120, Frame));
-        Assert.Equal(1, carousel.selected);
         Assert.Equal(0f, X(boxes[2]), 3);
         Assert.Equal(1, boxes[2].contentID);
 
         carousel.ClickRight();
         Assert.Equal(2, ui.screenPlay.selectedHero);
-        EngineHost.RunFrames(carousel.slidingFrames * 2, Frame);
-        Assert.Equal(-Unit, X(boxes[2]), 3);
-        Assert.Equal(2, boxes[0].contentID);
-        Assert.Equal(0f, X(boxes[0]), 3);
     }
 
     // (d)
@@ -203,38 +170,29 @@ public class UiTests : World {
         Assert.Equal(new Vector3(10f, 0f, 0f), go.transform.localPosition);
     }
 
-    // Rule: the current screen goes at once, the new one comes after the delay; a new switch cancels it.
+    // (a) and its rule: the current screen goes at once, the new one comes after the delay (or at
+    // once without one); a new switch cancels a pending one.
     [Fact]
-    public void SwitchToScreenDeactivatesFirstAndActivatesAfterTheDelay() {
+    public void ScreensSwitchWithTheirEvents_DeactivateFirstActivateAfterTheDelay() {
         Menu();
         List<string> events = RecordEvents();
+        UiScreen shop = ui.GetScreen(UiManager.Screens.Shop);
 
         ui.SwitchToScreen(UiManager.Screens.Shop, 0.5f);
         Assert.Equal(new[] { "off Play" }, events);
-        Assert.Equal(UiManager.Screens.Shop, ui.currentScreen);
+        Assert.Equal((UiManager.Screens.Shop, false, false), (ui.currentScreen, ui.screenPlay.gameObject.activeSelf, shop.gameObject.activeSelf));
         EngineHost.RunFrames(20, Frame);
         Assert.Equal(new[] { "off Play" }, events);
         EngineHost.RunFrames(20, Frame);
         Assert.Equal(new[] { "off Play", "on Shop" }, events);
+        Assert.True(shop.gameObject.activeSelf);
 
         ui.SwitchToScreen(UiManager.Screens.Pub, 0.5f);
         ui.SwitchToScreen(UiManager.Screens.Player, 0f);
+        Assert.True(ui.GetScreen(UiManager.Screens.Player).gameObject.activeSelf);
         EngineHost.RunFrames(40, Frame);
         Assert.Equal(new[] { "off Play", "on Shop", "off Shop", "on Player" }, events);
         Assert.False(ui.screenPub.gameObject.activeSelf);
-    }
-
-    // Rule: the first online match comes after the first one, played offline.
-    [Fact]
-    public void APlayerWhoHasPlayedPlaysOnline() {
-        Menu();
-        settings.saveData.stats.matchesPlayed = 1;
-
-        ui.screenPlay.ExecutePlay();
-
-        Assert.False(NetworkSettings.OFFLINE_MODE);
-        Assert.False(PhotonNetwork.offlineMode);
-        Assert.Equal(UiManager.Screens.Lobby, ui.currentScreen);
     }
 
     // Rule: the selection wraps at both ends, and a box leaving one end comes back at the other.

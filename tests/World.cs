@@ -91,3 +91,71 @@ public abstract class World : IDisposable {
     protected static bool InMenu() => SceneManager.GetActiveScene().name == "Menu";
     protected static SaveData Save => Singleton<GameSettings>.Instance.saveData;
 }
+
+/// <summary>
+/// PhysicsController's fixed step in an offline room, with players spawned from a prefab as
+/// GameMaster spawns them (Player, PhotonView, PlayerNetwork; Input with PlayerNetworkInputs).
+/// The GameMaster is never started: it only gates the step, so no lobby or UI runs.
+/// </summary>
+public class Pitch {
+
+    public readonly PhysicsController physics;
+    private readonly GameObject prefab;
+    private readonly Transform container;
+
+    public Pitch() {
+        World.Reset();
+        PhotonNetwork.offlineMode = true;
+        PhotonNetwork.CreateRoom("Match");
+        GameObject root = new GameObject("GameMaster");
+        root.SetActive(false);
+        GameMaster gm = Singleton<GameMaster>.instance = root.AddComponent<GameMaster>();
+        gm.simpleInputAI = root.AddComponent<SimpleInputAI>();
+        gm.SuddenDeathController = new SuddenDeathController();
+        gm.photonView = root.AddComponent<PhotonView>();
+        Singleton<PhotonController>.instance = root.AddComponent<PhotonController>(); // read by GameMaster's running-state handler
+        physics = new GameObject("Physics", typeof(PhysicsController), typeof(HistoryTableManager), typeof(Traps.Manager)).GetComponent<PhysicsController>();
+        container = new GameObject("Players").transform;
+
+        prefab = new GameObject("Player");
+        prefab.SetActive(false);
+        foreach(Type type in new[] { typeof(Player), typeof(PhotonView), typeof(PlayerNetwork) }) prefab.AddComponent(type);
+        GameObject input = new GameObject("Input");
+        input.transform.SetParent(prefab.transform, false);
+        input.AddComponent<PlayerNetworkInputs>().photonView = input.AddComponent<PhotonView>();
+        EngineHost.MakePrefab(prefab);
+
+        EngineHost.Step(Time.fixedDeltaTime);
+        GameStateManager.frame = 0;
+        GameStateManager.IsRunning = true;
+    }
+
+    public Player Spawn(Vector3 at, float yaw = 90f, float speed = 5f, float mass = 1f, float damage = 10f) {
+        GameObject go = UnityEngine.Object.Instantiate(prefab, container);
+        go.SetActive(true);
+        go.GetComponent<PhotonView>().viewID = PhotonNetwork.AllocateViewID();
+        go.transform.Find("Input").GetComponent<PlayerNetworkInputs>().photonView.viewID = PhotonNetwork.AllocateViewID();
+        Player player = go.GetComponent<Player>();
+        player.playersContainer = container;
+        player.speed = speed;
+        player.m = mass;
+        int index = physics.players.Count - 1;
+        player.Init(index + 1, index, 0, CharacterPowerUps.Type.DoubleDamage, HeroPreferences.ModelType.Knight, index, 100, 0, damage);
+        Transform placeholder = new GameObject("Start" + index).transform;
+        placeholder.position = at;
+        placeholder.rotation = Quaternion.Euler(0f, yaw, 0f);
+        player.ResetTransform(placeholder);
+        player.StartGame();
+        return player;
+    }
+
+    /// <summary>One fixed step per frame; direction(frame) steers the player for the frame about to run.</summary>
+    public static void Run(int frames, Player player = null, Func<int, Player.MoveDirection> direction = null) {
+        for(int i = 0; i < frames; i++) {
+            int next = GameStateManager.frame + 1;
+            if(direction != null) player.currentMoveDirection = direction(next);
+            EngineHost.Step(Time.fixedDeltaTime);
+            Assert.Equal(next, GameStateManager.frame);
+        }
+    }
+}
