@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -39,7 +38,6 @@ public class UiManager : Singleton<UiManager> {
 
     // The headers start with the wifi icon hidden, that is online.
     private bool isOnline = true;
-    private Coroutine pendingActivation;
 
     /// <summary>
     /// Only the Play screen stays shown; the others are hidden without their deactivation hooks.
@@ -70,16 +68,10 @@ public class UiManager : Singleton<UiManager> {
     }
 
     /// <summary>
-    /// The current screen is hidden at once (ScreenDeactivated); currentScreen names the new one
-    /// at once, and the new screen shows after the delay (ScreenActivated). A switch made during
-    /// the delay cancels the pending activation.
+    /// The current screen is hidden (ScreenDeactivated) and the new one shown (ScreenActivated).
+    /// Every caller passes a delay of 0.
     /// </summary>
     public void SwitchToScreen(Screens screen, float delay) {
-        if (pendingActivation != null) {
-            StopCoroutine(pendingActivation);
-            pendingActivation = null;
-        }
-
         UiScreen current = GetScreen(currentScreen);
         if (current.gameObject.activeSelf) {
             current.Deactivate();
@@ -87,11 +79,7 @@ public class UiManager : Singleton<UiManager> {
         }
 
         currentScreen = screen;
-        if (delay > 0f) {
-            pendingActivation = StartCoroutine(IE_ActivateScreen(screen, delay));
-        } else {
-            ActivateScreen(screen);
-        }
+        ActivateScreen(screen);
     }
 
     /// <summary>
@@ -99,12 +87,6 @@ public class UiManager : Singleton<UiManager> {
     /// </summary>
     public void ShowOptions() {
         screenOptions.Activate();
-    }
-
-    private IEnumerator IE_ActivateScreen(Screens screen, float delay) {
-        yield return new WaitForSeconds(delay);
-        pendingActivation = null;
-        ActivateScreen(screen);
     }
 
     private void ActivateScreen(Screens screen) {

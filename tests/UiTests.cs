@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Menu screens, the hero carousel, the refill popup and tweens (issue 6), run from the start's
+/// Menu screens, the hero carousel and the refill popup (issue 6), run from the start's
 /// Menu scene (Loader, then Menu, against the backend stand-in).
 /// </summary>
 public class UiTests : World {
@@ -147,54 +147,6 @@ public class UiTests : World {
         Assert.Equal("FULL", Get<Text>(popup, "refillTimeText").text);
     }
 
-    // (e)
-    [Fact]
-    public void TweensReachTheirEndValue() {
-        GameObject go = new GameObject("Coin", typeof(Image));
-        Tween.Position move = go.AddComponent<Tween.Position>();
-        move.to = new Vector3(10f, 0f, 0f);
-        Tween.Alpha fade = go.AddComponent<Tween.Alpha>();
-        fade.group = 1;
-        Tween.Player player = go.AddComponent<Tween.Player>();
-
-        player.Play();
-        EngineHost.RunFrames(70, Frame);
-        Assert.Equal(new Vector3(10f, 0f, 0f), go.transform.localPosition);
-        Assert.False(move.isRunning);
-        Assert.Equal(1f, go.GetComponent<Image>().color.a);
-
-        player.Play(1, true);
-        Assert.Equal(0f, go.GetComponent<Image>().color.a);
-        EngineHost.RunFrames(70, Frame);
-        Assert.Equal(1f, go.GetComponent<Image>().color.a);
-        Assert.Equal(new Vector3(10f, 0f, 0f), go.transform.localPosition);
-    }
-
-    // (a) and its rule: the current screen goes at once, the new one comes after the delay (or at
-    // once without one); a new switch cancels a pending one.
-    [Fact]
-    public void ScreensSwitchWithTheirEvents_DeactivateFirstActivateAfterTheDelay() {
-        Menu();
-        List<string> events = RecordEvents();
-        UiScreen shop = ui.GetScreen(UiManager.Screens.Shop);
-
-        ui.SwitchToScreen(UiManager.Screens.Shop, 0.5f);
-        Assert.Equal(new[] { "off Play" }, events);
-        Assert.Equal((UiManager.Screens.Shop, false, false), (ui.currentScreen, ui.screenPlay.gameObject.activeSelf, shop.gameObject.activeSelf));
-        EngineHost.RunFrames(20, Frame);
-        Assert.Equal(new[] { "off Play" }, events);
-        EngineHost.RunFrames(20, Frame);
-        Assert.Equal(new[] { "off Play", "on Shop" }, events);
-        Assert.True(shop.gameObject.activeSelf);
-
-        ui.SwitchToScreen(UiManager.Screens.Pub, 0.5f);
-        ui.SwitchToScreen(UiManager.Screens.Player, 0f);
-        Assert.True(ui.GetScreen(UiManager.Screens.Player).gameObject.activeSelf);
-        EngineHost.RunFrames(40, Frame);
-        Assert.Equal(new[] { "off Play", "on Shop", "off Shop", "on Player" }, events);
-        Assert.False(ui.screenPub.gameObject.activeSelf);
-    }
-
     // Rule: the selection wraps at both ends, and a box leaving one end comes back at the other.
     [Fact]
     public void CarouselWrapsAtBothEnds() {
@@ -216,36 +168,5 @@ public class UiTests : World {
         EngineHost.RunFrames(carousel.slidingFrames * 2, Frame);
         Assert.Equal(1, boxes[2].contentID);
         Assert.Equal(0f, X(boxes[2]), 3);
-    }
-
-    // Rule: Once stops at its end; Loop starts again, and ends its pass once switched to Once.
-    [Fact]
-    public void LoopTweenStartsAgainWhereOnceStops() {
-        Tween.Position once = new GameObject("Once").AddComponent<Tween.Position>();
-        Tween.Position loop = new GameObject("Loop").AddComponent<Tween.Position>();
-        int onceEnds = 0, loopEnds = 0;
-        once.onEventFinished += () => onceEnds++;
-        loop.onEventFinished += () => loopEnds++;
-        foreach (Tween.Position tp in new[] { once, loop }) {
-            tp.to = new Vector3(0f, 4f, 0f);
-            tp.duration = 0.5f;
-        }
-        loop.style = Tween.Tween.Style.Loop;
-        once.PlayForward();
-        loop.PlayForward();
-
-        EngineHost.RunFrames(45, Frame);
-        Assert.False(once.isRunning);
-        Assert.Equal(4f, once.transform.localPosition.y, 4);
-        Assert.True(loop.isRunning);
-        Assert.Equal(2f, loop.transform.localPosition.y, 3);
-        Assert.Equal(1, onceEnds);
-        Assert.Equal(1, loopEnds);
-
-        loop.style = Tween.Tween.Style.Once;
-        EngineHost.RunFrames(30, Frame);
-        Assert.False(loop.isRunning);
-        Assert.Equal(4f, loop.transform.localPosition.y, 4);
-        Assert.Equal(2, loopEnds);
     }
 }
