@@ -13,8 +13,7 @@ public class HeroPreferences : Singleton<HeroPreferences> {
     public enum ModelType {
         Knight,
         Viking,
-        Ninja,
-        Pirate
+        Ninja
     }
 
     public List<HeroSettings> heroSettings;

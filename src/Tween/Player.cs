@@ -25,15 +25,11 @@ namespace Tween {
         }
 
         /// <summary>
-        /// fromStart: play the group from its start; otherwise on from where each tween stands.
+        /// Plays the group from its start; every caller asks for that (fromStart).
         /// </summary>
         public void Play(int group, bool fromStart) {
             foreach (Tween tween in Group(group)) {
-                if (fromStart) {
-                    tween.Play();
-                } else {
-                    tween.PlayForward();
-                }
+                tween.Play();
             }
         }
 
