@@ -1,11 +1,10 @@
-// Stand-in for the Unity engine (UnityEngine): the rules of Unity's serializer, shared by Instantiate (what a
-// copy takes from its original) and JsonUtility. A field is serialized when it is an instance field, not
+// Stand-in for the Unity engine (UnityEngine): the rules of Unity's serializer, for Instantiate (what a
+// copy takes from its original). A field is serialized when it is an instance field, not
 // const/readonly/[NonSerialized], public or [SerializeField] (fields of the engine's own types count
 // whatever their access), and of a serializable type: primitive, enum, string, UnityEngine.Object reference,
 // a [Serializable] class/struct, or a one-dimensional array / List<T> of those.
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -14,7 +13,7 @@ namespace UnityEngine {
 
     internal static class Serialization {
 
-        private static readonly ConcurrentDictionary<Type, FieldInfo[]> s_Fields = new ConcurrentDictionary<Type, FieldInfo[]>();   // JsonUtility may run on any thread
+        private static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
         private const int MaxDepth = 10;
 
         internal static bool IsEngineType(Type type) {
