@@ -16,7 +16,7 @@ public static class Program {
 
     public static int Main() {
         Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "persistent")).FullName;
-        BackendServer backend = new BackendServer(null, Path.Combine(Application.persistentDataPath, "backend-players.json"));
+        BackendServer backend = new BackendServer(Path.Combine(Application.persistentDataPath, "backend-players.json"));
         backend.Start(0);
         Scenes.Register(backend.Url);
 

@@ -1,6 +1,6 @@
 // Stand-in for the game's backend server (a game's server is not rebuilt here): a plain HTTP server on
 // 127.0.0.1 that serves the settings document from a data file and keeps players, rewards and the
-// leaderboard in memory from what it is sent.
+// leaderboard in memory from what it is sent; given a file, it also keeps the players there.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -34,8 +34,6 @@ namespace Backend {
             public int pendingMeats;
         }
 
-        public static string DefaultSettingsPath => Path.Combine(AppContext.BaseDirectory, "src", "Data", "backend-settings.json");
-
         private readonly object gate = new object();
         private readonly Dictionary<int, Player> players = new Dictionary<int, Player>();
         private static readonly JsonSerializerOptions playersFormat = new JsonSerializerOptions { IncludeFields = true };
@@ -46,11 +44,10 @@ namespace Backend {
 
         public int Port { get; private set; }
         public string Url => "http://127.0.0.1:" + Port + "/";
-        public int RequestCount { get; private set; }
 
         /// <summary>With a playersPath the players are kept in that file, as a server's database keeps them.</summary>
-        public BackendServer(string settingsPath = null, string playersPath = null) {
-            LoadSettings(settingsPath ?? DefaultSettingsPath);
+        public BackendServer(string playersPath = null) {
+            settings = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "src", "Data", "backend-settings.json"))).AsObject();
             this.playersPath = playersPath;
             if(File.Exists(playersPath)) {
                 players = JsonSerializer.Deserialize<Dictionary<int, Player>>(File.ReadAllText(playersPath), playersFormat);
@@ -81,23 +78,12 @@ namespace Backend {
             listener = null;
         }
 
-        public void LoadSettings(string path) {
-            lock(gate) settings = JsonNode.Parse(File.ReadAllText(path)).AsObject();
-        }
-
         public void SetVersion(int version) {
             lock(gate) settings["version"] = version;
         }
 
         public void SetMaintenance(bool maintenance) {
             lock(gate) settings["maintenance"] = maintenance;
-        }
-
-        public void SetServers(string[] servers, string[] locations) {
-            lock(gate) {
-                settings["servers"] = new JsonArray(servers.Select(s => (JsonNode)s).ToArray());
-                settings["serversLocation"] = new JsonArray(locations.Select(s => (JsonNode)s).ToArray());
-            }
         }
 
         /// <summary>Rewards handed to the player on its next rewards request.</summary>
@@ -135,7 +121,6 @@ namespace Backend {
                 int status = 200;
                 string body;
                 lock(gate) {
-                    RequestCount++;
                     body = Answer(context.Request, ref status);
                     if(playersPath != null) {
                         File.WriteAllText(playersPath, JsonSerializer.Serialize(players, playersFormat));

@@ -431,8 +431,6 @@ public static class PhotonNetwork
                     if (methodParameters[parameters.Length].ParameterType == typeof(PhotonMessageInfo) && TypesMatch(methodParameters, parameters)) {
                         arguments = parameters.Concat(new object[] { info }).ToArray();
                     }
-                } else if (methodParameters.Length == 1 && methodParameters[0].ParameterType.IsArray) {
-                    arguments = new object[] { parameters };
                 }
                 if (arguments == null) continue;
                 receivers++;
@@ -497,31 +495,10 @@ public static class PhotonNetwork
         return true;
     }
 
-    internal static void RequestOwnership(PhotonView view, int fromOwner)
+    internal static void RequestOwnership()
     {
         if (isOfflineMode || !inRoom) return;
-        PhotonPlayer requester = localPlayer;
-        Answer(Stage.InRoom, () => {
-            if (view == null) return;
-            switch (view.ownershipTransfer) {
-                case OwnershipOption.Fixed:
-                    Debug.LogWarning("Ownership mode == fixed. Ignoring request.");
-                    break;
-                case OwnershipOption.Takeover:
-                    if (fromOwner == view.ownerId || fromOwner == 0 && view.ownerId == masterClientId || view.ownerId == 0) {
-                        PhotonPlayer oldOwner = view.owner;
-                        view.ownerId = requester.ID;
-                        SendMonoMessage("OnOwnershipTransfered", view, requester, oldOwner);
-                    }
-                    break;
-                case OwnershipOption.Request:
-                    if ((fromOwner == localPlayer.ID || localPlayer.IsMasterClient) &&
-                        (view.ownerId == localPlayer.ID || localPlayer.IsMasterClient && !view.isOwnerActive)) {
-                        SendMonoMessage("OnOwnershipRequest", view, requester);
-                    }
-                    break;
-            }
-        });
+        Answer(Stage.InRoom, () => Debug.LogWarning("Ownership mode == fixed. Ignoring request."));
     }
 
     #endregion

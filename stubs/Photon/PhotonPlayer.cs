@@ -28,14 +28,6 @@ public class PhotonPlayer
         ID = newID;
     }
 
-    public static PhotonPlayer Find(int ID)
-    {
-        foreach (PhotonPlayer player in PhotonNetwork.playerList) {
-            if (player.ID == ID) return player;
-        }
-        return null;
-    }
-
     /// <summary>
     /// Merges the string-keyed entries into CustomProperties (a null value removes its key) and
     /// raises OnPhotonPlayerPropertiesChanged(object[] { player, changedProps }), as PUN does.

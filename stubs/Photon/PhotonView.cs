@@ -18,13 +18,6 @@ public enum PhotonTargets
     AllBufferedViaServer
 }
 
-public enum OwnershipOption
-{
-    Fixed,
-    Takeover,
-    Request
-}
-
 /// <summary>PUN's details of an RPC or serialized data (who sent it, when); the scripts read none of them.</summary>
 public struct PhotonMessageInfo
 {
@@ -36,28 +29,7 @@ public struct PhotonMessageInfo
 /// <summary>Identifies a networked GameObject by viewID and sends RPCs to its components.</summary>
 public class PhotonView : MonoBehaviour
 {
-    public int ownerId;
-    public OwnershipOption ownershipTransfer = OwnershipOption.Fixed;
-
-    [SerializeField]
-    private int viewIdField;
-
-    /// <summary>Setting the id also sets the owner: the player whose AllocateViewID made it (id / 1000).</summary>
-    public int viewID {
-        get { return viewIdField; }
-        set {
-            ownerId = value / PhotonNetwork.MAX_VIEW_IDS;
-            viewIdField = value;
-        }
-    }
-
-    public PhotonPlayer owner {
-        get { return PhotonPlayer.Find(ownerId); }
-    }
-
-    public bool isOwnerActive {
-        get { return ownerId != 0 && owner != null; }
-    }
+    public int viewID;
 
     public static PhotonView Get(Component component)
     {
@@ -70,13 +42,11 @@ public class PhotonView : MonoBehaviour
     }
 
     /// <summary>
-    /// Asks the owner for this view. The request goes through the server to every client; on this
-    /// machine it is handled as PUN does after the answer: Fixed ignores it, Takeover moves the
-    /// view to this player (OnOwnershipTransfered), Request asks the owner (OnOwnershipRequest)
-    /// when the owner is this client.
+    /// Asks the owner for this view. The request goes through the server; no view allows a
+    /// transfer (PUN's ownership option Fixed), so the answer only ignores it.
     /// </summary>
     public void RequestOwnership()
     {
-        PhotonNetwork.RequestOwnership(this, ownerId);
+        PhotonNetwork.RequestOwnership();
     }
 }

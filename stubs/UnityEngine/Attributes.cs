@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): the attributes scripts put on their fields, methods and
-// classes. SerializeField counts for Instantiate and JsonUtility; RequireComponent and
-// DisallowMultipleComponent count for AddComponent; the inspector ones only mark.
+// classes. SerializeField counts for Instantiate, RequireComponent for AddComponent; the inspector ones
+// only mark.
 using System;
 
 namespace UnityEngine {
@@ -31,7 +31,4 @@ namespace UnityEngine {
         internal readonly Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
     }
-
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class DisallowMultipleComponent : Attribute { }
 }

@@ -9,34 +9,21 @@ namespace UnityEngine {
 
         /// <summary>A blank placeholder clip (the stand-in loads no sound files).</summary>
         public AudioClip() { }
-
-        /// <summary>Length in seconds; 0 (unknown) keeps a non-looping source playing until stopped.</summary>
-        public float length { get; set; }
     }
 
     public sealed class AudioSource : Behaviour {
 
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
-        public bool loop;
 
         [NonSerialized] private bool m_Playing;
-        [NonSerialized] private double m_StartTime;
 
         /// <summary>Stand-in only: every clip played, by Play and PlayOneShot, in order.</summary>
         [NonSerialized] public readonly List<AudioClip> played = new List<AudioClip>();
 
+        /// <summary>A clip plays until Stop (a blank clip has no length).</summary>
         public bool isPlaying {
-            get {
-                if(!m_Playing || clip == null) {
-                    return false;
-                }
-                if(!loop && clip.length > 0f && (Time.s_Time - m_StartTime) * Math.Abs(pitch) >= clip.length) {
-                    m_Playing = false;
-                }
-                return m_Playing;
-            }
+            get { return m_Playing && clip != null; }
         }
 
         public void Play() {
@@ -44,7 +31,6 @@ namespace UnityEngine {
                 return;
             }
             m_Playing = true;
-            m_StartTime = Time.s_Time;
             played.Add(clip);
         }
 

@@ -1,14 +1,11 @@
 // Stand-in for the Unity engine (UnityEngine): Camera, a simple camera that takes its position and rotation
-// from its transform and projects in perspective (fieldOfView, vertical) or orthographically
-// (orthographicSize = half the view height). Nothing is rendered.
+// from its transform and projects in perspective (fieldOfView, vertical). Nothing is rendered.
 using System;
 
 namespace UnityEngine {
 
     public sealed class Camera : Behaviour {
 
-        public bool orthographic;
-        public float orthographicSize = 5f;
         public float fieldOfView = 60f;
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
@@ -38,7 +35,7 @@ namespace UnityEngine {
 
         // half the view height at distance z along the camera's forward
         private float HalfHeight(float z) {
-            return orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * z;
+            return (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * z;
         }
 
         public Vector3 WorldToViewportPoint(Vector3 position) {

@@ -11,13 +11,7 @@ namespace UnityEngine {
         Exception
     }
 
-    public interface ILogger {
-        bool logEnabled { get; set; }
-        void Log(LogType logType, object message);
-        void LogException(Exception exception);
-    }
-
-    public class Logger : ILogger {
+    public class Logger {
 
         private static readonly object s_Lock = new object();
 
@@ -40,13 +34,9 @@ namespace UnityEngine {
 
     public static class Debug {
 
-        private static readonly ILogger s_Logger = new Logger();
+        private static readonly Logger s_Logger = new Logger();
 
-        public static ILogger unityLogger {
-            get { return s_Logger; }
-        }
-
-        public static ILogger logger {
+        public static Logger logger {
             get { return s_Logger; }
         }
 

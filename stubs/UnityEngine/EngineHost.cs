@@ -19,7 +19,7 @@ namespace UnityEngine {
         public static bool HasQuit { get; private set; }
 
         /// <summary>One frame: pending scene loads; Awake/OnEnable still pending; Start; FixedUpdate steps of
-        /// Time.fixedDeltaTime from the accumulated frame time (WaitForFixedUpdate resumes after each);
+        /// Time.fixedDeltaTime from the accumulated frame time;
         /// Update; coroutines; LateUpdate; end-of-frame coroutines; pending Destroy.</summary>
         public static void Step(float deltaTime) {
             if(s_InFrame) {
@@ -86,7 +86,7 @@ namespace UnityEngine {
             PlayerPrefs.DropCache();
             Application.Reset();
             QualitySettings.Reset();
-            Debug.unityLogger.logEnabled = true;
+            Debug.logger.logEnabled = true;
             HasQuit = false;
         }
 
@@ -387,11 +387,6 @@ namespace UnityEngine {
                 Time.s_InFixedStep = true;
                 try {
                     RunMessage("FixedUpdate");
-                    foreach(Coroutine c in s_Coroutines.ToArray()) {
-                        if(!c.m_Done && c.m_Waiting is WaitForFixedUpdate && OwnerAlive(c)) {
-                            Advance(c);
-                        }
-                    }
                 } finally {
                     Time.s_InFixedStep = false;
                 }
@@ -471,7 +466,7 @@ namespace UnityEngine {
 
         private static bool Ready(Coroutine c) {
             object waiting = c.m_Waiting;
-            if(waiting is WaitForEndOfFrame || waiting is WaitForFixedUpdate || c.m_YieldFrame >= Time.frameCount) {
+            if(waiting is WaitForEndOfFrame || c.m_YieldFrame >= Time.frameCount) {
                 return false;
             }
             if(waiting is WaitForSeconds) {

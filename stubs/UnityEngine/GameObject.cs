@@ -178,10 +178,6 @@ namespace UnityEngine {
                 }
                 return type.IsInstanceOfType(m_Transform) ? m_Transform : null;
             }
-            if(type.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(type) != null) {
-                Debug.LogError("Can't add component '" + type.Name + "' to " + name + " because such a component is already added to the game object!");
-                return null;
-            }
             foreach(RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true)) {
                 if(require.m_Type0 != null && GetComponent(require.m_Type0) == null) {
                     AddComponent(require.m_Type0);
@@ -198,23 +194,6 @@ namespace UnityEngine {
         // ---------------------------------------------------------------- find
 
         public static GameObject Find(string name) {
-            if(name.Contains("/")) {
-                string path = name.TrimStart('/');
-                int slash = path.IndexOf('/');
-                string rootName = slash < 0 ? path : path.Substring(0, slash);
-                foreach(GameObject go in Core.ActiveGameObjects()) {
-                    if(go.m_Transform.m_Parent == null && go.name == rootName) {
-                        if(slash < 0) {
-                            return go;
-                        }
-                        Transform found = go.m_Transform.Find(path.Substring(slash + 1));
-                        if(found != null && found.gameObject.activeInHierarchy) {
-                            return found.gameObject;
-                        }
-                    }
-                }
-                return null;
-            }
             foreach(GameObject go in Core.ActiveGameObjects()) {
                 if(go.name == name) {
                     return go;

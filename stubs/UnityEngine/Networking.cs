@@ -109,9 +109,6 @@ namespace UnityEngine.Networking {
         public string url { get; set; }
         public string method { get; set; }
 
-        /// <summary>Seconds before the request is aborted; 0 = no limit.</summary>
-        public int timeout { get; set; }
-
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandlerBuffer();
 
         public bool isDone {
@@ -121,7 +118,6 @@ namespace UnityEngine.Networking {
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public static UnityWebRequest Get(string uri) {
             return new UnityWebRequest(uri, "GET");
@@ -139,7 +135,7 @@ namespace UnityEngine.Networking {
             if(m_Cancel != null) {
                 return operation;
             }
-            m_Cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
+            m_Cancel = new CancellationTokenSource();
             HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url);
             if(m_Body != null) {
                 message.Content = new ByteArrayContent(m_Body);
@@ -156,7 +152,7 @@ namespace UnityEngine.Networking {
                         if(downloadHandler != null) {
                             downloadHandler.m_Data = body;
                         }
-                        responseCode = (long)response.StatusCode;
+                        int responseCode = (int)response.StatusCode;
                         if(responseCode >= 400) {
                             isHttpError = true;
                             error = "HTTP/" + response.Version.ToString(2) + " " + responseCode + " " + response.ReasonPhrase;
@@ -164,7 +160,7 @@ namespace UnityEngine.Networking {
                     }
                 } catch(OperationCanceledException) {
                     isNetworkError = true;
-                    error = m_Disposed ? "Request aborted" : "Request timeout";
+                    error = "Request aborted";
                 } catch(HttpRequestException e) {
                     isNetworkError = true;
                     error = e.InnerException is System.Net.Sockets.SocketException ? "Cannot connect to destination host" : e.Message;
@@ -180,17 +176,11 @@ namespace UnityEngine.Networking {
             return operation;
         }
 
-        private volatile bool m_Disposed;
-
-        public void Abort() {
-            m_Disposed = true;
+        /// <summary>Aborts the request if it is still running.</summary>
+        public void Dispose() {
             if(m_Cancel != null && !m_Done) {
                 m_Cancel.Cancel();
             }
-        }
-
-        public void Dispose() {
-            Abort();
         }
     }
 }

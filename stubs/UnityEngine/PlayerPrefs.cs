@@ -3,7 +3,6 @@
 // path changes.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -13,11 +12,11 @@ namespace UnityEngine {
 
         private const string FileName = "PlayerPrefs.txt";
 
-        private static Dictionary<string, object> s_Values;
+        private static Dictionary<string, string> s_Values;
         private static string s_LoadedFrom;
         private static bool s_Dirty;
 
-        private static Dictionary<string, object> Values {
+        private static Dictionary<string, string> Values {
             get {
                 if(s_Values == null || s_LoadedFrom != Application.persistentDataPath) {
                     Load();
@@ -31,7 +30,7 @@ namespace UnityEngine {
         }
 
         private static void Load() {
-            s_Values = new Dictionary<string, object>();
+            s_Values = new Dictionary<string, string>();
             s_LoadedFrom = Application.persistentDataPath;
             s_Dirty = false;
             if(!File.Exists(FilePath)) {
@@ -39,36 +38,16 @@ namespace UnityEngine {
             }
             foreach(string line in File.ReadAllLines(FilePath, Encoding.UTF8)) {
                 string[] parts = line.Split('\t');
-                if(parts.Length != 3) {
-                    continue;
-                }
-                string key = Uri.UnescapeDataString(parts[1]);
-                string value = Uri.UnescapeDataString(parts[2]);
-                switch(parts[0]) {
-                    case "i":
-                        s_Values[key] = int.Parse(value, CultureInfo.InvariantCulture);
-                        break;
-                    case "f":
-                        s_Values[key] = float.Parse(value, CultureInfo.InvariantCulture);
-                        break;
-                    default:
-                        s_Values[key] = value;
-                        break;
+                if(parts.Length == 2) {
+                    s_Values[Uri.UnescapeDataString(parts[0])] = Uri.UnescapeDataString(parts[1]);
                 }
             }
         }
 
         public static void Save() {
-            Dictionary<string, object> values = Values;
             StringBuilder text = new StringBuilder();
-            foreach(KeyValuePair<string, object> pair in values) {
-                string kind = pair.Value is int ? "i" : (pair.Value is float ? "f" : "s");
-                string value = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
-                if(pair.Value is float) {
-                    value = ((float)pair.Value).ToString("R", CultureInfo.InvariantCulture);
-                }
-                text.Append(kind).Append('\t').Append(Uri.EscapeDataString(pair.Key)).Append('\t')
-                    .Append(Uri.EscapeDataString(value)).Append('\n');
+            foreach(KeyValuePair<string, string> pair in Values) {
+                text.Append(Uri.EscapeDataString(pair.Key)).Append('\t').Append(Uri.EscapeDataString(pair.Value)).Append('\n');
             }
             Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllText(FilePath, text.ToString(), Encoding.UTF8);
@@ -87,20 +66,17 @@ namespace UnityEngine {
             s_Dirty = false;
         }
 
-        private static void Set(string key, object value) {
-            Values[key] = value;
+        public static void SetString(string key, string value) {
+            Values[key] = value ?? "";
             s_Dirty = true;
         }
 
-        private static T Get<T>(string key, T defaultValue) {
-            object value;
-            return Values.TryGetValue(key, out value) && value is T ? (T)value : defaultValue;
+        public static string GetString(string key) { return GetString(key, ""); }
+
+        public static string GetString(string key, string defaultValue) {
+            string value;
+            return Values.TryGetValue(key, out value) ? value : defaultValue;
         }
-
-        public static void SetString(string key, string value) { Set(key, value ?? ""); }
-
-        public static string GetString(string key) { return Get(key, ""); }
-        public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
 
         public static bool HasKey(string key) {
             return Values.ContainsKey(key);

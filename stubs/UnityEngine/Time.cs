@@ -4,7 +4,7 @@ namespace UnityEngine {
 
     public static class Time {
 
-        internal static double s_Time;            // scaled game time at the current frame
+        internal static double s_Time;            // game time at the current frame
         internal static double s_FixedTime;       // time of the last fixed step
         internal static double s_FixedAccumulator;
         internal static float s_DeltaTime;
@@ -16,7 +16,7 @@ namespace UnityEngine {
             get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); }
         }
 
-        /// <summary>The frame's scaled time; fixedDeltaTime inside FixedUpdate.</summary>
+        /// <summary>The frame's time; fixedDeltaTime inside FixedUpdate.</summary>
         public static float deltaTime {
             get { return s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime; }
         }
@@ -30,11 +30,9 @@ namespace UnityEngine {
             get { return s_FrameCount; }
         }
 
-        public static float timeScale { get; set; } = 1f;
-
         internal static void BeginFrame(float frameTime) {
             s_FrameCount++;
-            s_DeltaTime = frameTime * timeScale;
+            s_DeltaTime = frameTime;
             s_Time += s_DeltaTime;
             s_FixedAccumulator += s_DeltaTime;
         }
@@ -45,7 +43,6 @@ namespace UnityEngine {
             s_FrameCount = 0;
             s_InFixedStep = false;
             s_FixedDeltaTime = 0.02f;
-            timeScale = 1f;
         }
     }
 }

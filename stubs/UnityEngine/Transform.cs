@@ -76,14 +76,6 @@ namespace UnityEngine {
             m_Destroyed = true;
         }
 
-        public int childCount {
-            get { return m_Children.Count; }
-        }
-
-        public Transform GetChild(int index) {
-            return m_Children[index];
-        }
-
         public Transform Find(string n) {
             Transform current = this;
             foreach(string part in n.Split('/')) {
@@ -107,11 +99,6 @@ namespace UnityEngine {
         public Vector3 localPosition {
             get { return m_LocalPosition; }
             set { m_LocalPosition = value; }
-        }
-
-        public Quaternion localRotation {
-            get { return m_LocalRotation; }
-            set { m_LocalRotation = value; }
         }
 
         public Vector3 localScale {
