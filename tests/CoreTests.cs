@@ -39,7 +39,7 @@ public class GameStateManagerTests {
     }
 
     [Fact]
-    public void GameEndIsAnnouncedOnceWithTheWinnerAndTheConnectionState() {
+    public void GameEndStateIsAnnouncedOnce_TheWinnerOnEachCall_ThenTheConnectionState() {
         World.Reset();
         GameStateManager manager = new GameObject("State").AddComponent<GameStateManager>();
         List<string> seen = new List<string>();

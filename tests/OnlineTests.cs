@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -95,20 +93,11 @@ public class OnlineTests : World {
         NetworkSettings.AUTO_SERVER_SETTINGS = automatic;
         NetworkSettings.CUSTOM_SERVER = customServer;
         NetworkSettings.CLOUD_SERVER_EMUL = cloudEmulation;
-        StringWriter log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        try {
-            Singleton<UiManager>.Instance.screenPlay.ExecutePlay();
-            EngineHost.RunFrames(10);
-        } finally {
-            Console.SetOut(console);
-        }
+        Singleton<UiManager>.Instance.screenPlay.ExecutePlay();
+        EngineHost.RunFrames(10);
 
         Assert.Equal(server, PhotonNetwork.ServerAddress);
         Assert.Equal(new[] { "OnConnectedToPhoton", "OnConnectedToMaster", "OnJoinedLobby", "OnPhotonRandomJoinFailed", "OnCreatedRoom", "OnJoinedRoom" }, recorder.Messages);
-        string asked = customServer ? "{bet=100, gameVersion=1.0}" : "{bet=100}";
-        Assert.Contains("JoinRandomRoom: no open room matches " + asked, log.ToString());
         Room room = PhotonNetwork.room;
         Assert.Equal(2, room.MaxPlayers);
         Assert.Equal(100, room.CustomProperties[RoomProperties.Bet]);

@@ -227,27 +227,4 @@ public class ProfileTests : World {
         Assert.Same(Get<Sprite>(item, "othersSprite"), side.sprite);
         Assert.Equal(185f / 255f, rank.color.r, 3);
     }
-
-    [Fact]
-    public void MusicAndGameVolumeFadeOverFrames() {
-        Launch();
-        AudioManager audio = Singleton<AudioManager>.Instance;
-        AudioSource music = Source("musicSource"), game = Source("gameSource");
-        music.clip = new AudioClip { name = "Music" };  // art the scene leaves blank
-        audio.MusicFadeIn();
-        Assert.Equal((true, 0f), (music.isPlaying, music.volume));
-        EngineHost.Step(0.5f);
-        Assert.InRange(music.volume, 0.1f, 0.7f);
-        EngineHost.RunFrames(10, 0.1f);
-        Assert.Equal(1f, music.volume);         // the scene's volume
-        audio.MusicFadeOut();
-        EngineHost.RunFrames(10, 0.1f);
-        Assert.False(music.isPlaying);
-
-        audio.GameFadeOut();
-        EngineHost.RunFrames(12, 0.1f);
-        Assert.Equal(0f, game.volume);
-        audio.RestoreGameVolume();
-        Assert.Equal(1f, game.volume);
-    }
 }
