@@ -9,4 +9,9 @@ public class UiBottom : MonoBehaviour {
         Singleton<AudioManager>.Instance.PlayUiClick();
         Singleton<UiManager>.Instance.SwitchToScreen(UiManager.Screens.Shop, 0f);
     }
+
+    public void ExecuteButtonPub() {
+        Singleton<AudioManager>.Instance.PlayUiClick();
+        Singleton<UiManager>.Instance.SwitchToScreen(UiManager.Screens.Pub, 0f);
+    }
 }

@@ -56,6 +56,9 @@ public class UiManager : Singleton<UiManager> {
     }
 
     private void Update() {
+        if (Input.GetKeyDown(KeyCode.Escape)) {
+            GetScreen(currentScreen).GoBack();
+        }
         bool online = InternetConnectionStatus.IsInternetConnection();
         if (online != isOnline) {
             isOnline = online;

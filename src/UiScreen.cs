@@ -7,7 +7,11 @@ using UnityEngine;
 /// </summary>
 public class UiScreen : MonoBehaviour {
 
+    /// <summary>
+    /// Back (the back key or a scene's back button) returns to the Play screen.
+    /// </summary>
     public virtual void GoBack() {
+        Singleton<UiManager>.Instance.SwitchToScreen(UiManager.Screens.Play, 0f);
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ public class UiScreenPlay : UiScreen {
     public int selectedHero { get; private set; }
 
     protected override void ScreenActivation() {
-        ShowHero();
+        SelectHero(ListPositionCtrl.Instance.selected);
     }
 
     public void SelectHero(int hero) {

@@ -195,6 +195,51 @@ public class UiTests : World {
         Assert.False(ui.screenPub.gameObject.activeSelf);
     }
 
+    // Issue 11: the back key returns to Play (the lobby ignores it).
+    [Fact]
+    public void BackKeyReturnsToPlayButNotFromTheLobby() {
+        Menu();
+        void Back() {
+            Input.SetKey(KeyCode.Escape, true);
+            EngineHost.Step(Frame);
+            Input.SetKey(KeyCode.Escape, false);
+        }
+        ui.uiBottom.ExecuteButtonShop();
+        Back();
+        Assert.Equal((UiManager.Screens.Play, true), (ui.currentScreen, ui.screenPlay.gameObject.activeSelf));
+        ui.screenPlay.ExecutePlay();
+        Back();
+        Assert.Equal(UiManager.Screens.Lobby, ui.currentScreen);
+    }
+
+    // Issue 11: the Pub buys and upgrades the carousel's hero; back on Play, that hero starts the match.
+    [Fact]
+    public void PubBuysAndUpgradesTheCarouselsHero_PlayStartsWithIt() {
+        Menu();
+        UiScreenPub pub = ui.screenPub;
+        HeroSettings tank = settings.heroPreferences.heroSettings[2];
+        carousel.ClickRight();                  // the Sprinter, on Play
+        ui.uiBottom.ExecuteButtonPub();
+        Assert.Equal("Sprinter", Get<Text>(pub, "heroName").text);
+        carousel.ClickRight();                  // the Tank, on the Pub
+
+        Save.player.meats = 4;                  // the Tank costs 5
+        pub.ExecuteBuy();
+        Assert.Equal((false, 4), (tank.isBought, Save.player.meats));
+        Save.player.meats = 8;
+        pub.ExecuteBuy();
+        pub.ExecuteUpgrade(3);                  // damage for 3 meats
+        pub.ExecuteUpgrade(3);                  // the next costs 6
+        EngineHost.RunFrames(20, Frame);
+        Assert.Equal((true, true, false, 0, "0"), (tank.isBought, tank.upgradesDamage[0].Bought, tank.upgradesDamage[1].Bought,
+            Save.player.meats, Singleton<UiHeader>.Instance.meatsText.text));
+
+        pub.GoBack();
+        Assert.Equal("Tank", Get<Text>(ui.screenPlay, "heroName").text);
+        ui.screenPlay.ExecutePlay();
+        Assert.Equal((UiManager.Screens.Lobby, 2), (ui.currentScreen, Singleton<PhotonController>.Instance.roomSettings.Hero));
+    }
+
     // Rule: the selection wraps at both ends, and a box leaving one end comes back at the other.
     [Fact]
     public void CarouselWrapsAtBothEnds() {

@@ -96,7 +96,7 @@ namespace UnityEngine {
     }
 
     public enum KeyCode {
-        A = 97, D = 100, P = 112, Q, R, T = 116,
+        Escape = 27, A = 97, D = 100, P = 112, Q, R, T = 116,
         Mouse0 = 323
     }
 }
