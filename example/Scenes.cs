@@ -101,7 +101,11 @@ public static class Scenes {
 
         UiScreenLobby lobby = ui.screenLobby;
         EngineHost.SetField(lobby, "gameTips", new[] { "Turn into your opponent to hit it.", "Stay on the floor." });
-        EngineHost.SetField(lobby, "staminaDetails", Blank.Fill(Child<UiRefillPopup>(lobby.gameObject, "StaminaDetails")));
+        // The stamina details popup, hidden until opened.
+        UiRefillPopup popup = Blank.Fill(Child<UiRefillPopup>(lobby.gameObject, "StaminaDetails"));
+        EngineHost.SetField(lobby, "staminaDetails", popup);
+        EngineHost.SetField(lobby, "staminaDetailsGO", popup.gameObject);
+        popup.gameObject.SetActive(false);
         Blank.Fill(lobby);
 
         UiScreenGame game = ui.screenGame;

@@ -194,8 +194,8 @@ public class ListPositionCtrl : MonoBehaviour
                 Debug.Log(Input.GetTouch(0).position.ToString());
 				// A touch beginning outside this band keeps the start and last positions of the
 				// previous gesture, so a following Moved phase measures from those.
-				if (Input.GetTouch(0).position.y > touchYSpread.x)
-					if (Input.GetTouch(0).position.y < touchYSpread.y) {
+				if (Input.GetTouch(0).position.y < touchYSpread.x)
+					if (Input.GetTouch(0).position.y > touchYSpread.y) {
 						_lastInputPos_L = Camera.main.ScreenToWorldPoint(new Vector3(Input.GetTouch(0).position.x, Input.GetTouch(0).position.y, canvasDistance));
 						_lastInputPos_L = divideComponent (_lastInputPos_L, transform.lossyScale);
 						_startInputPos_L = _lastInputPos_L;

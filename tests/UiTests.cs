@@ -100,17 +100,18 @@ public class UiTests : World {
 
     // (c)
     [Fact]
-    public void DragAndButtonMoveTheCarouselAndSelectTheNextHero() {
+    public void MouseAndFingerDragsMoveTheCarouselToTheNextHero() {
         Menu();
         ListBox[] boxes = carousel.listBoxes;
         float pixelsPerUnit = Camera.main.pixelWidth / (2f * carousel.divideFactor);
+        Vector2 At(int step, float y) => new Vector2(640f - 0.2f * pixelsPerUnit * step, y);
 
         // Press, drag left 0.8 of a box in four frames, release: the fling and the centring finish it.
-        Input.mousePosition = new Vector3(640f, 360f, 0f);
+        Input.mousePosition = At(0, 360f);
         Input.SetMouseButton(0, true);
         EngineHost.Step(Frame);
         for (int i = 1; i <= 4; i++) {
-            Input.mousePosition = new Vector3(640f - 0.2f * pixelsPerUnit * i, 360f, 0f);
+            Input.mousePosition = At(i, 360f);
             EngineHost.Step(Frame);
         }
         Input.SetMouseButton(0, false);
@@ -118,8 +119,15 @@ public class UiTests : World {
         Assert.Equal(0f, X(boxes[2]), 3);
         Assert.Equal(1, boxes[2].contentID);
 
-        carousel.ClickRight();
-        Assert.Equal(2, ui.screenPlay.selectedHero);
+        // A finger the same way, begun in the carousel's touch band (y 1184 to 1284).
+        Input.SetTouch(TouchPhase.Began, At(0, 1234f));
+        EngineHost.Step(Frame);
+        for (int i = 1; i <= 4; i++) {
+            Input.SetTouch(TouchPhase.Moved, At(i, 1234f));
+            EngineHost.Step(Frame);
+        }
+        Input.SetTouch(TouchPhase.Ended, At(4, 1234f));
+        Assert.True(EngineHost.RunUntil(() => ui.screenPlay.selectedHero == 2, 120, Frame));
     }
 
     // (d)
@@ -131,15 +139,13 @@ public class UiTests : World {
         hero.stamina = 2;
         hero.staminaRefillTime = DateTime.UtcNow.AddMinutes(5);
         UiRefillPopup popup = Get<UiRefillPopup>(ui.screenLobby, "staminaDetails");
-        GameObject details = Get<GameObject>(ui.screenLobby, "staminaDetailsGO");
-        details.SetActive(false);
 
         ui.screenLobby.ExecuteStaminaDetail();
-        Assert.False(details.activeSelf);
+        Assert.False(popup.gameObject.activeSelf);
         ui.screenLobby.PrepareAftermatch(true);
         ui.screenLobby.ExecuteStaminaDetail();
 
-        Assert.True(details.activeSelf);
+        Assert.True(popup.gameObject.activeSelf);
         Assert.Equal("2/3", Get<Text>(popup, "staminaText").text);
         Assert.Matches("^0[45]:[0-5][0-9]$", Get<Text>(popup, "refillTimeText").text);
         ui.screenLobby.ExecuteOneStamina();

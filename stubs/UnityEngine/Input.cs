@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): Input. There is no device: the host sets keys, mouse buttons
-// and the mouse position (there are no touches); a state holds until changed, and the Down/Up variants are
-// true during the first frame after the change.
+// Stand-in for the Unity engine (UnityEngine): Input. There is no device: the host sets keys, mouse buttons,
+// the mouse position and one finger's touch; a state holds until changed, and the Down/Up variants and a
+// touch's phase are true during the first frame after the change.
 using System;
 using System.Collections.Generic;
 
@@ -11,7 +11,8 @@ namespace UnityEngine {
         private static readonly HashSet<int> s_Held = new HashSet<int>();
         private static readonly Dictionary<int, int> s_DownFrame = new Dictionary<int, int>();
         private static readonly Dictionary<int, int> s_UpFrame = new Dictionary<int, int>();
-        private static Touch[] s_Touches = new Touch[0];
+        private static Touch s_Touch = new Touch { phase = TouchPhase.Ended };
+        private static int s_TouchFrame = -1;
         private const int MouseBase = (int)KeyCode.Mouse0;
 
         public static Vector3 mousePosition { get; set; }
@@ -42,15 +43,17 @@ namespace UnityEngine {
             return GetKeyUp((KeyCode)(MouseBase + button));
         }
 
+        /// <summary>An ended touch is gone after its frame.</summary>
         public static int touchCount {
-            get { return s_Touches.Length; }
+            get { return s_Touch.phase == TouchPhase.Ended && Time.frameCount > s_TouchFrame ? 0 : 1; }
         }
 
+        /// <summary>After the frame of its phase, a finger still down is Stationary.</summary>
         public static Touch GetTouch(int index) {
-            if(index < 0 || index >= s_Touches.Length) {
+            if(index != 0 || touchCount == 0) {
                 throw new ArgumentException("Index out of bounds.");
             }
-            return s_Touches[index];
+            return Time.frameCount > s_TouchFrame ? new Touch { phase = TouchPhase.Stationary, position = s_Touch.position } : s_Touch;
         }
 
         // ---------------------------------------------------------------- host side
@@ -75,17 +78,26 @@ namespace UnityEngine {
             SetKey((KeyCode)(MouseBase + button), held);
         }
 
+        /// <summary>Host: one finger begins a touch, moves or lifts (Ended) at a screen position, from the next frame on.</summary>
+        public static void SetTouch(TouchPhase phase, Vector2 position) {
+            s_Touch = new Touch { phase = phase, position = position };
+            s_TouchFrame = Time.frameCount + 1;
+        }
+
         internal static void Reset() {
             s_Held.Clear();
             s_DownFrame.Clear();
             s_UpFrame.Clear();
             mousePosition = Vector3.zero;
+            s_Touch = new Touch { phase = TouchPhase.Ended };
+            s_TouchFrame = -1;
         }
     }
 
     public enum TouchPhase {
         Began,
         Moved,
+        Stationary,
         Ended
     }
 
