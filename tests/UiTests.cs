@@ -5,8 +5,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Menu screens, the hero carousel and the refill popup (issue 6), run from the start's
-/// Menu scene (Loader, then Menu, against the backend stand-in).
+/// Menu screens, the hero carousel, the Pub and the refill popup (issues 6 and 11), run from the
+/// start's Menu scene (Loader, then Menu, against the backend stand-in).
 /// </summary>
 public class UiTests : World {
 
@@ -100,17 +100,18 @@ public class UiTests : World {
 
     // (c)
     [Fact]
-    public void DragAndButtonMoveTheCarouselAndSelectTheNextHero() {
+    public void MouseAndFingerDragsMoveTheCarouselToTheNextHero() {
         Menu();
         ListBox[] boxes = carousel.listBoxes;
         float pixelsPerUnit = Camera.main.pixelWidth / (2f * carousel.divideFactor);
+        Vector2 At(int step, float y) => new Vector2(640f - 0.2f * pixelsPerUnit * step, y);
 
         // Press, drag left 0.8 of a box in four frames, release: the fling and the centring finish it.
-        Input.mousePosition = new Vector3(640f, 360f, 0f);
+        Input.mousePosition = At(0, 360f);
         Input.SetMouseButton(0, true);
         EngineHost.Step(Frame);
         for (int i = 1; i <= 4; i++) {
-            Input.mousePosition = new Vector3(640f - 0.2f * pixelsPerUnit * i, 360f, 0f);
+            Input.mousePosition = At(i, 360f);
             EngineHost.Step(Frame);
         }
         Input.SetMouseButton(0, false);
@@ -118,8 +119,15 @@ public class UiTests : World {
         Assert.Equal(0f, X(boxes[2]), 3);
         Assert.Equal(1, boxes[2].contentID);
 
-        carousel.ClickRight();
-        Assert.Equal(2, ui.screenPlay.selectedHero);
+        // A finger the same way, begun in the carousel's touch band (y 1184 to 1284).
+        Input.SetTouch(TouchPhase.Began, At(0, 1234f));
+        EngineHost.Step(Frame);
+        for (int i = 1; i <= 4; i++) {
+            Input.SetTouch(TouchPhase.Moved, At(i, 1234f));
+            EngineHost.Step(Frame);
+        }
+        Input.SetTouch(TouchPhase.Ended, At(4, 1234f));
+        Assert.True(EngineHost.RunUntil(() => ui.screenPlay.selectedHero == 2, 120, Frame));
     }
 
     // (d)
@@ -131,20 +139,65 @@ public class UiTests : World {
         hero.stamina = 2;
         hero.staminaRefillTime = DateTime.UtcNow.AddMinutes(5);
         UiRefillPopup popup = Get<UiRefillPopup>(ui.screenLobby, "staminaDetails");
-        GameObject details = Get<GameObject>(ui.screenLobby, "staminaDetailsGO");
-        details.SetActive(false);
 
         ui.screenLobby.ExecuteStaminaDetail();
-        Assert.False(details.activeSelf);
+        Assert.False(popup.gameObject.activeSelf);
         ui.screenLobby.PrepareAftermatch(true);
         ui.screenLobby.ExecuteStaminaDetail();
 
-        Assert.True(details.activeSelf);
+        Assert.True(popup.gameObject.activeSelf);
         Assert.Equal("2/3", Get<Text>(popup, "staminaText").text);
         Assert.Matches("^0[45]:[0-5][0-9]$", Get<Text>(popup, "refillTimeText").text);
         ui.screenLobby.ExecuteOneStamina();
         Assert.Equal("3/3", Get<Text>(popup, "staminaText").text);
         Assert.Equal("FULL", Get<Text>(popup, "refillTimeText").text);
+    }
+
+    // Issue 11: the back key returns to Play (the lobby ignores it).
+    [Fact]
+    public void BackKeyReturnsToPlayButNotFromTheLobby() {
+        Menu();
+        void Back() {
+            Input.SetKey(KeyCode.Escape, true);
+            EngineHost.Step(Frame);
+            Input.SetKey(KeyCode.Escape, false);
+        }
+        ui.uiBottom.ExecuteButtonShop();
+        List<string> events = RecordEvents();
+        Back();
+        Assert.Equal(new[] { "off Shop", "on Play" }, events);
+        Assert.Equal((UiManager.Screens.Play, true), (ui.currentScreen, ui.screenPlay.gameObject.activeSelf));
+        ui.screenPlay.ExecutePlay();
+        Back();
+        Assert.Equal(UiManager.Screens.Lobby, ui.currentScreen);
+    }
+
+    // Issue 11: the Pub buys and upgrades the carousel's hero; back on Play, that hero starts the match.
+    [Fact]
+    public void PubBuysAndUpgradesTheCarouselsHero_PlayStartsWithIt() {
+        Menu();
+        UiScreenPub pub = ui.screenPub;
+        HeroSettings tank = settings.heroPreferences.heroSettings[2];
+        carousel.ClickRight();                  // the Sprinter, on Play
+        ui.uiBottom.ExecuteButtonPub();
+        Assert.Equal("Sprinter", Get<Text>(pub, "heroName").text);
+        carousel.ClickRight();                  // the Tank, on the Pub
+
+        Save.player.meats = 4;                  // the Tank costs 5
+        pub.ExecuteBuy();
+        Assert.Equal((false, 4), (tank.isBought, Save.player.meats));
+        Save.player.meats = 8;
+        pub.ExecuteBuy();
+        pub.ExecuteUpgrade(3);                  // damage for 3 meats
+        pub.ExecuteUpgrade(3);                  // the next costs 6
+        EngineHost.RunFrames(20, Frame);
+        Assert.Equal((true, true, false, 0, "0"), (tank.isBought, tank.upgradesDamage[0].Bought, tank.upgradesDamage[1].Bought,
+            Save.player.meats, Singleton<UiHeader>.Instance.meatsText.text));
+
+        pub.GoBack();
+        Assert.Equal("Tank", Get<Text>(ui.screenPlay, "heroName").text);
+        ui.screenPlay.ExecutePlay();
+        Assert.Equal((UiManager.Screens.Lobby, 2), (ui.currentScreen, Singleton<PhotonController>.Instance.roomSettings.Hero));
     }
 
     // Rule: the selection wraps at both ends, and a box leaving one end comes back at the other.
