@@ -256,10 +256,11 @@ public class GameMaster : Singleton<GameMaster> {
                     Singleton<UiManager>.Instance.screenLobby.PrepareAftermatch ( _isLocalPlayerWinner, true, false );
                 } else {
 
-                    Singleton<UiManager>.Instance.screenLobby.PrepareAftermatch ( _isLocalPlayerWinner, false, true );
+                    Singleton<UiManager>.Instance.screenLobby.PrepareAftermatch ( _isLocalPlayerWinner, false, false );
                 }
             } else Singleton<UiManager>.Instance.screenLobby.PrepareAftermatch ( _isLocalPlayerWinner,  opponentWantRematch, disconnected );
             Singleton<UiManager>.Instance.SwitchToScreen ( UiManager.Screens.Lobby, 0f );
+            if (PhotonNetwork.offlineMode && !Ai.Profiles.CurrentPlayer.IsRematchAllowed) Singleton<PhotonController>.Instance.OnOpponentChangeState( PhotonController.ChangePlayerStateType.CantRematch, true );
         }
 
         if (!disconnected) {

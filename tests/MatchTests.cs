@@ -216,7 +216,6 @@ public class MatchFlowTests : World {
         Assert.Equal(ai.NickName, Get<UnityEngine.UI.Text>(Ui.screenLobby, "opponentName").text);
         Assert.Equal((2, 2, (float)ai.HealthMax), (GameMaster.players.Count, Opponent.PhotonId, Opponent.Health));
         Assert.NotNull(Opponent.GetComponent<Ai.SimplePlayer>());
-        ai.IsRematchAllowed = true;             // else the afterscreen counts the match as won
 
         // The debug panel's button hands the local player to the simple AI too.
         Singleton<UiController>.Instance.ExecuteSimpleAi();
@@ -324,6 +323,9 @@ public class MatchFlowTests : World {
         Assert.Equal(EndSprite(1), Ui.screenGame.centerImage.sprite);
         Assert.True(Get<GameObject>(Ui.screenLobby, "bubble").activeSelf);
         Assert.Equal("Sorry Can't Play Now", Get<UnityEngine.UI.Text>(Ui.screenLobby, "bubbleText").text);
+        // The AI declining a rematch leaves the loss standing: won then lost, the stakes even.
+        EngineHost.RunFrames(60 * 3, Frame);
+        Assert.Equal((6000, 1, 1), (Save.player.coins, Save.stats.matchesWon, Save.stats.matchesLost));
 
         Ui.screenLobby.ExecuteCancelRematch();
         EngineHost.RunFrames(2, Frame);
