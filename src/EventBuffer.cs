@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Non-master clients queue events; the queue is replayed once, at the end of the first frame after
-/// Awake.
+/// Non-master clients queue events; the queue is replayed at the end of every frame.
 /// </summary>
 public class EventBuffer : MonoBehaviour
 {
@@ -73,7 +72,7 @@ public class EventBuffer : MonoBehaviour
 		Debug.Log("<color=yellow>Executing buffered events</color>");
 		for (int i = 0; i < eventBuffer.Count; i++)
 		{
-			OnEventCall?.Invoke(eventBuffer[i].eventCode, eventBuffer[i].content, eventBuffer[i].senderID);
+			if (OnEventCall != null) OnEventCall(eventBuffer[i].eventCode, eventBuffer[i].content, eventBuffer[i].senderID);
 		}
 		eventBuffer.Clear();
 	}
@@ -81,8 +80,11 @@ public class EventBuffer : MonoBehaviour
 	private IEnumerator IE_CheckEventBuffer()
 	{
 		WaitForEndOfFrame wfeof = new WaitForEndOfFrame();
-		yield return wfeof;
-		// The coroutine has no loop, so events buffered after this first frame are never replayed.
-		ExecuteBufferedEvents();
+		// The loop replays, at the end of each frame, the events buffered during it.
+		while (true)
+		{
+			yield return wfeof;
+			if (eventBuffer.Count > 0) ExecuteBufferedEvents();
+		}
 	}
 }

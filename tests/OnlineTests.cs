@@ -258,21 +258,18 @@ public class OnlineTests : World {
 
     // (f)
     [Fact]
-    public void EventBuffer_OnClientThatIsNotMaster_ReplaysBufferedEventsOnce() {
-        PhotonNetwork.ConnectUsingSettings("1.0");
-        Assert.True(EngineHost.RunUntil(() => PhotonNetwork.connected, 10));
-        PhotonNetwork.CreateRoom(null);
-        Assert.True(EngineHost.RunUntil(() => PhotonNetwork.inRoom, 10));
-        PhotonPlayer host = PhotonNetwork.AddRemotePlayer("Host", null);
-        PhotonNetwork.SetMasterClient(host);
+    public void EventBuffer_OnClientThatIsNotMaster_ReplaysEventsRaisedLongAfterTheFirstFrameOnce() {
+        JoinOnline();
+        // A server player joins: the game hands it the master client.
+        PhotonNetwork.AddRemotePlayer("Server", new Hashtable { { PlayerProperties.IsServer, true } });
         Assert.True(EngineHost.RunUntil(() => !PhotonNetwork.isMasterClient, 10));
+        EngineHost.RunFrames(120);
 
         List<string> received = new List<string>();
         EventBuffer.OnEventCall = (code, content, sender) => received.Add(code + ":" + content + ":" + sender);
         RaiseEventOptions toAll = new RaiseEventOptions { Receivers = ReceiverGroup.All };
         PhotonNetwork.RaiseEvent(1, "first", true, toAll);
         PhotonNetwork.RaiseEvent(2, "second", true, toAll);
-        new GameObject("EventBuffer").AddComponent<EventBuffer>();
         EngineHost.Step(1 / 60f);
 
         Assert.Equal(new[] { "1:first:1", "2:second:1" }, received);
