@@ -145,7 +145,9 @@ public class PhysicsController : Singleton<PhysicsController>
         if (gameFrames == null || directionData == null || gameFrames.Length == 0)
             return;
         var currentFrame = GameStateManager.frame;
-        var fromFrame = gameFrames[0];
+        // Each entry is stamped with the frame it was applied on: the replay starts from the state
+        // before the batch's first frame.
+        var fromFrame = gameFrames[0] - 1;
         var frameCount = currentFrame - fromFrame;
         // Frames older than the stored history cannot be restored, so such batches are ignored.
         if (frameCount > MaxHistorySamples)

@@ -94,11 +94,13 @@ public class Player : Ball {
     private bool hitOpponent;
     private Player contactPlayer;
     private int contactFrame;
-    private MoveDirection lastSentDirection;
 
+    /// <summary>
+    /// Setting the velocity also turns the body to it, since each step drives along the heading.
+    /// </summary>
     public override Vector2 velocity {
         get { return v; }
-        set { v = value; }
+        set { v = value; TurnTowards(v); }
     }
 
     public bool IsEnabledPhysicsCollision {
@@ -180,7 +182,6 @@ public class Player : Ball {
     public void ResetData() {
         Health = healthMax;
         currentMoveDirection = MoveDirection.None;
-        lastSentDirection = MoveDirection.None;
         PrepareToFall = FallDirection.None;
         isFalling = false;
         fallTilt = 0f;
@@ -240,14 +241,11 @@ public class Player : Ball {
     }
 
     /// <summary>
-    /// Hands each change of direction to the Input object, which sends the batch to the master.
+    /// Hands each fixed step's direction to the Input object, which sends the batch to the master.
     /// </summary>
     public void SendInputData() {
-        if(currentMoveDirection != lastSentDirection) {
-            lastSentDirection = currentMoveDirection;
-            if(networkInputs != null) {
-                networkInputs.AddInputData(currentMoveDirection);
-            }
+        if(networkInputs != null) {
+            networkInputs.AddInputData(currentMoveDirection);
         }
     }
 

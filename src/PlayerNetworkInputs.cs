@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Collects this player's direction changes with the frame of each change and exchanges them
+/// Collects this player's direction on each frame, stamped with that frame, and exchanges them
 /// through Photon serialization so the receiving side can rewind that player from the first batched
 /// frame.
 /// </summary>

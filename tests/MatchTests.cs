@@ -153,7 +153,7 @@ public class MatchPhysicsTests {
         List<int> frames = new List<int>();
         List<byte> directions = new List<byte>();
         for(int frame = 11; frame <= 24; frame++) {
-            frames.Add(frame - 1);
+            frames.Add(frame);
             directions.Add((byte)steering(frame));
         }
         player.physicsTransform.position = new Vector3(9f, 0f, 9f);

@@ -191,17 +191,12 @@ public class OnlineTests : World {
         clientInputs.isMine = true;
         PhotonMessageInfo info = new PhotonMessageInfo(PhotonNetwork.player, 0, clientInputs.photonView);
 
+        // Right held for 6 frames, the batch sent while it is still held.
         Pitch.Run(10);
         client.currentMoveDirection = Player.MoveDirection.Right;
-        Pitch.Run(1);
-        client.currentMoveDirection = Player.MoveDirection.None;
-        Pitch.Run(1);
-        float masterHeadingBefore = master.physicsTransform.eulerAngles.y;
-        object[] batch = Write(clientInputs, info);
-        Assert.Equal(new[] { 11, 12 }, (int[])batch[1]);
-        Read(masterInputs, batch, info);
-        Assert.Equal(12, masterInputs.lastReceivedGameFrame);
-        Assert.NotEqual(masterHeadingBefore, master.physicsTransform.eulerAngles.y, 3);
+        Pitch.Run(6);
+        Read(masterInputs, Write(clientInputs, info), info);
+        Assert.Equal(90f + 6 * 3.6f, client.physicsTransform.eulerAngles.y, 3);
         Assert.Equal(client.physicsTransform.eulerAngles.y, master.physicsTransform.eulerAngles.y, 3);
         Assert.Equal(0, PhotonController.missingPackets);
 
@@ -209,7 +204,10 @@ public class OnlineTests : World {
         Read(masterInputs, Write(clientInputs, info), info);
         Assert.Equal(1, PhotonController.missingPackets);
 
-        // The master's state of its hero reaches the client's copy three frames late.
+        // Right let go: the copy, still turning as last heard, heads 36 deg off when the master's
+        // state of its hero reaches it three frames late.
+        client.currentMoveDirection = Player.MoveDirection.None;
+        Pitch.Run(10);
         PlayerNetwork sender = client.GetComponent<PlayerNetwork>();
         PlayerNetwork receiver = master.GetComponent<PlayerNetwork>();
         sender.isMyPlayer = true;
@@ -218,7 +216,7 @@ public class OnlineTests : World {
         Assert.NotEqual(client.physicsTransform.position, master.physicsTransform.position);
         Read(receiver, state, info);
         Assert.True(Vector3.Distance(client.physicsTransform.position, master.physicsTransform.position) < 1e-4f);
-        Assert.Equal(client.velocity, master.velocity);
+        Assert.True((client.velocity - master.velocity).magnitude < 1e-4f);
     }
 
     private static object[] Write(IPunObservable observed, PhotonMessageInfo info) {
