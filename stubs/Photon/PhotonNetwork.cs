@@ -16,9 +16,6 @@ public static class PhotonNetwork
     /// <summary>The stand-in's cloud master server: it answers in this process.</summary>
     private const string CloudMasterAddress = "127.0.0.1:5055";
 
-    /// <summary>Round trip to the in-process server when no lag is simulated, in milliseconds.</summary>
-    private const int LoopbackRoundTripTime = 1;
-
     private enum Stage { Disconnected, Connecting, OnMaster, Joining, InRoom, Disconnecting }
 
     public delegate void EventCallback(byte eventCode, object content, int senderId);
@@ -107,14 +104,15 @@ public static class PhotonNetwork
 
     /// <summary>
     /// Round trip time in milliseconds: 0 offline or disconnected; the simulated lag (incoming +
-    /// outgoing) when the network simulation is enabled; else the in-process loopback.
+    /// outgoing) when the network simulation is enabled; else the engine time the server's last
+    /// answer waited for its handover.
     /// </summary>
     public static int GetPing()
     {
         if (isOfflineMode || !connected) return 0;
         NetworkSimulationSet simulation = networkingPeer.NetworkSimulationSettings;
         if (simulation.IsSimulationEnabled) return simulation.IncomingLag + simulation.OutgoingLag;
-        return LoopbackRoundTripTime;
+        return PhotonHandler.AnswerDelay;
     }
 
     /// <summary>A new view id owned by this player (player ID * 1000 + a running number).</summary>
@@ -591,7 +589,10 @@ public static class PhotonNetwork
 public class PhotonHandler : MonoBehaviour
 {
     private static PhotonHandler instance;
-    private readonly Queue<Action> answers = new Queue<Action>();
+    private readonly Queue<KeyValuePair<int, Action>> answers = new Queue<KeyValuePair<int, Action>>();
+
+    /// <summary>Milliseconds of the engine clock the last answer waited: the frames since it was asked.</summary>
+    internal static int AnswerDelay;
 
     internal static void Enqueue(Action answer)
     {
@@ -600,12 +601,16 @@ public class PhotonHandler : MonoBehaviour
             DontDestroyOnLoad(handlerObject);
             instance = handlerObject.AddComponent<PhotonHandler>();
         }
-        instance.answers.Enqueue(answer);
+        instance.answers.Enqueue(new KeyValuePair<int, Action>(Time.frameCount, answer));
     }
 
     private void Update()
     {
-        for (int count = answers.Count; count > 0; count--) answers.Dequeue()();
+        for (int count = answers.Count; count > 0; count--) {
+            KeyValuePair<int, Action> asked = answers.Dequeue();
+            AnswerDelay = Mathf.RoundToInt((Time.frameCount - asked.Key) * Time.deltaTime * 1000f);
+            asked.Value();
+        }
     }
 }
 
