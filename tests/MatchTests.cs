@@ -136,7 +136,7 @@ public class MatchPhysicsTests {
         List<int> frames = new List<int>();
         List<byte> directions = new List<byte>();
         for(int frame = 11; frame <= 24; frame++) {
-            frames.Add(frame - 1);
+            frames.Add(frame);
             directions.Add((byte)steering(frame));
         }
         player.physicsTransform.position = new Vector3(9f, 0f, 9f);
@@ -199,7 +199,6 @@ public class MatchFlowTests : World {
         Assert.Equal(ai.NickName, Get<UnityEngine.UI.Text>(Ui.screenLobby, "opponentName").text);
         Assert.Equal((2, 2, (float)ai.HealthMax), (GameMaster.players.Count, Opponent.PhotonId, Opponent.Health));
         Assert.NotNull(Opponent.GetComponent<Ai.SimplePlayer>());
-        ai.IsRematchAllowed = true;             // else the afterscreen counts the match as won
 
         // The debug panel's button hands the local player to the simple AI too.
         Singleton<UiController>.Instance.ExecuteSimpleAi();
@@ -307,6 +306,9 @@ public class MatchFlowTests : World {
         Assert.Equal(EndSprite(1), Ui.screenGame.centerImage.sprite);
         Assert.True(Get<GameObject>(Ui.screenLobby, "bubble").activeSelf);
         Assert.Equal("Sorry Can't Play Now", Get<UnityEngine.UI.Text>(Ui.screenLobby, "bubbleText").text);
+        // The AI declining a rematch leaves the loss standing: won then lost, the stakes even.
+        EngineHost.RunFrames(60 * 3, Frame);
+        Assert.Equal((6000, 1, 1), (Save.player.coins, Save.stats.matchesWon, Save.stats.matchesLost));
 
         Ui.screenLobby.ExecuteCancelRematch();
         EngineHost.RunFrames(2, Frame);
