@@ -233,6 +233,7 @@ public class NetworkSettings : MonoBehaviour
 		}
 		while (true)
 		{
+			bool inFlight = false;
 			for (int pi = 0; pi < pings.Length; pi++)
 			{
 				if (pings[pi].isDone && pings[pi].time >= 0)
@@ -240,6 +241,7 @@ public class NetworkSettings : MonoBehaviour
 					serverPingList[pi].Add(pings[pi].time);
 					pings[pi] = new Ping(serverIDs[pi]);
 				}
+				if (!pings[pi].isDone) inFlight = true;
 			}
 			testTime -= 0.2f;
 			// Despite the name this holds the highest sample count of any server, so the test ends
@@ -252,9 +254,8 @@ public class NetworkSettings : MonoBehaviour
 					lowestSamples = serverPingList[si2].Count;
 				}
 			}
-			// With no server ever answering, this condition never holds and the coroutine keeps
-			// polling until the object is disabled or destroyed.
-			if (testTime <= 0f && lowestSamples >= 2)
+			// A failed ping is not replaced, so the test also ends once no ping is in flight.
+			if (testTime <= 0f && (lowestSamples >= 2 || !inFlight))
 			{
 				int lowestPing = 1000;
 				int index = -1;

@@ -95,6 +95,26 @@ public class StartTests : World {
     }
 
     [Fact]
+    public void AutomaticSelfHosted_NoServerAnswers_PingEndsUnavailable() {
+        Load();
+        SceneManager.sceneLoaded += (scene, mode) => {
+            NetworkSettings.AUTO_SERVER_SETTINGS = NetworkSettings.CUSTOM_SERVER = true;
+            // Runs before NetworkSettings' handler, which subscribes in its Start.
+            Singleton<DatabaseHandler>.Instance.OnServerDone += found => Singleton<DatabaseHandler>.Instance.settings.servers = new[] { "unanswered.invalid" };
+        };
+        NetworkSettings.PingServerEventArgs result = null;
+        EventHandler<NetworkSettings.PingServerEventArgs> done = (sender, e) => result = e;
+        NetworkSettings.PingServersDone += done;
+        try {
+            Assert.True(Until(() => result != null));
+        } finally {
+            NetworkSettings.PingServersDone -= done;
+        }
+        Assert.False(result.IsAvailable || NetworkSettings.IS_SERVER_AVAILABLE);
+        Assert.False(InMenu());
+    }
+
+    [Fact]
     public void PlayerId_FromBackend_ThenReidentifiedOnRestart() {
         Launch();
         Assert.True(Until(() => Save.playerId != 0 && InMenu()));
