@@ -241,7 +241,8 @@ public class GameMaster : Singleton<GameMaster> {
             var opponentWantRematch = false;
             for (var i = 0; i < PhotonNetwork.playerList.Length; i++) {
 
-                if (!PhotonNetwork.playerList[i].IsLocal) {
+                // With a custom server the master client is the server, not the opponent.
+                if (!PhotonNetwork.playerList[i].IsLocal && !(NetworkSettings.CUSTOM_SERVER && PhotonNetwork.playerList[i].IsMasterClient)) {
 
                     if (PhotonNetwork.playerList[i].CustomProperties.ContainsKey ( PlayerProperties.WantRematch )) {
                         opponentWantRematch = (bool)PhotonNetwork.playerList[i].CustomProperties[PlayerProperties.WantRematch];
@@ -1093,6 +1094,7 @@ public class GameMaster : Singleton<GameMaster> {
         _shouldShowGame = true;
         _shouldStartGame = true;
         isRematchGame = false;
+        _timeToShowAfterscreen = 0;
 
         if (!NetworkSettings.IS_SERVER && Singleton<UiManager>.Instance.currentScreen == UiManager.Screens.Game) Singleton<UiController>.Instance.disconnectedGo.SetActive(true);
 

@@ -196,8 +196,8 @@ public class HeroSettings {
     public void BuyStamina(Currency currency, int price) {
         if(currency == Currency.coins) {
             if(price <= GameSettings.Instance.saveData.player.coins && stamina < GetUpgradeMaxStaminaValue()) {
-                AddStamina(1);
                 GameSettings.Instance.saveData.player.coins -= price;
+                AddStamina(1);
                 UiHeader.Instance.UpdateCoins(true);
                 AudioManager.Instance.PlayUiOneShotSound(AudioManager.SoundType.Epic);
             } else {
@@ -205,9 +205,9 @@ public class HeroSettings {
             }
         } else if(currency == Currency.meats) {
             if(price <= GameSettings.Instance.saveData.player.meats && stamina < GetUpgradeMaxStaminaValue()) {
+                GameSettings.Instance.saveData.player.meats -= price;
                 // Adding the full cap always fills stamina, because AddStamina clamps the result.
                 AddStamina(GetUpgradeMaxStaminaValue());
-                GameSettings.Instance.saveData.player.meats -= price;
                 UiHeader.Instance.UpdateMeats(true);
                 AudioManager.Instance.PlayUiOneShotSound(AudioManager.SoundType.Epic);
             } else {

@@ -418,6 +418,9 @@ public class UiScreenLobby : UiScreen
         // This is the default state. The disconnect, stamina and coin checks below may each turn
         // it off again, and a later check can overwrite the bubble text of an earlier one.
         rematchButton.interactable = true;
+        cancelRematchButton.SetActive(true);
+        rematchButtonGO.SetActive(true);
+        cancelButton.SetActive(false);
 
         if (disconnected)
         {
@@ -443,14 +446,6 @@ public class UiScreenLobby : UiScreen
             bubbleLocal.SetActive(false);
             bubbleLocalText.text = "Play again?";
         }
-
-
-        // These lines run after the disconnect block and turn the rematch buttons back on while
-        // hiding cancel, even when the opponent has disconnected.
-        cancelRematchButton.SetActive(true);
-        rematchButtonGO.SetActive(true);
-        cancelButton.SetActive(false);
-
 
 
         // The field keeps the result for IE_StartReward, which runs later.
