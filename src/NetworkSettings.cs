@@ -244,31 +244,30 @@ public class NetworkSettings : MonoBehaviour
 				if (!pings[pi].isDone) inFlight = true;
 			}
 			testTime -= 0.2f;
-			// Despite the name this holds the highest sample count of any server, so the test ends
-			// once at least one server has two samples.
-			int lowestSamples = 0;
-			for (int si2 = 0; si2 < serverPingList.Length; si2++)
+			// The test ends once at least one server has two samples.
+			int highestSamples = 0;
+			for (int si = 0; si < serverPingList.Length; si++)
 			{
-				if (serverPingList[si2].Count > lowestSamples)
+				if (serverPingList[si].Count > highestSamples)
 				{
-					lowestSamples = serverPingList[si2].Count;
+					highestSamples = serverPingList[si].Count;
 				}
 			}
 			// A failed ping is not replaced, so the test also ends once no ping is in flight.
-			if (testTime <= 0f && (lowestSamples >= 2 || !inFlight))
+			if (testTime <= 0f && (highestSamples >= 2 || !inFlight))
 			{
 				int lowestPing = 1000;
 				int index = -1;
-				for (int si3 = 0; si3 < serverPingList.Length; si3++)
+				for (int si = 0; si < serverPingList.Length; si++)
 				{
-					if (serverPingList[si3].Count > 0)
+					if (serverPingList[si].Count > 0)
 					{
-						int avgPing = Functions.AverageValue(serverPingList[si3]);
-						print("NetworkSetting - Test Server:" + serverLocations[si3] + " " + serverIDs[si3] + " avgPing:" + avgPing + " samples:" + serverPingList[si3].Count);
+						int avgPing = Functions.AverageValue(serverPingList[si]);
+						print("NetworkSetting - Test Server:" + serverLocations[si] + " " + serverIDs[si] + " avgPing:" + avgPing + " samples:" + serverPingList[si].Count);
 						if (avgPing < lowestPing)
 						{
 							lowestPing = avgPing;
-							index = si3;
+							index = si;
 						}
 					}
 				}
