@@ -396,7 +396,7 @@ public class PhysicsController : Singleton<PhysicsController>
         // Get the mtd
         float theta = Mathf.Atan2(_ball2.p.y - _ball1.p.y, _ball2.p.x - _ball1.p.x);
         //Get the components of the velocity vectors which are parallel to the collision.
-        //The perpendicular component remains the same for both fish
+        //The perpendicular component remains the same for both balls
         float v1 = Functions.Length(_ball1.v);
         float v2 = Functions.Length(_ball2.v);
 
@@ -408,7 +408,7 @@ public class PhysicsController : Singleton<PhysicsController>
         float v2x = v2 * Mathf.Cos(dir2 - theta);
         float v2y = v2 * Mathf.Sin(dir2 - theta);
         //Calculate the velocities of them after they bounce with
-        //the rest of the "fish" or "faceless trombones"
+        //each other
 
         float vOneX = ((_ball1.m - _ball2.m) * v1x + (_ball2.m + _ball2.m) * v2x) / (_ball1.m + _ball2.m); // _one
         float vTwoX = ((_ball1.m + _ball1.m) * v1x + (_ball2.m - _ball1.m) * v2x) / (_ball1.m + _ball2.m); // _two        
@@ -430,32 +430,32 @@ public class PhysicsController : Singleton<PhysicsController>
             _ball2.v.x = cos_angle * vTwoX - sin_angle * vTwoY;
             _ball2.v.y = sin_angle * vTwoX + cos_angle * vTwoY;
         }
-        //Now, if these two "fish" or "faceless trombones" are still going to collide, 
+        //Now, if these two balls are still going to collide,
         //we set them apart to avoid overlap issues
-        Vector2 pDiff1_ = new Vector2(_ball1.p.x, _ball1.p.y);
-        Vector2 pDiff2_ = new Vector2(_ball2.p.x, _ball2.p.y);
-        Vector2 pDiff = pDiff1_ - pDiff2_;
+        Vector2 p1 = new Vector2(_ball1.p.x, _ball1.p.y);
+        Vector2 p2 = new Vector2(_ball2.p.x, _ball2.p.y);
+        Vector2 pDiff = p1 - p2;
         // Coincident centres would divide by zero; with a length of 1 the difference is still
         // zero, so the balls are not pushed apart.
-        float tmpSum = Functions.Length(pDiff);
-        if (tmpSum == 0)
-            tmpSum = 1;
+        float distance = Functions.Length(pDiff);
+        if (distance == 0)
+            distance = 1;
         // Overlap is r1 + r2 - d, split by inverse mass, so lighter balls move further. For
         // example, radii 1 and 1 at distance 1.5 with equal masses move each ball 0.25 apart.
-        Vector2 v = pDiff * ((_ball1.r + _ball2.r - tmpSum) / tmpSum);
-        float tmpMpre = (1 / _ball1.m);
-        float tmpMfish = (1 / _ball2.m);
-        pDiff1_ += v * (tmpMpre / (tmpMpre + tmpMfish));
-        pDiff2_ -= v * (tmpMfish / (tmpMpre + tmpMfish));
+        Vector2 v = pDiff * ((_ball1.r + _ball2.r - distance) / distance);
+        float invMass1 = 1 / _ball1.m;
+        float invMass2 = 1 / _ball2.m;
+        p1 += v * (invMass1 / (invMass1 + invMass2));
+        p2 -= v * (invMass2 / (invMass1 + invMass2));
         if (!_ball1.staticObject)
         {
-            _ball1.p = pDiff1_;
+            _ball1.p = p1;
             if (!_ball1.movable)
                 _ball1.velocity = _ball1.v; // Velocity Reset in Pexeso
         }
         if (!_ball2.staticObject)
         {
-            _ball2.p = pDiff2_;
+            _ball2.p = p2;
             if (!_ball2.movable)
                 _ball2.velocity = _ball2.v; // Velocity Reset in Pexeso
         }
@@ -489,20 +489,20 @@ public class PhysicsController : Singleton<PhysicsController>
         _ball2.v.x = cos_angle * vTwoX - sin_angle * vTwoY;
         _ball2.v.y = sin_angle * vTwoX + cos_angle * vTwoY;
         
-        Vector2 pDiff1_ = new Vector2(_ball1.p.x, _ball1.p.y);
-        Vector2 pDiff2_ = new Vector2(_ball2.p.x, _ball2.p.y);
-        Vector2 pDiff = pDiff1_ - pDiff2_;
-        float tmpSum = Functions.Length(pDiff);
-        if (tmpSum == 0)
-            tmpSum = 1;
-        Vector2 v = pDiff * ((_ball1.r + _ball2.r - tmpSum) / tmpSum);
-        float tmpMpre = (1 / _ball1.m);
-        float tmpMfish = (1 / _ball2.m);
-        pDiff1_ += v * (tmpMpre / (tmpMpre + tmpMfish));
-        pDiff2_ -= v * (tmpMfish / (tmpMpre + tmpMfish));
+        Vector2 p1 = new Vector2(_ball1.p.x, _ball1.p.y);
+        Vector2 p2 = new Vector2(_ball2.p.x, _ball2.p.y);
+        Vector2 pDiff = p1 - p2;
+        float distance = Functions.Length(pDiff);
+        if (distance == 0)
+            distance = 1;
+        Vector2 v = pDiff * ((_ball1.r + _ball2.r - distance) / distance);
+        float invMass1 = 1 / _ball1.m;
+        float invMass2 = 1 / _ball2.m;
+        p1 += v * (invMass1 / (invMass1 + invMass2));
+        p2 -= v * (invMass2 / (invMass1 + invMass2));
 
-        _ball1.p = pDiff1_;
-        _ball2.p = pDiff2_;        
+        _ball1.p = p1;
+        _ball2.p = p2;        
     }    
 
     /// <summary>
