@@ -24,8 +24,8 @@ public class CurveParticle : MonoBehaviour {
             t = Mathf.Clamp(t, 0f, tp.duration);
             // The curve sample is added to the current y each frame rather than set. The offset
             // therefore piles up on the tween's motion and grows with frame rate.
-            float i = curve.Evaluate(t / tp.duration) * multiplier;
-            transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y + i, transform.localPosition.z);
+            float offset = curve.Evaluate(t / tp.duration) * multiplier;
+            transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y + offset, transform.localPosition.z);
         }
     }
 

@@ -507,8 +507,6 @@ public class GameMaster : Singleton<GameMaster> {
 
     public void CreatePlayers () {
 
-        var photonView = this.photonView;
-
         for (var i = 0; i < PhotonNetwork.playerList.Length; i++) {
 
             if (!PhotonNetwork.playerList[i].IsMasterClient && NetworkSettings.CUSTOM_SERVER || !NetworkSettings.CUSTOM_SERVER || PhotonNetwork.offlineMode) {
@@ -531,8 +529,6 @@ public class GameMaster : Singleton<GameMaster> {
     }
 
     private void CreateOfflinePlayer ( Ai.Profile profile ) {
-
-        var photonView = this.photonView;
 
         var playerViewId = PhotonNetwork.AllocateViewID();
         var controllerViewId = PhotonNetwork.AllocateViewID();

@@ -111,7 +111,7 @@ public class PhotonController : Singleton<PhotonController>, IPunCallbacks
             }
         }
 
-        if (GameStateManager.IsInGame==true)
+        if (GameStateManager.IsInGame)
         {
             if (_emojiSendingDelay > 0)
             {
@@ -186,7 +186,7 @@ public class PhotonController : Singleton<PhotonController>, IPunCallbacks
 
         PhotonNetwork.offlineMode = false;
 
-        if (PhotonNetwork.connected == false)
+        if (!PhotonNetwork.connected)
         {
             if (NetworkSettings.IS_SERVER)
             {

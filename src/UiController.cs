@@ -217,10 +217,10 @@ public class UiController : Singleton<UiController>
 			   // The prefab must have children named "AvgPing" and "HPing" with Text components,
 			   // or these lookups throw.
 			   var avg = uiNetworkStats.transform.Find("AvgPing").GetComponent<Text>();
-			   var hightest = uiNetworkStats.transform.Find("HPing").GetComponent<Text>();
+			   var highest = uiNetworkStats.transform.Find("HPing").GetComponent<Text>();
 
 			   avg.text = "AVG. ping: " + stats.GetAveragePing();
-			   hightest.text = "H. ping: " + stats.GetHighestPing();
+			   highest.text = "H. ping: " + stats.GetHighestPing();
 		   }
 	   } 
     }

@@ -166,7 +166,7 @@ public class UiHeader : Singleton<UiHeader>
 		int absCoins = Mathf.Abs(coins - Singleton<GameSettings>.Instance.saveData.player.coins);
 
 		float animatedCoins = coins;
-		float delta = 15.0f / 225.0f * (float)absCoins;
+		float delta = 15.0f / 225.0f * absCoins;
 
 		bool isAnimationFinished = false;
 
@@ -245,7 +245,7 @@ public class UiHeader : Singleton<UiHeader>
 		int absMeats = Mathf.Abs(meats - Singleton<GameSettings>.Instance.saveData.player.meats);
 
 		float animatedMeats = meats;
-		float delta = 15.0f / 225.0f * (float)absMeats;
+		float delta = 15.0f / 225.0f * absMeats;
 
 		bool isAnimationFinished = false;
 
