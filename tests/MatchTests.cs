@@ -160,7 +160,7 @@ public class MatchPhysicsTests {
 }
 
 /// <summary>
-/// The offline match (issue 7) through GameMaster, from the start's scenes (Loader, Menu, an
+/// The offline match through GameMaster, from the start's scenes (Loader, Menu, an
 /// arena) against the backend stand-in: the AI opponent, the end, the afterscreen and the rematch.
 /// </summary>
 public class MatchFlowTests : World {

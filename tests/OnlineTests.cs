@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Online play (issue 8) on the Photon stand-in: the game's own scenes (example/Scenes) after the
+/// Online play on the Photon stand-in: the game's own scenes (example/Scenes) after the
 /// Loader, a profile that has played once, and an opponent that the stand-in's server announces.
 /// The opponent has no client of its own: its state changes are played through its properties.
 /// </summary>

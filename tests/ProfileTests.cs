@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The player profile and the hero economy (issue 4) on the start's scenes: heroes Brawler (coins,
+/// The player profile and the hero economy on the start's scenes: heroes Brawler (coins,
 /// owned), Sprinter (2000 coins) and Tank (5 meats); a restart is a new engine on the same profile folder.
 /// </summary>
 public class ProfileTests : World {

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The start of the game (issue 5): the start's Loader scene against the backend stand-in on 127.0.0.1.
+/// The start of the game: the start's Loader scene against the backend stand-in on 127.0.0.1.
 /// </summary>
 public class StartTests : World {
 

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Menu screens, the hero carousel, the Pub and the refill popup (issues 6 and 11), run from the
+/// Menu screens, the hero carousel, the Pub and the refill popup, run from the
 /// start's Menu scene (Loader, then Menu, against the backend stand-in).
 /// </summary>
 public class UiTests : World {
@@ -153,7 +153,7 @@ public class UiTests : World {
         Assert.Equal("FULL", Get<Text>(popup, "refillTimeText").text);
     }
 
-    // Issue 11: the back key returns to Play (the lobby ignores it).
+    // The back key returns to Play (the lobby ignores it).
     [Fact]
     public void BackKeyReturnsToPlayButNotFromTheLobby() {
         Menu();
@@ -172,7 +172,7 @@ public class UiTests : World {
         Assert.Equal(UiManager.Screens.Lobby, ui.currentScreen);
     }
 
-    // Issue 11: the Pub buys and upgrades the carousel's hero; back on Play, that hero starts the match.
+    // The Pub buys and upgrades the carousel's hero; back on Play, that hero starts the match.
     [Fact]
     public void PubBuysAndUpgradesTheCarouselsHero_PlayStartsWithIt() {
         Menu();
